@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+
+
+
+namespace Agilent.Infiniium.AppFW.Remote
+{
+    [Browsable(false)]
+    public class NamespaceDoc
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace RalroTra
+{
+	/// <summary>
+	/// Summary description for ITraceOutput.
+	/// </summary>
+	public interface ITraceOutput
+	{
+		void WriteLine(string str);
+	}
+}

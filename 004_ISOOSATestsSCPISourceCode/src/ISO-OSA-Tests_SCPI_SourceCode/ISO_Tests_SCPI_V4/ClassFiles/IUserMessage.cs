@@ -1,0 +1,11 @@
+namespace RalroTra
+{
+	/// <summary>
+	/// Summary description for IUserMessage.
+	/// </summary>
+	public interface IUserMessage
+	{
+    bool BeepOnUserPrompt { get; } 
+		void Beep();
+	};
+}

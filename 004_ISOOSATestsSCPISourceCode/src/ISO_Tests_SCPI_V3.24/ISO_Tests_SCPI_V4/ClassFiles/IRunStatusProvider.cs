@@ -1,0 +1,10 @@
+namespace RalroTra.Utilities
+{
+  /// <summary>
+  /// Summary description for IRunStatusProvider.
+  /// </summary>
+  public interface IRunStatusProvider
+  {
+    bool IsRunning { get; }
+  }
+}

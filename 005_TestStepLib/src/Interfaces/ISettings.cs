@@ -1,0 +1,7 @@
+namespace TestStepLib
+{
+    public interface ISettings
+    {
+        string GetConfigChoiceName(string configVariableName);
+    }
+}

@@ -1,0 +1,7 @@
+namespace TestStepLib
+{
+    interface IResultNotifySink
+    {
+        void ResultAdded(ReportedTest t);
+    }
+}

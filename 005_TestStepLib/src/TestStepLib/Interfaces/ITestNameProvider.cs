@@ -1,0 +1,7 @@
+namespace TestStepLib.Objects
+{
+    public interface ITestNameProvider
+    {
+        string TestIdToName(int testtId);
+    }
+}

@@ -1,0 +1,8 @@
+namespace TestStepLib
+{
+    public enum ComboType
+    {
+        Alpha,
+        Numeric
+    }
+}

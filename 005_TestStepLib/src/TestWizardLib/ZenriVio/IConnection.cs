@@ -1,0 +1,7 @@
+namespace ZenriVio.Framework
+{
+    public interface IConnection
+    {
+        void ChangeConnection(string connectionTag);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace TestStepLib.Objects
+{
+    public interface ISelectedTestIdsProvider
+    {
+        List<int> GetCheckedTestList();
+    }
+}

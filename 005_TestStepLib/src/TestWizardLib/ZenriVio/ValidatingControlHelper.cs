@@ -1,0 +1,4 @@
+namespace TestStepLib
+{
+    public delegate void ValidatingControlEventHandler(object sender, ValidatingControlEventArgs e);
+}
