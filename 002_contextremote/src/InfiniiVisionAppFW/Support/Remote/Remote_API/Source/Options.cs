@@ -56,7 +56,7 @@ namespace Agilent.Infiniium.AppFW.Remote
             string str = string.Empty;
 
             str += "InstrumentName=" + this.InstrumentName;
-            str += ",InstrumentAddress=" + this.InstrumentAddress;
+            str += ";InstrumentAddress=" + this.InstrumentAddress;
 
             return str;
         }
