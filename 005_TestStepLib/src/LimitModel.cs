@@ -569,7 +569,7 @@ namespace ZenriVio
                 return;
             }
 
-            string[] compatibleAppNames = Settings.GetInstance().GetCompatibleLongAppNames();
+            string[] compatibleAppNames = new List<string>(Settings.GetInstance().GetCompatibleLongAppNames()).ToArray();
             foreach (string name in compatibleAppNames)
             {
                 if (string.Compare(limitSetAppName, name, true) == 0)

@@ -42,7 +42,7 @@ namespace TestStepLib.Steps
                 this.ReportImageFile(Eval.SubstituteVars(this.Filename), Eval.SubstituteVars(this.Caption), true, this.DeleteOriginal, param);
                 retVal = true;
             }
-            catch (Utilities.UserCancelledTestException e)
+            catch (RalroTra.Utilities.UserCancelledTestException e)
             {
                 throw e;
             }

@@ -217,8 +217,8 @@ namespace RalroTra.Utilities
                     string jitterInfo = "Meas Trend".PadRight(SourceColumnTitle.Length)
                                         + "See Channel".PadRight(HorizontalScaleColumnTitle.Length)
                                         + "See Channel".PadRight(HorizontalPositionColumnTitle.Length)
-                                        + Utils.FormatSci(vscale).PadRight(VerticalScaleColumnTitle.Length)
-                                        + Utils.FormatSci(vcenter).PadRight(VerticalOffsetColumnTitle.Length)
+                                        + TestStepLib.Evaluator.FormatSci(vscale).PadRight(VerticalScaleColumnTitle.Length)
+                                        + TestStepLib.Evaluator.FormatSci(vcenter).PadRight(VerticalOffsetColumnTitle.Length)
                                         + "\n";
                     jitterInfoString += jitterInfo;
                 }
@@ -253,10 +253,10 @@ namespace RalroTra.Utilities
         {
             string channelString =
                 channel.PadRight(SourceColumnTitle.Length)
-                + ((Utils.FormatSci(horizontalScaleValue) + horizontalUnits + "/div")).PadRight(HorizontalScaleColumnTitle.Length)
-                + ((Utils.FormatSci(horizontalPositionValue) + horizontalUnits) ).PadRight(HorizontalPositionColumnTitle.Length)
-                + ((Utils.FormatSci(verticalScaleValue) + verticalUnits + "/div"). PadRight(VerticalScaleColumnTitle.Length))
-                + ((Utils.FormatSci(verticalOffsetValue) + verticalUnits) ).PadRight(VerticalOffsetColumnTitle.Length)
+                + ((TestStepLib.Evaluator.FormatSci(horizontalScaleValue) + horizontalUnits + "/div")).PadRight(HorizontalScaleColumnTitle.Length)
+                + ((TestStepLib.Evaluator.FormatSci(horizontalPositionValue) + horizontalUnits) ).PadRight(HorizontalPositionColumnTitle.Length)
+                + ((TestStepLib.Evaluator.FormatSci(verticalScaleValue) + verticalUnits + "/div"). PadRight(VerticalScaleColumnTitle.Length))
+                + ((TestStepLib.Evaluator.FormatSci(verticalOffsetValue) + verticalUnits) ).PadRight(VerticalOffsetColumnTitle.Length)
                 + "\n";
 
             return channelString;

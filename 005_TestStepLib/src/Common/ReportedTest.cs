@@ -235,7 +235,7 @@ namespace TestStepLib
                     "Test ID: " + mTest.Header.ID + "\n" +
                     "Test Name: " + mTest.Header.Name + "\n\n" +
                     "Reason: " + e.Message;
-                UserMsg.Tell(msg, UserMsg.EMsgType.ERROR);
+                UserMsg.Tell(msg, UserMsg.EMsgType.Error);
             }
             resultNotifySink.ResultAdded(this);
             mCurrentTestTrial = new ReportedTestTrial();

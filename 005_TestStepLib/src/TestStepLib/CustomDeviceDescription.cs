@@ -292,7 +292,7 @@ namespace TestStepLib
             Size sz = this.Size;
             if (sz.Width > 500  && DesignMode)
             {
-                RalroTra.UserMsg.Tell("All CustomDeviceDescriptions must have width of <=500pixels.  See Pat Example if you need something different.  Yours is " + this.Size.Width + "\n" + ErrorEnd[nErrors], "See Pat");
+                RalroTra.UserMsg.Tell("All CustomDeviceDescriptions must have width of <=500pixels.  See Pat Example if you need something different.  Yours is " + this.Size.Width + "\n" + ErrorEnd[nErrors], "See Pat", RalroTra.UserMsg.EMsgType.Error);
 
                 nErrors++;
                 if (nErrors >= MAX_ERRORS)

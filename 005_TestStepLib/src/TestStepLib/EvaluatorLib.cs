@@ -76,7 +76,7 @@ namespace TestStepLib
 		public void SaveVariables(string filename)
 		{
 			SymbolTable.DoubleVal[] syms = sSymbolTable.AllSymbols;
-			Utils.SendObjectToFile(syms,typeof(SymbolTable.DoubleVal[]),filename);
+			TestList.SendObjectToFile(syms,typeof(SymbolTable.DoubleVal[]),filename);
 		}
 
 		public void LoadVariables(string filename)
@@ -344,7 +344,7 @@ namespace TestStepLib
 				{
 					string[] parts = ST_ExprString.Split(',');
 					double a = this.Evaluate(parts[0]);
-					ret = RalroTra.Utils.FormatSci(a,parts[1]);
+					ret = FormatSci(a,parts[1]);
 				}
 				else
 				{

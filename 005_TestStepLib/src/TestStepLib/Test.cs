@@ -520,7 +520,7 @@ namespace TestStepLib
                 {
                     if (this.Header != null &&
                     (this.Header.DevelopmentStatus == TestHeader.DevelStatus.NOT_IMPLEMENTED ||
-                     (AppDebug.ReleaseStatus != AppDebug.ReleaseType.DEVELOPMENT_RELEASE &&
+                     (AppDebug.ReleaseStatus != AppDebug.ProductReleaseStatus.DEVELOPMENT &&
                       this.Header.DevelopmentStatus == TestHeader.DevelStatus.DEVELOPMENT_ONLY &&
                       AppDebug.GetDebug() == false)))
                         return false;

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Reflection;
 
 using RalroTra;
-using RalroTra.Sicl;
+using static RalroTra.Sicl;
 using Agilent.Infiniium.AppFW.Remote;
 
 namespace TestStepLib
@@ -251,7 +251,7 @@ namespace TestStepLib
         {
             LogException(e, title, msg);
             string fullTitle = "Exception: " + title + (string.IsNullOrEmpty(msg) ? string.Empty : "\r\n") + msg;
-            UserMsg.Tell(fullTitle, UserMsg.EMsgType.ERROR);
+            UserMsg.Tell(fullTitle, UserMsg.EMsgType.Error);
         }
 
         private static string PrepareForNewExceptionLog(string strPath)

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 
 using Agilent.Infiniium.AppFW.Basics;
-using Agilent.AgilentU2900.Lib;
 using RalroTra;
 
 namespace TestStepLib.Steps
@@ -86,7 +85,7 @@ namespace TestStepLib.Steps
 		unsafe void WriteWordData(System.IO.StreamWriter sw, byte[] data, ulong NumWords, double yInc, double yOrg, double xOrg)
 		{
 			sw.WriteLine("XInc:               8E-9");
-			sw.WriteLine("XOrg: " + Utils.FormatSci(xOrg));
+			sw.WriteLine("XOrg: " + Evaluator.FormatSci(xOrg));
 			sw.WriteLine("XUnits: second");
 			sw.WriteLine("YUnits: second");
 			sw.WriteLine("Data:");
@@ -304,7 +303,7 @@ namespace TestStepLib.Steps
 						int repCount = (int)(runLimit/acqRange);
 
 						if( this.StoreTrend )
-							IO.Output("TIM:RANGE "+Utils.FormatSci(acqRange));
+							IO.Output("TIM:RANGE "+Evaluator.FormatSci(acqRange));
 						/* General Setup */
 						string fileName = Settings.GetInstance().ApplicationDataAppDir + "\\" + this.BaseOutputVariable + "_mtrend.wfm";
 						// Create the file if it doesn't already exist
@@ -367,8 +366,8 @@ namespace TestStepLib.Steps
 							sourceWWriter.SetXOrg(0);
 							sourceWWriter.SetYInc(this.mYInc);
 							sourceWWriter.SetYOrg(this.mYOrg);
-							sourceWWriter.SetYUnits(WfmFileWriter.eBaseUnits.second);
-							sourceWWriter.SetXUnits(WfmFileWriter.eBaseUnits.second);
+							sourceWWriter.SetYUnits(WfmFileWriter.eBaseUnits.SECOND);
+							sourceWWriter.SetXUnits(WfmFileWriter.eBaseUnits.SECOND);
 
 							/* In the wfm */
 							double maxYValue = this.mMaxWord*this.mYInc + this.mYOrg;
@@ -413,10 +412,10 @@ namespace TestStepLib.Steps
 
 								/* In the Function */
 								double xDispOrgCenter = (maxXValue+minXValue)/2.0;
-								IO.Output(":"+outputWaveform+":XOFFSET "+Utils.FormatSci( xDispOrgCenter ));
-								IO.Output(":"+outputWaveform+":XRANGE "+Utils.FormatSci( xDispRange ));
-								IO.Output(":"+outputWaveform+":YOFFSET "+Utils.FormatSci( yDispOrg ));
-								IO.Output(":"+outputWaveform+":YRANGE "+Utils.FormatSci( yDispRange ));
+								IO.Output(":"+outputWaveform+":XOFFSET "+Evaluator.FormatSci( xDispOrgCenter ));
+								IO.Output(":"+outputWaveform+":XRANGE "+Evaluator.FormatSci( xDispRange ));
+								IO.Output(":"+outputWaveform+":YOFFSET "+Evaluator.FormatSci( yDispOrg ));
+								IO.Output(":"+outputWaveform+":YRANGE "+Evaluator.FormatSci( yDispRange ));
 								
 								if( this.ShowHistogram )
 								{
@@ -426,10 +425,10 @@ namespace TestStepLib.Steps
 									IO.Output(":"+outputWaveform+":DISP OFF");
 									IO.Output(":"+outputFunction+":MAGNIFY "+outputWaveform);
 									IO.Output(":"+outputFunction+":DISP ON");
-									IO.Output(":"+outputFunction+":HORIZONTAL:POSITION "+Utils.FormatSci(xDispOrgCenter));
-									IO.Output(":"+outputFunction+":HORIZONTAL:RANGE "+Utils.FormatSci(xDispRange));
-									IO.Output(":"+outputFunction+":VERTICAL:OFFSET "+Utils.FormatSci(yDispOrg));
-									IO.Output(":"+outputFunction+":VERTICAL:RANGE "+Utils.FormatSci(yDispRange));
+									IO.Output(":"+outputFunction+":HORIZONTAL:POSITION "+Evaluator.FormatSci(xDispOrgCenter));
+									IO.Output(":"+outputFunction+":HORIZONTAL:RANGE "+Evaluator.FormatSci(xDispRange));
+									IO.Output(":"+outputFunction+":VERTICAL:OFFSET "+Evaluator.FormatSci(yDispOrg));
+									IO.Output(":"+outputFunction+":VERTICAL:RANGE "+Evaluator.FormatSci(yDispRange));
 
 									IO.CheckOutput(":HIST:MODE WAV");
 									IO.Output(":HIST:AXIS VERTICAL");
@@ -449,7 +448,7 @@ namespace TestStepLib.Steps
 						throw new Exception("");
 				}
 			}
-			catch( Utilities.UserCancelledTestException e )
+			catch( RalroTra.Utilities.UserCancelledTestException e )
 			{
 				throw e;
 			}

@@ -1,5 +1,4 @@
 using System;
-using Agilent.AgilentU2900.Lib;
 using RalroTra;
 using Agilent.Infiniium.AppFW.Basics;
 

@@ -5,7 +5,6 @@ using System.Xml;
 using System.IO;
 
 using RalroTra;
-using Agilent.AgilentU2900.Lib;
 using Agilent.Infiniium.AppFW.Basics;
 
 namespace TestStepLib.Steps

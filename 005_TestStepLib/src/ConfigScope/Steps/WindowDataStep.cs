@@ -1,6 +1,5 @@
 using System;
 
-using Agilent.AgilentU2900.Lib;
 using RalroTra;
 using Agilent.Infiniium.AppFW.Basics;
 

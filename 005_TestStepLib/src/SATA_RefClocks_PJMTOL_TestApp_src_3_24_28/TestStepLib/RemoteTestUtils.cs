@@ -22,9 +22,9 @@ namespace TestStepLib
             }
         }
 
-        private static ExistingResultsAction sExistingResultsAction = ExistingResultsAction.ExistResultsActionLeave;
+        private static ExistingResultsAction sExistingResultsAction = ExistingResultsAction.Append;
 
-        static CustomPromptAction sRemoteUserConnectionPromptAction = CustomPromptAction.CustomActionUseDefaultPromptAndAction;
+        static CustomPromptAction sRemoteUserConnectionPromptAction = CustomPromptAction.Display;
         /// <summary>Get or set the user notification prompt when clear on connect is taking 10 seconds using APP FW pre-FW.6.85 and GUIWrapper </summary>
         /// <remarks>If this method is used before remote FW.6.85, then dependent apps are required to set CustomPromptAction to CustomActionUseDefaultPromptAndAction in order to show this notification because the preFW.6.85 GUI Wrapper just sets CustomActionUseDefaultPromptAndAction default action and Dependent apps can't set the default action.</remarks>
         public static CustomPromptAction RemoteUserConnectionPromptAction
@@ -35,7 +35,7 @@ namespace TestStepLib
             {
                 if (UserMsg.RemoteSuppressAllMessages)
                 {
-                    return CustomPromptAction.CustomActionSilentlyDoNoSuchTask;
+                    return CustomPromptAction.AutoRespond;
                 }
                 return sRemoteUserConnectionPromptAction;
             }
@@ -45,7 +45,7 @@ namespace TestStepLib
             }
         }
 
-        static CustomPromptAction sRemoteUserSignalCheckFailAction = CustomPromptAction.CustomActionUseDefaultPromptAndAction;
+        static CustomPromptAction sRemoteUserSignalCheckFailAction = CustomPromptAction.Display;
         /// <summary>Get or set the user notification prompt when the signal check fails</summary>
         public static CustomPromptAction RemoteUserSignalCheckFailAction
         {
@@ -55,7 +55,7 @@ namespace TestStepLib
             {
                 if (UserMsg.RemoteSuppressAllMessages)
                 {
-                    return CustomPromptAction.CustomActionSilentlyDoNoSuchTask;
+                    return CustomPromptAction.AutoRespond;
                 }
                 return sRemoteUserSignalCheckFailAction;
             }

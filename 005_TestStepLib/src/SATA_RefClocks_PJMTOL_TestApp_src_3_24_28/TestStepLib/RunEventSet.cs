@@ -214,7 +214,7 @@ namespace TestStepLib.RunUntil
         public override string ToString()
         {
             string eventsStr = EventDefinitions[0].Name;
-            if (EventDefinitions.Count > 1 && EventDefinitions[1].Name != "None")
+            if (EventDefinitions.Count > 1 && EventDefinitions[1].Name != AteConstants.RUN_UNTIL_NONE)
             {
                 eventsStr = eventsStr + "," + EventDefinitions[1].Name;
             }

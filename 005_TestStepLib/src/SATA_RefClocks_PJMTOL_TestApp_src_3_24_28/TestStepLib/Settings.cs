@@ -69,7 +69,7 @@ namespace TestStepLib
         public void SaveSettings(String filename)
         {
             Setting[] settings = GetSettings();
-            Utils.SendObjectToFile(settings, typeof(Setting[]), filename); //Should match type in LoadSettings()
+            TestList.SendObjectToFile(settings, typeof(Setting[]), filename); //Should match type in LoadSettings()
         }
 
         public Setting[] GetSettings()
@@ -703,7 +703,7 @@ namespace TestStepLib
         {
             get
             {
-                return Path.Combine(UserProjectDir, Utils.KosherPath(UserProjectName) + ".proj");
+                return Path.Combine(UserProjectDir, Agilent.Infiniium.AppFW.Remote.StringUtils.ReplaceIllegalFileNameChars(UserProjectName) + ".proj");
             }
         }
 

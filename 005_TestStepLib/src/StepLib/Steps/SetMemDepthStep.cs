@@ -45,7 +45,7 @@ namespace TestStepLib.Steps
 							System.Windows.Forms.MessageBoxDefaultButton.Button1)
 							== System.Windows.Forms.DialogResult.Cancel)
 						{
-							throw new Utilities.UserCancelledTestException();
+							throw new RalroTra.Utilities.UserCancelledTestException();
 						}
 
 						if (report_error)

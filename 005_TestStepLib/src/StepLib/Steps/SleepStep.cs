@@ -4,7 +4,7 @@ using TestStepLib.Objects;
 
 namespace TestStepLib.Steps
 {
-	public class SleepStep : TestStepLib.TestStep
+	public class SleepStep : TestStepLib.Steps.TestStep
 	{
 		public SleepStep() : this(null) { }
 

@@ -632,7 +632,7 @@ namespace TestStepLib.Objects
           string msg =
             "The Run Event '" + deactivateCaption + "' is no longer available. A default event has been activated." +
             "\n\nSee the 'Run Tests' tab to change this setting.";
-          RalroTra.UserMsg.Tell(msg, RalroTra.UserMsg.EMsgType.MsgInformation);
+          RalroTra.UserMsg.Tell(msg, RalroTra.UserMsg.EMsgType.Info);
         }
         else if (mActiveEventBecameUnavailable(mActiveSecondaryRunEvent))
         {
@@ -641,7 +641,7 @@ namespace TestStepLib.Objects
           string msg =
             "The Run Event '" + deactivateCaption + "' is no longer available. The secondary event has been deactivated." +
             "\n\nSee the 'Run Tests' tab to change this setting.";
-          RalroTra.UserMsg.Tell(msg, RalroTra.UserMsg.EMsgType.MsgInformation);
+          RalroTra.UserMsg.Tell(msg, RalroTra.UserMsg.EMsgType.Info);
         }
       }
 
@@ -888,11 +888,11 @@ namespace TestStepLib.Objects
         fileVersion = docAttributes.GetNamedItem(XML_ATTRIBUTE_FILE_VERSION).Value;
         trialFileVersion = int.Parse(fileVersion);
 
-        configParams = xmlDoc.GetElementsByTagName(RunEvent.XML_ELEMENT_PARAMETER_DEF);
+        configParams = xmlDoc.GetElementsByTagName(TestStepLib.RunUntil.RunEvent.XML_ELEMENT_PARAMETER_DEF);
 
         foreach (XmlElement element in configParams)
         {
-          configName = RunEvent.NameFromXml(element);
+          configName = TestStepLib.RunUntil.RunEvent.NameFromXml(element);
           conditionConfig = mGetRunUntilDefinition(configName);
           conditionConfig.FromXml(element);
         }
@@ -1209,7 +1209,7 @@ namespace TestStepLib.Objects
       if (!runEvent.IsAvailable())
       {
         string notAvailMsg = mMakeRunConditionUnavailabilityMessage(name);
-        RalroTra.UserMsg.Tell(notAvailMsg, RalroTra.UserMsg.EMsgType.MsgWarn);
+        RalroTra.UserMsg.Tell(notAvailMsg, RalroTra.UserMsg.EMsgType.Warning);
         mChanged();
         return;
       }

@@ -166,7 +166,7 @@ namespace TestStepLib
                 + "select 'Save as type = Web Archive, single file (.mht)' in the next Internet Explorer dialog.\n\n"
                 + "Note: Due to a .mht format limitation, single-file reports will not contain hyperlinks in the "
                 + "summary table. To get hyperlinks, press cancel in the next dialog and choose option:\n"
-                + @"File->Export Results->HTML->Multi-File.");
+                + @"File->Export Results->HTML->Multi-File.", UserMsg.EMsgType.Info);
             mBrowser.ShowSaveAsDialog();
         }
 

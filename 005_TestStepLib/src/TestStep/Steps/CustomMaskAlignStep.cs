@@ -143,13 +143,13 @@ namespace TestStepLib.Steps
                 int     smallerFail = NumFailures(IO);
 
                 IO.Output(cmd + " " + (val+step));
-                int     largerFail = NumFailures(IO);
+                int     largerFailures = NumFailures(IO);
 
-                if (minFail*2>smallerFail && smallerFail<largerFail)
+                if (minFail*2>smallerFail && smallerFail<largerFailures)
                 {
                     dir=Direction.Down;
                 }
-                else if (minFail*2>largerFail && largerFail<smallerFail)
+                else if (minFail*2>largerFailures && largerFailures<smallerFail)
                 {
                     dir=Direction.Up;
                 }

@@ -206,14 +206,14 @@ namespace TestStepLib.Steps
         /// </summary>
         public static int GetPrecisionDigits(ComplianceStep cs)
         {
-            return RalroTra.Utils.GetPrecisionDigits(cs.PrecisionLevel);
+            return Evaluator.GetPrecisionDigits(cs.PrecisionLevel);
         }
         /// <summary>
         /// Makes the precision level in report steps available in the reporting code. 
         /// </summary>
         public static int GetPrecisionDigits(ReportMeasStep rs)
         {
-            return RalroTra.Utils.GetPrecisionDigits(rs.PrecisionLevel);
+            return Evaluator.GetPrecisionDigits(rs.PrecisionLevel);
         }
 
         private string GetFormatString()

@@ -99,13 +99,13 @@ namespace TestStepLib.Steps
             bool oldAveraging = false;
             int oldNumAverages = 0;
             bool bForceAveraging = false;
-            TranslateParam(ForceAveraging, out bForceAveraging);
+            TranslateParam(ForceAveraging, ref bForceAveraging);
             //save the current averaging status
             // we'll need to come back and reset it later
             if (bForceAveraging)
             {
 
-                TranslateParam(NumAverages, out mNumAverages);
+                TranslateParam(NumAverages, ref mNumAverages);
                 mUseAveraging = mNumAverages > 0;
                 oldAveraging = IO.QueryBool(":ACQ:AVER?");
                 oldNumAverages = 0;

@@ -77,7 +77,7 @@ namespace TestStepLib
 			Choice c4 = new Choice();
 			one.Choices = new Choice[] { c1,c2,c3,c4 };
 			Configs = new OneOfNCombo[] { one };
-			Utils.SendObjectToFile(this, typeof(UserConfigs), filename);
+			TestList.SendObjectToFile(this, typeof(UserConfigs), filename);
 		}
 
 		public OneOfNCombo GetConfig(string Variable)

@@ -24,7 +24,7 @@ namespace TestStepLib.Steps
         /// holds all the information that was read in from the xml
         /// file which defines the manual step.
         /// </summary>
-        public TestStepLib.Steps.StepInfo mStepInfo = null;
+        public TestStepLib.StepInfo mStepInfo = null;
 
         /// <summary>
         /// Create an XmlStep object.

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Xml.Serialization;
 using RalroTra;
-using TestStepLib.Schedule;
 using TestStepLib.Objects;
 using TestStepLib.Steps;
 using TestStepLib.TestPlan;

@@ -1,7 +1,6 @@
 using System;
 using RalroTra;
 using System.Windows.Forms;
-using Agilent.Infiniium.AppFW.Remote.RemoteUI;
 
 namespace TestStepLib.Steps
 {

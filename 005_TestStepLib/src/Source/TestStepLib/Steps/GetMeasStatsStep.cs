@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using RalroTra;
 using System.Xml.Serialization;
-using Agilent.Infiniium.AppFW.Remote.RemoteUI;
 
 namespace TestStepLib.Steps
 {

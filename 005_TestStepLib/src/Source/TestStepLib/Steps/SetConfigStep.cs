@@ -2,7 +2,6 @@ using System;
 using RalroTra;
 using System.Text.RegularExpressions;
 using Agilent.Infiniium.AppFW.Basics;
-using Agilent.Infiniium.AppFW.Remote.RemoteUI;
 
 namespace TestStepLib.Steps
 {

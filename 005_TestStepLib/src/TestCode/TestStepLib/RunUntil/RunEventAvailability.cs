@@ -64,7 +64,7 @@ namespace TestStepLib.RunUntil
       }
       else
       {
-        throw new InvalidConfigurationException("StoreMode availability rule has no supported or unsupported modes.");
+        throw new InvalidConfigActionException("StoreMode availability rule has no supported or unsupported modes.");
       }
     }
 

@@ -327,25 +327,25 @@ namespace TestStepLib.Steps
             switch (Type)
             {
                 case LimitsType.MAX_INCLUSIVE:
-                    rc = name + " <= " + Utils.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
+                    rc = name + " <= " + Evaluator.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
                     break;
                 case LimitsType.MIN_INCLUSIVE:                    
-                    rc = name + " >= " + Utils.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits();
+                    rc = name + " >= " + Evaluator.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits();
                     break;
                 case LimitsType.RANGE_INCLUSIVE:
-                    rc = Utils.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits() + " <= " + name + " <= " + Utils.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
+                    rc = Evaluator.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits() + " <= " + name + " <= " + Evaluator.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
                     break; 
                 case LimitsType.MAX_EXCLUSIVE:
-                    rc = name + " < " + Utils.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
+                    rc = name + " < " + Evaluator.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
                     break;
                 case LimitsType.MIN_EXCLUSIVE:
-                    rc = name + " > " + Utils.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits();
+                    rc = name + " > " + Evaluator.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits();
                     break;
                 case LimitsType.RANGE_EXCLUSIVE:
-                    rc = Utils.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits() + " < " + name + " < " + Utils.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
+                    rc = Evaluator.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits() + " < " + name + " < " + Evaluator.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
                     break;
                 case LimitsType.SINGLE_VALUE:
-                    rc = name + " = " + Utils.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
+                    rc = name + " = " + Evaluator.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
                     break;
                 default:
                     throw new Exception("This type of Limits not supported: " + Type);
@@ -362,25 +362,25 @@ namespace TestStepLib.Steps
             switch (Type)
             {
                 case LimitsType.MAX_INCLUSIVE:
-                    rc = "<= " + Utils.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
+                    rc = "<= " + Evaluator.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
                     break;
                 case LimitsType.MIN_INCLUSIVE:
-                    rc = ">= " + Utils.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits();
+                    rc = ">= " + Evaluator.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits();
                     break;
                 case LimitsType.RANGE_INCLUSIVE:
-                    rc = "[" + Utils.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits() + " to " + Utils.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits() + "]";
+                    rc = "[" + Evaluator.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits() + " to " + Evaluator.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits() + "]";
                     break;
                 case LimitsType.MAX_EXCLUSIVE:
-                    rc = "< " + Utils.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
+                    rc = "< " + Evaluator.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
                     break;
                 case LimitsType.MIN_EXCLUSIVE:
-                    rc = "> " + Utils.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits();
+                    rc = "> " + Evaluator.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits();
                     break;
                 case LimitsType.RANGE_EXCLUSIVE:
-                    rc = "(" + Utils.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits() + " to " + Utils.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits() + ")";
+                    rc = "(" + Evaluator.FormatSci(cs.UseEngineering, mRealMin, digits) + cs.GetUnits() + " to " + Evaluator.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits() + ")";
                     break;
                 case LimitsType.SINGLE_VALUE:
-                    rc = "= " + Utils.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
+                    rc = "= " + Evaluator.FormatSci(cs.UseEngineering, mRealMax, digits) + cs.GetUnits();
                     break;
                 default:
                     throw new Exception("This type of Limits not supported: " + Type);

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using System.Xml;
 using RalroTra;
 using Agilent.Infiniium.AppFW.Basics;
-using TestStepLib.PropertyEditors;
 using Agilent.Infiniium.AppFW.Remote;
 
 namespace TestStepLib.Steps
@@ -21,7 +20,7 @@ namespace TestStepLib.Steps
         }
         private void mUpdateDevice()
         {
-            mDevice = RalroTra.SiclDevices.GetDevice(DeviceName);
+            mDevice = SiclDevices.GetDevice(DeviceName);
         }
         public override bool ImplementPerformStep()
         {
@@ -44,7 +43,7 @@ namespace TestStepLib.Steps
             }
             catch (RalroTra.Sicl.SiclIOException e)
             {
-                UserMsg.Tell("Error Sending Commands to Device.\nError: " + e.Message, UserMsg.EMsgType.FAIL_MSG);
+                UserMsg.Tell("Error Sending Commands to Device.\nError: " + e.Message, UserMsg.EMsgType.Error);
             }
             return success;
         }

@@ -139,7 +139,7 @@ namespace TestStepLib.Objects
 
 		#region Implementation of IProvideReportHeaderItem
 
-		public  RalroTra.ReportHeader.ReportHeaderItem GetHeaderItem()
+		public  ReportHeader.ReportHeaderItem GetHeaderItem()
 		{
 			if (mShowInReport)
 			{

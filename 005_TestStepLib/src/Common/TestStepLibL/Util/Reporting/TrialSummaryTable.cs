@@ -456,7 +456,7 @@ namespace TestStepLib
       if (cs.IsNumeric)
       {
         double a = e.Evaluate(cs.ActualValue);
-        ActualValue = Utils.FormatSci(a, PrecisionDigits) + cs.GetUnits();
+        ActualValue = Evaluator.FormatSci(a, PrecisionDigits) + cs.GetUnits();
       }
       else
       {

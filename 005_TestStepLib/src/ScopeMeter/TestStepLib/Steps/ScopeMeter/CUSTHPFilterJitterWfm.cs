@@ -121,7 +121,7 @@ namespace TestStepLib.Steps
             UInt64 NumWords, double yInc, double yOrg, double xOrg)
         {
             sw.WriteLine("XInc:               8E-9");
-            sw.WriteLine("XOrg: " + Utils.FormatSci(xOrg));
+            sw.WriteLine("XOrg: " + Evaluator.FormatSci(xOrg));
             sw.WriteLine("XUnits: second");
             sw.WriteLine("YUnits: second");
             sw.WriteLine("Data:");
@@ -476,8 +476,8 @@ namespace TestStepLib.Steps
                 Writer.SetXOrg(0);
                 Writer.SetYInc(mYInc);
                 Writer.SetYOrg(mYOrg);
-                Writer.SetYUnits(WfmFileWriter.eBaseUnits.Second);
-                Writer.SetXUnits(WfmFileWriter.eBaseUnits.Second);
+                Writer.SetYUnits(WfmFileWriter.eBaseUnits.SECOND);
+                Writer.SetXUnits(WfmFileWriter.eBaseUnits.SECOND);
                 double maxYValue = Writer.MaxWord * mYInc + mYOrg;
                 double minYValue = Writer.MinWord * mYInc + mYOrg;
 
@@ -486,8 +486,8 @@ namespace TestStepLib.Steps
                 WriterRaw.SetXOrg(0);
                 WriterRaw.SetYInc(mYInc);
                 WriterRaw.SetYOrg(mYOrg);
-                WriterRaw.SetYUnits(WfmFileWriter.eBaseUnits.Second);
-                WriterRaw.SetXUnits(WfmFileWriter.eBaseUnits.Second);
+                WriterRaw.SetYUnits(WfmFileWriter.eBaseUnits.SECOND);
+                WriterRaw.SetXUnits(WfmFileWriter.eBaseUnits.SECOND);
 
                 // Set Vertical (Y) Ranges 
                 // Set Vertical Trend Display Org and Range
@@ -543,26 +543,26 @@ namespace TestStepLib.Steps
                         IO.Output(":" + TempWfm + ":DISP OFF");
                         IO.Output(":" + TempOutput + ":MAGNIFY " + TempWfm);
                         double xOffsetPosition2 = (xOffsetRange + xOffsetPosition) / 2;
-                        IO.Output(":" + TempWfm + ":XOFFSET " + RalroTra.Utils.FormatSci(xOffsetPosition2));
-                        IO.Output(":" + TempWfm + ":XRANGE " + RalroTra.Utils.FormatSci((double)xOffsetRangeF));
-                        IO.Output(":" + TempWfm + ":YOFFSET " + RalroTra.Utils.FormatSci(YDispOrg));
-                        IO.Output(":" + TempWfm + ":YRANGE " + RalroTra.Utils.FormatSci(YDispRange));
+                        IO.Output(":" + TempWfm + ":XOFFSET " + Evaluator.FormatSci(xOffsetPosition2));
+                        IO.Output(":" + TempWfm + ":XRANGE " + Evaluator.FormatSci((double)xOffsetRangeF));
+                        IO.Output(":" + TempWfm + ":YOFFSET " + Evaluator.FormatSci(YDispOrg));
+                        IO.Output(":" + TempWfm + ":YRANGE " + Evaluator.FormatSci(YDispRange));
 
                         IO.Output(":" + TempOutput + ":DISP ON");
 
-                        IO.Output(":" + TempOutput + ":HORIZONTAL:POSITION " + RalroTra.Utils.FormatSci(xOffsetPosition2));
-                        IO.Output(":" + TempOutput + ":HORIZONTAL:RANGE " + RalroTra.Utils.FormatSci((double)xOffsetRangeF));
+                        IO.Output(":" + TempOutput + ":HORIZONTAL:POSITION " + Evaluator.FormatSci(xOffsetPosition2));
+                        IO.Output(":" + TempOutput + ":HORIZONTAL:RANGE " + Evaluator.FormatSci((double)xOffsetRangeF));
 
-                        IO.Output(":" + TempOutput + ":VERTICAL:OFFSET " + RalroTra.Utils.FormatSci(YDispOrg));
-                        IO.Output(":" + TempOutput + ":VERTICAL:RANGE " + RalroTra.Utils.FormatSci(YDispRange));
+                        IO.Output(":" + TempOutput + ":VERTICAL:OFFSET " + Evaluator.FormatSci(YDispOrg));
+                        IO.Output(":" + TempOutput + ":VERTICAL:RANGE " + Evaluator.FormatSci(YDispRange));
                     }
                     else // No Output Function - Just set Trended Output
                     {
                         double xOffsetPosition2 = (xOffsetRange + xOffsetPosition) / 2;
-                        IO.Output(":" + TempWfm + ":XOFFSET " + RalroTra.Utils.FormatSci(xOffsetPosition2));
-                        IO.Output(":" + TempWfm + ":XRANGE " + RalroTra.Utils.FormatSci((double)xOffsetRangeF));
-                        IO.Output(":" + TempWfm + ":YOFFSET " + RalroTra.Utils.FormatSci(YDispOrg));
-                        IO.Output(":" + TempWfm + ":YRANGE " + RalroTra.Utils.FormatSci(YDispRange));
+                        IO.Output(":" + TempWfm + ":XOFFSET " + Evaluator.FormatSci(xOffsetPosition2));
+                        IO.Output(":" + TempWfm + ":XRANGE " + Evaluator.FormatSci((double)xOffsetRangeF));
+                        IO.Output(":" + TempWfm + ":YOFFSET " + Evaluator.FormatSci(YDispOrg));
+                        IO.Output(":" + TempWfm + ":YRANGE " + Evaluator.FormatSci(YDispRange));
                     }
 
 
@@ -584,18 +584,18 @@ namespace TestStepLib.Steps
                         double xOffsetPosition2 = (xOffsetRange + xOffsetPosition) / 2;
                         IO.Output(":" + TempOutput + ":DISP ON");
 
-                        IO.Output(":" + TempOutput + ":HORIZONTAL:POSITION " + RalroTra.Utils.FormatSci(xOffsetPosition2));
-                        IO.Output(":" + TempOutput + ":HORIZONTAL:RANGE " + RalroTra.Utils.FormatSci((double)xOffsetRangeF));
-                        IO.Output(":" + TempOutput + ":VERTICAL:OFFSET " + RalroTra.Utils.FormatSci(YDispOrg));
-                        IO.Output(":" + TempOutput + ":VERTICAL:RANGE " + RalroTra.Utils.FormatSci(YDispRange));
+                        IO.Output(":" + TempOutput + ":HORIZONTAL:POSITION " + Evaluator.FormatSci(xOffsetPosition2));
+                        IO.Output(":" + TempOutput + ":HORIZONTAL:RANGE " + Evaluator.FormatSci((double)xOffsetRangeF));
+                        IO.Output(":" + TempOutput + ":VERTICAL:OFFSET " + Evaluator.FormatSci(YDispOrg));
+                        IO.Output(":" + TempOutput + ":VERTICAL:RANGE " + Evaluator.FormatSci(YDispRange));
                         IO.Output(":HIST:MODE WAV");
                         IO.Output(":HIST:AXIS VERTICAL");
                         IO.Output(":HIST:SCALE:SIZE 2");
                         IO.Output(":HIST:WINDOW:SOURCE " + TempOutput);
-                        IO.Output(":HIST:WINDOW:LLIMIT " + Utils.FormatSci(xOffsetPosition));
-                        IO.Output(":HIST:WINDOW:RLIMIT " + Utils.FormatSci(xOffsetRange));
-                        IO.Output(":HIST:WINDOW:TLIMIT " + Utils.FormatSci(maxYValue));
-                        IO.Output(":HIST:WINDOW:BLIMIT " + Utils.FormatSci(minYValue));
+                        IO.Output(":HIST:WINDOW:LLIMIT " + Evaluator.FormatSci(xOffsetPosition));
+                        IO.Output(":HIST:WINDOW:RLIMIT " + Evaluator.FormatSci(xOffsetRange));
+                        IO.Output(":HIST:WINDOW:TLIMIT " + Evaluator.FormatSci(maxYValue));
+                        IO.Output(":HIST:WINDOW:BLIMIT " + Evaluator.FormatSci(minYValue));
 
                     }
 

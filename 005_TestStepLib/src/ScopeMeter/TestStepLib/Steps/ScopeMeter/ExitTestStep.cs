@@ -1,4 +1,3 @@
-using Test;
 
 namespace TestStepLib.Steps
 {

@@ -126,7 +126,7 @@ namespace TestStepLib.Steps
             else if (ActualValue != null && ActualValue != "")
             {
                 double result = mTest.Evaluator.Evaluate(ActualValue);
-                string tmpString = Utils.FormatSci(result, numDigits);
+                string tmpString = Evaluator.FormatSci(result, numDigits);
                 stringActualValue = tmpString + GetUnits();
             }
             else
@@ -204,7 +204,7 @@ namespace TestStepLib.Steps
                 }
                 returnValue = true;
             }
-            catch (Utilities.UserCancelledTestException e)
+            catch (RalroTra.Utilities.UserCancelledTestException e)
             {
                 throw e;
             }

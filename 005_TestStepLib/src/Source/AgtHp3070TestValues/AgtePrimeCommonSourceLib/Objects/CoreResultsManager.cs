@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows.Forms;
 using RalroTra.Utilities;
 using RalroTra;
-using TestStepLib.Filters;
 
 namespace TestStepLib.Objects
 {

@@ -5,8 +5,6 @@ using System.Text.RegularExpressions;
 using RalroTra;
 using TestStepLib;
 using TestStepLib.Objects;
-using TestStepLib.Filters;
-using TestStepLib.Swat;
 using TestStepLib.TestPlan;
 
 namespace TestStepLib.Steps

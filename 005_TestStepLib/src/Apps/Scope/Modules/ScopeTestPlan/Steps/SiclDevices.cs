@@ -28,7 +28,7 @@ namespace TestStepLib
         public void WriteExample(string filename)
         {
             Devices = new SiclDevice[] { new SiclDevice() };
-            Utils.SendObjectToFile(this, typeof(SiclDevices), filename);
+            TestList.SendObjectToFile(this, typeof(SiclDevices), filename);
         }
 
         public static SiclDevice GetDevice(string name)

@@ -1,6 +1,5 @@
 using Agilent.Infiniium.AppFW.Remote.Exceptions;
 using RalroTra;
-using Agilent.Infiniium.AppFW.Remote.RemoteObject;
 
 namespace TestStepLib.Steps
 {
@@ -10,7 +9,7 @@ namespace TestStepLib.Steps
         {
             if (!string.IsNullOrEmpty(Message))
             {
-                UserMsg.Tell(Message, UserMsg.EMsgType.Message);
+                UserMsg.Tell(Message, UserMsg.EMsgType.Info);
             }
 
             throw new TestCancelledException();

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.Collections;
-using Infiniium.Framework;
 
 namespace TestStepLib.Steps
 {

@@ -239,7 +239,7 @@ namespace TestStepLib.Transforms
                 }
                 catch (NullReferenceException)
                 {
-                    UserMsg.Tell("Legacy project import not supported.", UserMsg.EMsgType.MsgERROR);
+                    UserMsg.Tell("Legacy project import not supported.", UserMsg.EMsgType.Error);
                     throw;
                 }
             }
