@@ -488,10 +488,10 @@ namespace ScopeSim
                 case "FUNC#:HOR:RANG": return Get("TIM:RANG");
                 case "FUNC#:HOR:POS": return Get("TIM:POS");
                 case "WMEM#:DISP": return "0";
-                case "WMEM#:YRANG": return Get("CHAN1:RANG");
-                case "WMEM#:YOFFS": return Get("CHAN1:OFFS");
-                case "WMEM#:XRANG": return Get("TIM:RANG");
-                case "WMEM#:XOFFS": return Get("TIM:POS");
+                case "WMEM#:YRAN": return Get("CHAN1:RANG");
+                case "WMEM#:YOFF": return Get("CHAN1:OFFS");
+                case "WMEM#:XRAN": return Get("TIM:RANG");
+                case "WMEM#:XOFF": return Get("TIM:POS");
                 case "MEAS:STAT": return "1";
                 case "MEAS:SOUR": return "CHAN1";
                 case "MEAS:WIND": return "AUTO";
@@ -1281,10 +1281,10 @@ namespace ScopeSim
                     continue;
                 }
                 t.Color = System.Drawing.Color.FromName(kind == "CHAN" ? Colors[n - 1] : kind == "FUNC" ? "Orchid" : "WhiteSmoke");
-                t.HRange = Num(kind == "CHAN" ? "TIM:RANG" : kind == "FUNC" ? src + ":HOR:RANG" : src + ":XRANG");
-                t.HCenter = Num(kind == "CHAN" ? "TIM:POS" : kind == "FUNC" ? src + ":HOR:POS" : src + ":XOFFS");
-                t.VRange = Num(kind == "CHAN" ? src + ":RANG" : kind == "FUNC" ? src + ":VERT:RANG" : src + ":YRANG");
-                t.VCenter = Num(kind == "CHAN" ? src + ":OFFS" : kind == "FUNC" ? src + ":VERT:OFFS" : src + ":YOFFS");
+                t.HRange = Num(kind == "CHAN" ? "TIM:RANG" : kind == "FUNC" ? src + ":HOR:RANG" : src + ":XRAN");
+                t.HCenter = Num(kind == "CHAN" ? "TIM:POS" : kind == "FUNC" ? src + ":HOR:POS" : src + ":XOFF");
+                t.VRange = Num(kind == "CHAN" ? src + ":RANG" : kind == "FUNC" ? src + ":VERT:RANG" : src + ":YRAN");
+                t.VCenter = Num(kind == "CHAN" ? src + ":OFFS" : kind == "FUNC" ? src + ":VERT:OFFS" : src + ":YOFF");
                 traces.Add(t);
             }
             List<string> texts = new List<string>();
@@ -1409,10 +1409,10 @@ namespace ScopeSim
             w.ScreenScaled = false;
             mMemories[dest] = w;
             mCache.Clear();
-            Put(dest + ":YRANG", w.YRange);
-            Put(dest + ":YOFFS", w.YCenter);
-            Put(dest + ":XRANG", w.Count * w.XInc);
-            Put(dest + ":XOFFS", w.XOrg + w.Count * w.XInc / 2);
+            Put(dest + ":YRAN", w.YRange);
+            Put(dest + ":YOFF", w.YCenter);
+            Put(dest + ":XRAN", w.Count * w.XInc);
+            Put(dest + ":XOFF", w.XOrg + w.Count * w.XInc / 2);
             mSettings[dest + ":DISP"] = "1";
         }
     }
