@@ -7,16 +7,6 @@ using System.Xml;
 using TestStepLib.Objects;
 namespace TestStepLib
 {
-    {
-        public string VariableName;
-        public Choice[] Choices;
-        public string Validate() { throw new NotImplementedException(); }
-        public void SetDefaultChoice(string s, bool b) { throw new NotImplementedException(); }
-        public void SetEvaluator(Evaluator e) { throw new NotImplementedException(); }
-        public void ProcessEntry() { throw new NotImplementedException(); }
-        public string GetComboText(string s) { throw new NotImplementedException(); }
-        public OneOfNCombo CloneForConfigInfo() { throw new NotImplementedException(); }
-    }
     public class ComplianceReporter
     {
         public const int NUM_EXTREME_TRIALS_TO_STORE = 10;
