@@ -28,6 +28,7 @@ namespace Tests
         [Fact]
         public void MainWindowShowsToolTipAndRemoteHintMenuItem()
         {
+            Agilent.Infiniium.AppFW.Basics.InternalSettingsMgr.I.NoScope = true;
             using (ZenriVio.TestHarness window = new ZenriVio.TestHarness())
             {
                 window.Show();

@@ -12,6 +12,7 @@ namespace Tests
         [Fact]
         public void MainWindowOpens()
         {
+            InternalSettingsMgr.I.NoScope = true;
             using (ZenriVio.TestHarness window = new ZenriVio.TestHarness())
             {
                 window.Show();
@@ -35,7 +36,7 @@ namespace Tests
             });
             using (ModalDialog dialogs = new ModalDialog(f => ModalDialog.Click(f, "OK")))
             {
-                ZenriVio.Program.ApplyInternalSettings(dir);
+                ZenriVio.Program.Start(dir);
                 Assert.True(InternalSettingsMgr.I.AnalyzeTimeouts);
                 Assert.Equal(3, InternalSettingsMgr.I.TraceTestStepFlow);
                 Assert.False(InternalSettingsMgr.I.InhibitScreenCapture);
@@ -45,6 +46,9 @@ namespace Tests
                 Assert.StartsWith("Error in config.txt|", error);
                 Assert.Contains("'maybe' cannot be converted to type 'System.Boolean'", error);
             }
+            InternalSettingsMgr.I.ActiveSettings.Clear();
+            InternalSettingsMgr.I.AnalyzeTimeouts = false;
+            InternalSettingsMgr.I.TraceTestStepFlow = 0;
         }
     }
 }

@@ -2,13 +2,15 @@
 // The instrument: its settings, error queue, acquisitions, and the execution of SCPI commands.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 
 namespace ScopeSim
 {
-    /// <summary>A SCPI error that goes on the error queue.</summary>
+    /// <summary>A SCPI error, which goes on the error queue.</summary>
     public sealed class ScpiException : Exception
     {
         public readonly int Code;
@@ -21,322 +23,228 @@ namespace ScopeSim
     }
 
     /// <summary>
-    /// The simulated scope. Not thread-safe by itself: ScopeServer runs one command line at a time under a lock.
-    /// Any command that is not special is kept as a setting under its short header and answered by its query.
+    /// The simulated scope; not thread-safe by itself (ScopeServer runs one line at a time under a lock).
+    /// A command that is not special is kept as a setting under its short header; its query answers it.
     /// </summary>
     public sealed class Instrument
     {
         public const string DefaultIdn = "KEYSIGHT TECHNOLOGIES,DSO90254A,MY00000001,06.70.00901";
         const string SetupMarker = "# ScopeSim setup";
         static readonly string[] FuncOps = { "ADD", "SUBT", "MULT", "DIV", "INV", "ABS", "MAGN", "DIFF", "INT", "AVER", "FFTM" };
-        static readonly string[] Colors = { "Yellow", "LimeGreen", "DodgerBlue", "Red" };
+        static readonly string[] ImageFormats = { "GIF", "PNG", "BMP", "BMP8", "JPG", "JPEG", "TIF", "TIFF" };
 
-        /// <summary>The *IDN? answer (the --idn option; :SIMulate:IDN).</summary>
+        /// <summary>
+        /// Defaults of the settings the project reads ('#' stands for a number). "=KEY" is the value of another
+        /// setting, "xF KEY" F times it: time ranges are 10 scales, channel ranges 8 (divisions on screen).
+        /// </summary>
+        static readonly Dictionary<string, string> Defaults = new Dictionary<string, string>
+        {
+            { "DISP", "1" }, { "*ESE", "0" }, { "*SRE", "0" }, { "SYST:HEAD", "0" }, { "SYST:LONG", "0" },
+            { "TIM:SCAL", "5E-09" }, { "TIM:RANG", "x10 TIM:SCAL" }, { "TIM:POS", "0" }, { "TIM:REF", "CENT" }, { "TIM:VIEW", "MAIN" },
+            { "TIM:WIND:SCAL", "x0.1 TIM:SCAL" }, { "TIM:WIND:RANG", "x10 TIM:WIND:SCAL" }, { "TIM:WIND:POS", "=TIM:POS" },
+            { "ACQ:POIN", "5000" }, { "ACQ:AVER", "0" }, { "ACQ:AVER:COUN", "16" }, { "ACQ:MODE", "RTIM" }, { "ACQ:INT", "1" },
+            { "CHAN#:DISP", "0" }, { "CHAN#:SCAL", "2E-01" }, { "CHAN#:RANG", "x8 CHAN#:SCAL" }, { "CHAN#:OFFS", "0" },
+            { "CHAN#:INP", "DC50" }, { "CHAN#:PROB", "1" }, { "CHAN#:UNIT", "VOLT" }, { "CHAN#:BWL", "0" },
+            { "FUNC#:DISP", "0" }, { "FUNC#:VERT", "AUTO" }, { "FUNC#:VERT:RANG", "=CHAN1:RANG" }, { "FUNC#:VERT:OFFS", "=CHAN1:OFFS" },
+            { "FUNC#:HOR:RANG", "=TIM:RANG" }, { "FUNC#:HOR:POS", "=TIM:POS" },
+            { "WMEM#:DISP", "0" }, { "WMEM#:YRAN", "=CHAN1:RANG" }, { "WMEM#:YOFF", "=CHAN1:OFFS" }, { "WMEM#:XRAN", "=TIM:RANG" }, { "WMEM#:XOFF", "=TIM:POS" },
+            { "MEAS:STAT", "1" }, { "MEAS:SOUR", "CHAN1" }, { "MEAS:WIND", "AUTO" },
+            { "MEAS:JITT:TREN", "0" }, { "MEAS:JITT:SPEC", "0" }, { "MEAS:JITT:STAT", "0" },
+            { "MEAS:JITT:TREN:VERT:RANG", "1E-10" }, { "MEAS:JITT:TREN:VERT:OFFS", "0" }, { "MEAS:JITT:SPEC:VERT:RANG", "1E-11" },
+            { "MEAS:JITT:SPEC:VERT:OFFS", "5E-12" }, { "MEAS:JITT:SPEC:HOR:RANG", "1E+09" }, { "MEAS:JITT:SPEC:HOR:POS", "5E+08" },
+            { "WAV:SOUR", "CHAN1" }, { "WAV:FORM", "WORD" }, { "WAV:BYT", "MSBF" }, { "WAV:VIEW", "ALL" }, { "WAV:STR", "1" },
+            { "DISP:CGR", "0" }, { "DISP:PERS", "MIN" }, { "DISP:CONN", "1" }, { "DISP:ANN#", "0" }, { "HARD:INKS", "0" },
+            { "HIST:MODE", "OFF" }, { "HIST:AXIS", "VERT" }, { "HIST:WIND:SOUR", "CHAN1" }, { "HIST:SCAL:SIZE", "2" },
+            { "MTES:ENAB", "0" }, { "MTES:SOUR", "CHAN1" }, { "MTES:RUM", "FOR" }, { "MTES:RUM:SOF", "0" }, { "MTES:SCAL:BIND", "0" },
+            { "MARK:MODE", "OFF" }, { "TRIG:MODE", "EDGE" }, { "TRIG:SWE", "TRIG" }, { "TRIG:EDGE:SOUR", "CHAN1" }, { "TRIG:EDGE:SLOP", "POS" },
+        };
+
+        /// <summary>The *IDN? answer (the --idn option, :SIMulate:IDN).</summary>
         public string Idn = DefaultIdn;
-        /// <summary>Print every line and answer on the console.</summary>
+        /// <summary>Print each line and its answer on the console.</summary>
         public bool Log;
 
         string mOptions = "EZJ,EZP,DEA";
         readonly Dictionary<string, string> mSettings = new Dictionary<string, string>();
-        readonly ChannelSignal[] mSignals = new ChannelSignal[5];
+        readonly ChannelSignal[] mSignals = { null, new ChannelSignal(), new ChannelSignal(), new ChannelSignal(), new ChannelSignal() };
         readonly Queue<KeyValuePair<int, string>> mErrors = new Queue<KeyValuePair<int, string>>();
         readonly List<MeasStats> mMeasList = new List<MeasStats>();
         readonly Dictionary<string, Thresholds> mThresholds = new Dictionary<string, Thresholds>();
         readonly Dictionary<string, Waveform> mMemories = new Dictionary<string, Waveform>();
         readonly Dictionary<string, Waveform> mCache = new Dictionary<string, Waveform>();
-        MaskTest mMask = new MaskTest();
+        MaskTest mMask;
         Waveform[] mPool;
         string mPoolKey;
-        long mAcquisitions;
-        bool mRunning = true;
-        int mDepth;
         string mDiskDir = Environment.CurrentDirectory;
+        byte[] mBlock;
+        long mAcquisitions;
+        bool mRunning;
+        int mDepth;
 
         public Instrument()
         {
-            for (int n = 1; n <= 4; n++)
-            {
-                mSignals[n] = new ChannelSignal();
-            }
-            mSignals[1].Function = "SQU";
-            mSignals[2].Function = "SQU";
+            mSignals[1].Function = mSignals[2].Function = "SQU";
             mSignals[2].Frequency = 50e6;
             Reset();
         }
 
-        /// <summary>Runs one line (commands separated by ';'). Returns the answer line with its "\n", or null.</summary>
+        /// <summary>Runs one line (commands separated by ';'); returns the answers of its queries as one line with "\n", or null.</summary>
         public byte[] Execute(string line)
         {
-            List<byte[]> answers = new List<byte[]>();
+            MemoryStream answer = new MemoryStream();
+            bool any = false;
             foreach (string part in Scpi.Split(line.Trim(), ';'))
             {
-                if (part.Length == 0)
-                {
-                    continue;
-                }
                 int space = part.IndexOfAny(new char[] { ' ', '\t' });
                 string header = space < 0 ? part : part.Substring(0, space);
-                string args = space < 0 ? string.Empty : part.Substring(space + 1).Trim();
-                bool query = header.EndsWith("?");
-                string answer;
-                byte[] block = null;
+                string text = null;
+                mBlock = null;
                 try
                 {
-                    answer = Run(Scpi.ShortHeader(header.TrimEnd('?')), args, query, out block);
+                    if (part.Length > 0)
+                        text = Run(Scpi.ShortHeader(header.TrimEnd('?')), space < 0 ? string.Empty : part.Substring(space + 1).Trim(), header.EndsWith("?"));
                 }
                 catch (ScpiException e)
                 {
                     PushError(e.Code, e.Message);
-                    answer = null;
                 }
                 catch (Exception e)
                 {
                     PushError(-200, "Execution error; " + e.Message);
-                    answer = null;
                 }
-                if (block != null)
-                {
-                    answers.Add(block);
-                }
-                else if (query)
-                {
-                    answers.Add(Encoding.UTF8.GetBytes(answer ?? string.Empty));
-                }
+                if (!header.EndsWith("?"))
+                    continue;
+                byte[] reply = mBlock ?? Encoding.UTF8.GetBytes(text ?? string.Empty);
+                if (any)
+                    answer.WriteByte((byte)';');
+                answer.Write(reply, 0, reply.Length);
+                any = true;
             }
             if (Log)
-            {
-                Console.WriteLine("> " + line);
-            }
-            if (answers.Count == 0)
-            {
-                return null;
-            }
-            MemoryStream ms = new MemoryStream();
-            for (int i = 0; i < answers.Count; i++)
-            {
-                if (i > 0)
-                {
-                    ms.WriteByte((byte)';');
-                }
-                ms.Write(answers[i], 0, answers[i].Length);
-            }
-            ms.WriteByte((byte)'\n');
-            if (Log)
-            {
-                Console.WriteLine("< " + (ms.Length > 200 ? ms.Length + " bytes" : Encoding.UTF8.GetString(ms.ToArray()).TrimEnd()));
-            }
-            return ms.ToArray();
+                Console.WriteLine("> " + line + (any ? "\n< " + (answer.Length > 300 ? answer.Length + " bytes" : Encoding.UTF8.GetString(answer.ToArray())) : string.Empty));
+            answer.WriteByte((byte)'\n');
+            return any ? answer.ToArray() : null;
         }
 
-        string Run(string h, string args, bool query, out byte[] block)
+        string Run(string h, string args, bool query)
         {
-            block = null;
             List<string> a = Scpi.Args(args);
             h = Alias(h);
             string p = Pattern(h);
             int n = Number(h);
             if (!query)
-            {
                 mCache.Clear();
-            }
-            if (h.StartsWith("*"))
+            switch (query ? p + "?" : p)
             {
-                return Common(h, args, query);
-            }
-            if (query)
-            {
-                switch (p)
-                {
-                    case "SYST:ERR":
-                        return NextError(a.Count > 0 && Scpi.NormalizeWord(a[0]) == "STR");
-                    case "SYST:DATA:VAL":
-                        return a.Count > 0 && Scpi.Unquote(a[0]).ToUpperInvariant().StartsWith("FRAM:VERS") ? "1" : "0";
-                    case "MEAS:RES":
-                        return Results();
-                    case "MEAS:DEF":
-                        return DefineQuery(a);
-                    case "ACQ:SRAT":
-                        return Scpi.Fmt(Num("ACQ:POIN") / Num("TIM:RANG"));
-                    case "DISP:DATA":
-                        block = Block(Screen(a));
-                        return null;
-                    case "DISK:PWD":
-                    case "DISK:CDIR":
-                        return Scpi.Quote(mDiskDir);
-                    case "SIM:OPT":
-                        return mOptions;
-                    case "SIM:IDN":
-                        return Scpi.Quote(Idn);
-                    case "WAV:DATA":
-                    case "WAV:POIN":
-                    case "WAV:XINC":
-                    case "WAV:XOR":
-                    case "WAV:YINC":
-                    case "WAV:YOR":
-                    case "WAV:PRE":
-                    case "WAV:COUN":
-                        return WaveQuery(h, out block);
-                }
-            }
-            else
-            {
-                switch (p)
-                {
-                    case "SYST:PRES":
-                        Reset();
-                        return null;
-                    case "RUN":
-                        mRunning = true;
-                        return null;
-                    case "STOP":
-                        mRunning = false;
-                        return null;
-                    case "SING":
-                    case "DIG":
-                        Acquire(true);
-                        mRunning = false;
-                        return null;
-                    case "CDIS":
-                        mMask.Waveforms = 0;
-                        mMask.Ticks = 0;
-                        foreach (MeasStats m in mMeasList)
-                        {
-                            m.Reset();
-                        }
-                        return null;
-                    case "AUT":
-                    case "AUT:VERT":
-                        Autoscale(a, p == "AUT:VERT");
-                        return null;
-                    case "MEAS:CLE":
-                        mMeasList.Clear();
-                        return null;
-                    case "MEAS:STAT:RES":
-                        foreach (MeasStats m in mMeasList)
-                        {
-                            m.Reset();
-                        }
-                        return null;
-                    case "MEAS:DEF":
-                        Define(a);
-                        return null;
-                    case "DISK:STOR":
-                        Store(a);
-                        return null;
-                    case "DISK:LOAD":
-                        Load(a);
-                        return null;
-                    case "DISK:SIM":
-                        SaveImage(a);
-                        return null;
-                    case "DISK:CDIR":
-                        string dir = DiskFiles.MapPath(Arg(a, 0), mDiskDir);
-                        if (!Directory.Exists(dir))
-                        {
-                            throw new ScpiException(-256, "File name not found");
-                        }
-                        mDiskDir = Path.GetFullPath(dir);
-                        return null;
-                    case "STOR":
-                        StoreMemory(Scpi.NormalizeWord(Arg(a, 1)), Wave(Arg(a, 0)).Copy());
-                        return null;
-                    case "WMEM#:SAVE":
-                        StoreMemory("WMEM" + n, Wave(Arg(a, 0)).Copy());
-                        return null;
-                    case "SIM:OPT":
-                        mOptions = Scpi.Unquote(args);
-                        return null;
-                    case "SIM:IDN":
-                        Idn = Scpi.Unquote(args);
-                        return null;
-                }
-            }
-            string answer;
-            if (h.StartsWith("MTES:") && Mask(p, n, a, args, query, out answer))
-            {
-                return answer;
+                case "*IDN?": return Idn;
+                case "*OPC?": return "1";
+                case "*OPT?": case "SIM:OPT?": return mOptions;
+                case "*ESR?": case "*STB?": case "*TST?": return "0";
+                case "*OPC": case "*WAI": return null;
+                case "*RST": case "SYST:PRES": Reset(); return null;
+                case "*CLS": mErrors.Clear(); return null;
+                case "SYST:ERR?": return NextError(a.Count > 0 && Scpi.NormalizeWord(a[0]) == "STR");
+                case "SYST:DATA:VAL?": return a.Count > 0 && Scpi.Unquote(a[0]).ToUpperInvariant() == "FRAM:VERS" ? "1" : "0";
+                case "SIM:IDN?": return Scpi.Quote(Idn);
+                case "SIM:IDN": Idn = Scpi.Unquote(args); return null;
+                case "SIM:OPT": mOptions = Scpi.Unquote(args); return null;
+                case "RUN": mRunning = true; return null;
+                case "STOP": mRunning = false; return null;
+                case "*TRG": case "SING": case "DIG": Acquire(true); mRunning = false; return null;
+                case "CDIS":
+                case "MEAS:STAT:RES":
+                    foreach (MeasStats m in mMeasList)
+                        m.Reset();
+                    if (p == "CDIS")
+                        mMask.Waveforms = mMask.Ticks = 0;
+                    return null;
+                case "AUT": case "AUT:VERT": Autoscale(a, p == "AUT:VERT"); return null;
+                case "MEAS:CLE": mMeasList.Clear(); return null;
+                case "MEAS:RES?": return Results();
+                case "MEAS:DEF": Define(a); return null;
+                case "MEAS:DEF?":
+                    string kind = Scpi.NormalizeWord(Arg(a, 0));
+                    return kind == "THR" ? Thr(a.Count > 1 ? Scpi.NormalizeWord(a[1]) : string.Empty).ToString() : Generic("MEAS:DEF:" + kind, string.Empty, true);
+                case "ACQ:SRAT?": return Scpi.Fmt(Num("ACQ:POIN") / Num("TIM:RANG"));
+                case "WAV:DATA?": case "WAV:POIN?": case "WAV:XINC?": case "WAV:XOR?": case "WAV:YINC?": case "WAV:YOR?": case "WAV:PRE?": case "WAV:COUN?":
+                    return WaveQuery(p);
+                case "DISP:DATA?": mBlock = Block(Screen(a, 0, "PNG")); return null;
+                case "DISK:SIM":
+                    string image = DiskFiles.MapPath(Arg(a, 0), mDiskDir);
+                    DiskFiles.MakeFolder(image);
+                    File.WriteAllBytes(image, Screen(a, 1, Path.GetExtension(image).TrimStart('.').ToUpperInvariant()));
+                    return null;
+                case "DISK:STOR": Store(Scpi.NormalizeWord(Arg(a, 0)), DiskFiles.MapPath(Arg(a, 1), mDiskDir), a.Count > 2 ? a[2] : null); return null;
+                case "DISK:LOAD": Load(a); return null;
+                case "DISK:PWD?": case "DISK:CDIR?": return Scpi.Quote(mDiskDir);
+                case "DISK:CDIR":
+                    string dir = DiskFiles.MapPath(Arg(a, 0), mDiskDir);
+                    if (!Directory.Exists(dir))
+                        throw new ScpiException(-256, "File name not found");
+                    mDiskDir = Path.GetFullPath(dir);
+                    return null;
+                case "STOR": StoreMemory(Scpi.NormalizeWord(Arg(a, 1)), Wave(Arg(a, 0)).Copy()); return null;
+                case "WMEM#:SAVE": StoreMemory("WMEM" + n, Wave(Arg(a, 0)).Copy()); return null;
+                case "MTES:STAR":
+                    mMask.Started = mMask.Running = mRunning = true;
+                    mMask.Waveforms = mMask.Ticks = 0;
+                    mSettings["MTES:ENAB"] = "1";
+                    return null;
+                case "MTES:STOP": mMask.Running = false; return null;
+                case "MTES:LOAD":
+                case "MTES:ALIG":
+                    mSettings["MTES:ENAB"] = "1";
+                    Align();
+                    return p == "MTES:LOAD" ? Generic(h, args, false) : null;
+                case "MTES:RUM":
+                    string mode = Scpi.NormalizeWord(Arg(a, 0));
+                    if (mode != "FOR" && mode != "WAV" && mode != "TIME" && mode != "UI")
+                        throw new ScpiException(-224, "Illegal parameter value");
+                    mMask.Limit = mode == "FOR" ? 0 : Positive(a, 1, false);
+                    mMask.Mode = mode;
+                    return Generic(h, args, false);
+                case "MTES:COUN:RES": mMask.Waveforms = 0; return null;
+                case "MTES:NREG?": return MaskTest.Regions.ToString(Scpi.Inv);
+                case "MTES:RUN?": case "MTES:COUN:WAV?": case "MTES:COUN:UI?": case "MTES:COUN:FAIL?": case "MTES:COUN:HITS?": case "MTES:COUN:FWAV?":
+                    return MaskCount(p, a);
+                case "MTES:SCAL:X#?": return Scpi.Fmt(mMask.X1);
+                case "MTES:SCAL:XDEL?": return Scpi.Fmt(mMask.XDelta);
+                case "MTES:SCAL:Y#?": return Scpi.Fmt(n == 1 ? mMask.Y1 : mMask.Y2);
+                case "MTES:SCAL:X#": mMask.X1 = NumArg(a, 0); return null;
+                case "MTES:SCAL:XDEL": mMask.XDelta = Positive(a, 0, false); return null;
+                case "MTES:SCAL:Y#":
+                    // With BIND on, moving Y1 or Y2 slides the whole mask; with it off, the mask stretches.
+                    double delta = NumArg(a, 0) - (n == 1 ? mMask.Y1 : mMask.Y2);
+                    bool bind = Scpi.IsTrue(Get("MTES:SCAL:BIND"));
+                    mMask.Y1 += n == 1 || bind ? delta : 0;
+                    mMask.Y2 += n == 2 || bind ? delta : 0;
+                    return null;
             }
             if (p.StartsWith("SIM:CHAN#:"))
-            {
                 return Simulate(n, h.Substring(h.LastIndexOf(':') + 1), a, query);
-            }
             if (query && h.StartsWith("MEAS:HIST:"))
-            {
                 return Histogram(h.Substring(10));
-            }
             string[] nodes = h.Split(':');
-            string measName = nodes.Length == 2 && nodes[0] == "MEAS" ? nodes[1].TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9') : null;
-            if (measName != null && Measurements.Titles.ContainsKey(measName))
-            {
-                return MeasureCommand(measName, a, query);
-            }
+            string measurement = nodes.Length == 2 && nodes[0] == "MEAS" ? Regex.Replace(nodes[1], @"\d+$", string.Empty) : string.Empty;
+            if (Measurements.Titles.ContainsKey(measurement))
+                return MeasureCommand(measurement, a, query);
             if (!query && SetNumeric(p, n, a, args))
-            {
                 return null;
-            }
             if (!query && p.StartsWith("FUNC#:") && Array.IndexOf(FuncOps, nodes[1]) >= 0)
-            {
                 foreach (string op in FuncOps)
-                {
                     mSettings.Remove("FUNC" + n + ":" + op);
-                }
-            }
             return Generic(h, args, query);
         }
 
         string Generic(string h, string args, bool query)
         {
+            if (query && Get(h) == null)
+                throw new ScpiException(-113, "Undefined header");
             if (query)
-            {
-                string value = Get(h);
-                if (value == null)
-                {
-                    throw new ScpiException(-113, "Undefined header");
-                }
-                return value;
-            }
+                return Get(h);
             if (args.Length > 0)
-            {
                 mSettings[h] = Scpi.NormalizeValue(args);
-            }
             return null;
-        }
-
-        string Common(string h, string args, bool query)
-        {
-            switch (h)
-            {
-                case "*IDN":
-                    if (query)
-                    {
-                        return Idn;
-                    }
-                    break;
-                case "*OPC":
-                    return query ? "1" : null;
-                case "*OPT":
-                    if (query)
-                    {
-                        return mOptions;
-                    }
-                    break;
-                case "*RST":
-                    Reset();
-                    return null;
-                case "*CLS":
-                    mErrors.Clear();
-                    return null;
-                case "*ESR":
-                case "*STB":
-                case "*TST":
-                    return query ? "0" : null;
-                case "*TRG":
-                    Acquire(true);
-                    return null;
-                case "*WAI":
-                    return null;
-            }
-            return Generic(h, args, query);
         }
 
         static string Alias(string h)
@@ -364,16 +272,14 @@ namespace ScopeSim
 
         static int Number(string h)
         {
-            Match m = Regex.Match(h, @"\d+");
-            return m.Success && m.Value.Length < 6 ? int.Parse(m.Value, Scpi.Inv) : 0;
+            Match m = Regex.Match(h, @"\d{1,5}");
+            return m.Success ? int.Parse(m.Value, Scpi.Inv) : 0;
         }
 
         static string Arg(List<string> a, int i)
         {
             if (i >= a.Count || a[i].Length == 0)
-            {
                 throw new ScpiException(-109, "Missing parameter");
-            }
             return a[i];
         }
 
@@ -381,9 +287,7 @@ namespace ScopeSim
         {
             double v;
             if (!Scpi.TryNumber(Arg(a, i), out v))
-            {
                 throw new ScpiException(-104, "Data type error");
-            }
             return v;
         }
 
@@ -391,31 +295,23 @@ namespace ScopeSim
         {
             double v = NumArg(a, i);
             if (v < 0 || (v == 0 && !zeroAllowed))
-            {
                 throw new ScpiException(-222, "Data out of range");
-            }
             return v;
         }
 
         void PushError(int code, string message)
         {
             if (mErrors.Count < 30)
-            {
                 mErrors.Enqueue(new KeyValuePair<int, string>(code, message));
-            }
         }
 
         string NextError(bool withText)
         {
-            if (mErrors.Count == 0)
-            {
-                return withText ? "0,\"No error\"" : "0";
-            }
-            KeyValuePair<int, string> e = mErrors.Dequeue();
+            KeyValuePair<int, string> e = mErrors.Count > 0 ? mErrors.Dequeue() : new KeyValuePair<int, string>(0, "No error");
             return withText ? e.Key + ",\"" + e.Value + "\"" : e.Key.ToString(Scpi.Inv);
         }
 
-        /// <summary>*RST and :SYST:PRESet: all settings back to their defaults. The simulated signals stay.</summary>
+        /// <summary>*RST and :SYST:PRESet: all settings back to their defaults. The simulated signals stay as they are.</summary>
         void Reset()
         {
             mSettings.Clear();
@@ -438,7 +334,7 @@ namespace ScopeSim
         double Num(string key)
         {
             double v;
-            return Scpi.TryNumber(Get(key) ?? string.Empty, out v) ? v : double.NaN;
+            return Scpi.TryNumber(Get(key), out v) ? v : double.NaN;
         }
 
         void Put(string key, double value)
@@ -446,228 +342,115 @@ namespace ScopeSim
             mSettings[key] = Scpi.Fmt(value);
         }
 
-        /// <summary>Defaults of the settings the project reads; ranges are 10 (time) or 8 (volts) times the scales.</summary>
         string Default(string h)
         {
             int n = Number(h);
-            string p = Pattern(h);
-            if ((p.StartsWith("CHAN#") || p.StartsWith("WMEM#")) && (n < 1 || n > 4))
-            {
+            string p = Pattern(h), value;
+            if (!Defaults.TryGetValue(p, out value) || ((p.StartsWith("CHAN#") || p.StartsWith("WMEM#")) && (n < 1 || n > 4)))
                 return null;
-            }
-            switch (p)
-            {
-                case "DISP": return "1";
-                case "*ESE": case "*SRE": return "0";
-                case "TIM:SCAL": return "5E-09";
-                case "TIM:RANG": return Scpi.Fmt(10 * Num("TIM:SCAL"));
-                case "TIM:POS": return "0";
-                case "TIM:REF": return "CENT";
-                case "TIM:VIEW": return "MAIN";
-                case "TIM:WIND:SCAL": return Scpi.Fmt(Num("TIM:SCAL") / 10);
-                case "TIM:WIND:RANG": return Scpi.Fmt(10 * Num("TIM:WIND:SCAL"));
-                case "TIM:WIND:POS": return Get("TIM:POS");
-                case "ACQ:POIN": return "5000";
-                case "ACQ:AVER": return "0";
-                case "ACQ:AVER:COUN": return "16";
-                case "ACQ:MODE": return "RTIM";
-                case "ACQ:INT": return "1";
-                case "ACQ:COMP": return "100";
-                case "CHAN#:DISP": return n <= 2 ? "1" : "0";
-                case "CHAN#:SCAL": return "2E-01";
-                case "CHAN#:RANG": return Scpi.Fmt(8 * Num("CHAN" + n + ":SCAL"));
-                case "CHAN#:OFFS": return "0";
-                case "CHAN#:INP": return "DC50";
-                case "CHAN#:PROB": return "1";
-                case "CHAN#:UNIT": return "VOLT";
-                case "CHAN#:BWL": return "0";
-                case "FUNC#:DISP": return "0";
-                case "FUNC#:VERT": return "AUTO";
-                case "FUNC#:VERT:RANG": return Get("CHAN1:RANG");
-                case "FUNC#:VERT:OFFS": return Get("CHAN1:OFFS");
-                case "FUNC#:HOR:RANG": return Get("TIM:RANG");
-                case "FUNC#:HOR:POS": return Get("TIM:POS");
-                case "WMEM#:DISP": return "0";
-                case "WMEM#:YRAN": return Get("CHAN1:RANG");
-                case "WMEM#:YOFF": return Get("CHAN1:OFFS");
-                case "WMEM#:XRAN": return Get("TIM:RANG");
-                case "WMEM#:XOFF": return Get("TIM:POS");
-                case "MEAS:STAT": return "1";
-                case "MEAS:SOUR": return "CHAN1";
-                case "MEAS:WIND": return "AUTO";
-                case "MEAS:JITT:TREN": case "MEAS:JITT:SPEC": case "MEAS:JITT:STAT": return "0";
-                case "MEAS:JITT:TREN:VERT:RANG": return "1E-10";
-                case "MEAS:JITT:TREN:VERT:OFFS": return "0";
-                case "MEAS:JITT:SPEC:VERT:RANG": return "1E-11";
-                case "MEAS:JITT:SPEC:VERT:OFFS": return "5E-12";
-                case "MEAS:JITT:SPEC:HOR:RANG": return "1E+09";
-                case "MEAS:JITT:SPEC:HOR:POS": return "5E+08";
-                case "WAV:SOUR": return "CHAN1";
-                case "WAV:FORM": return "WORD";
-                case "WAV:BYT": return "MSBF";
-                case "WAV:VIEW": return "ALL";
-                case "WAV:STR": return "1";
-                case "DISP:CGR": return "0";
-                case "DISP:PERS": return "MIN";
-                case "DISP:CONN": return "1";
-                case "DISP:ANN#": return "0";
-                case "HARD:INKS": return "0";
-                case "HIST:MODE": return "OFF";
-                case "HIST:AXIS": return "VERT";
-                case "HIST:WIND:SOUR": return "CHAN1";
-                case "HIST:SCAL:SIZE": return "2";
-                case "HIST:WIND:LLIM": return Scpi.Fmt(Num("TIM:POS") - Num("TIM:RANG") / 2);
-                case "HIST:WIND:RLIM": return Scpi.Fmt(Num("TIM:POS") + Num("TIM:RANG") / 2);
-                case "HIST:WIND:BLIM": return Scpi.Fmt(Num("CHAN1:OFFS") - Num("CHAN1:RANG") / 2);
-                case "HIST:WIND:TLIM": return Scpi.Fmt(Num("CHAN1:OFFS") + Num("CHAN1:RANG") / 2);
-                case "MTES:ENAB": return "0";
-                case "MTES:SOUR": return "CHAN1";
-                case "MTES:RUM": return "FOR";
-                case "MTES:RUM:SOF": return "0";
-                case "MTES:SCAL:BIND": return "0";
-                case "MARK:MODE": return "OFF";
-                case "TRIG:MODE": return "EDGE";
-                case "TRIG:SWE": return "TRIG";
-                case "TRIG:EDGE:SOUR": return "CHAN1";
-                case "TRIG:EDGE:SLOP": return "POS";
-                case "SYST:HEAD": case "SYST:LONG": return "0";
-            }
-            return null;
+            if (p == "CHAN#:DISP")
+                return n <= 2 ? "1" : "0";
+            string other = value.Substring(value.IndexOf(' ') + 1).Replace("#", n.ToString(Scpi.Inv));
+            if (value.StartsWith("="))
+                return Get(value.Substring(1));
+            return value.StartsWith("x") ? Scpi.Fmt(double.Parse(value.Substring(1, value.IndexOf(' ') - 1), Scpi.Inv) * Num(other)) : value;
         }
 
-        /// <summary>Settings that are numbers the sim works with; scale and range are kept together.</summary>
+        /// <summary>Settings that are numbers the sim works with; a scale and its range are kept together.</summary>
         bool SetNumeric(string p, int n, List<string> a, string args)
         {
-            string c = "CHAN" + n;
+            string root = p.StartsWith("CHAN#") ? "CHAN" + n : p.Substring(0, Math.Max(0, p.LastIndexOf(':')));
+            double factor = p.StartsWith("CHAN#") ? 8 : 10;
             switch (p)
             {
-                case "TIM:SCAL":
-                case "TIM:RANG":
-                case "TIM:WIND:SCAL":
-                case "TIM:WIND:RANG":
-                case "CHAN#:SCAL":
-                case "CHAN#:RANG":
-                    if (p.StartsWith("CHAN") && (n < 1 || n > 4))
-                    {
-                        throw new ScpiException(-113, "Undefined header");
-                    }
-                    string root = p.StartsWith("CHAN") ? c : p.Substring(0, p.LastIndexOf(':'));
-                    double factor = p.StartsWith("CHAN") ? 8 : 10;
+                case "TIM:SCAL": case "TIM:WIND:SCAL": case "CHAN#:SCAL":
+                case "TIM:RANG": case "TIM:WIND:RANG": case "CHAN#:RANG":
                     double v = Positive(a, 0, false);
-                    bool isScale = p.EndsWith("SCAL");
-                    Put(root + ":SCAL", isScale ? v : v / factor);
-                    Put(root + ":RANG", isScale ? v * factor : v);
+                    Put(root + ":SCAL", p.EndsWith("SCAL") ? v : v / factor);
+                    Put(root + ":RANG", p.EndsWith("SCAL") ? v * factor : v);
                     return true;
-                case "TIM:POS":
-                case "TIM:WIND:POS":
-                case "CHAN#:OFFS":
-                    if (p.StartsWith("CHAN") && (n < 1 || n > 4))
-                    {
-                        throw new ScpiException(-113, "Undefined header");
-                    }
-                    Put(p.StartsWith("CHAN") ? c + ":OFFS" : p, NumArg(a, 0));
+                case "TIM:POS": case "TIM:WIND:POS": case "CHAN#:OFFS":
+                    Put(p.StartsWith("CHAN#") ? root + ":OFFS" : p, NumArg(a, 0));
                     return true;
-                case "ACQ:POIN":
-                case "ACQ:SRAT":
-                    if (Scpi.IsIdentifier(args))
-                    {
-                        return true;
-                    }
-                    double points = p == "ACQ:POIN" ? NumArg(a, 0) : Positive(a, 0, false) * Num("TIM:RANG");
-                    mSettings["ACQ:POIN"] = ((long)Math.Max(16, Math.Min(4000000, Math.Round(points)))).ToString(Scpi.Inv);
+                case "ACQ:POIN": case "ACQ:SRAT":
+                    if (!Scpi.IsIdentifier(args))
+                        mSettings["ACQ:POIN"] = Scpi.FmtInt((long)Math.Max(16, Math.Min(4e6, Math.Round(p == "ACQ:POIN" ? NumArg(a, 0) : Positive(a, 0, false) * Num("TIM:RANG")))));
                     return true;
                 case "ACQ:AVER:COUN":
-                    mSettings[p] = ((long)Math.Max(1, Math.Min(65536, Math.Round(NumArg(a, 0))))).ToString(Scpi.Inv);
+                    mSettings[p] = Scpi.FmtInt((long)Math.Max(1, Math.Min(65536, Math.Round(NumArg(a, 0)))));
                     return true;
             }
             return false;
         }
 
+        /// <summary>:SIMulate:CHANn:FUNCtion|FREQuency|AMPLitude|OFFSet|RISetime|JITTer|NOISe: the signal of a channel.</summary>
         string Simulate(int n, string node, List<string> a, bool query)
         {
-            if (n < 1 || n > 4)
-            {
+            int i = Array.IndexOf(new string[] { "FUNC", "FREQ", "AMPL", "OFFS", "RIS", "JITT", "NOIS" }, node);
+            if (n < 1 || n > 4 || i < 0)
                 throw new ScpiException(-113, "Undefined header");
-            }
             ChannelSignal s = mSignals[n];
-            switch (node)
-            {
-                case "FUNC":
-                    if (query)
-                    {
-                        return s.Function;
-                    }
-                    string f = Scpi.NormalizeWord(Arg(a, 0));
-                    if (f != "SQU" && f != "SINE" && f != "NONE")
-                    {
-                        throw new ScpiException(-224, "Illegal parameter value");
-                    }
-                    s.Function = f;
-                    return null;
-                case "FREQ":
-                    return query ? Scpi.Fmt(s.Frequency) : Assign(ref s.Frequency, Positive(a, 0, false));
-                case "AMPL":
-                    return query ? Scpi.Fmt(s.Amplitude) : Assign(ref s.Amplitude, Positive(a, 0, true));
-                case "OFFS":
-                    return query ? Scpi.Fmt(s.Offset) : Assign(ref s.Offset, NumArg(a, 0));
-                case "RIS":
-                    return query ? Scpi.Fmt(s.RiseTime) : Assign(ref s.RiseTime, Positive(a, 0, true));
-                case "JITT":
-                    return query ? Scpi.Fmt(s.Jitter) : Assign(ref s.Jitter, Positive(a, 0, true));
-                case "NOIS":
-                    return query ? Scpi.Fmt(s.Noise) : Assign(ref s.Noise, Positive(a, 0, true));
-            }
-            throw new ScpiException(-113, "Undefined header");
-        }
-
-        static string Assign(ref double field, double value)
-        {
-            field = value;
+            double[] values = { 0, s.Frequency, s.Amplitude, s.Offset, s.RiseTime, s.Jitter, s.Noise };
+            if (query)
+                return i == 0 ? s.Function : Scpi.Fmt(values[i]);
+            string function = i == 0 ? Scpi.NormalizeWord(Arg(a, 0)) : s.Function;
+            if (function != "SQU" && function != "SINE" && function != "NONE")
+                throw new ScpiException(-224, "Illegal parameter value");
+            s.Function = function;
+            if (i > 0)
+                values[i] = i == 3 ? NumArg(a, 0) : Positive(a, 0, i != 1);
+            s.Frequency = values[1];
+            s.Amplitude = values[2];
+            s.Offset = values[3];
+            s.RiseTime = values[4];
+            s.Jitter = values[5];
+            s.Noise = values[6];
             return null;
         }
 
-        // ---- Acquisitions and waveform records ----
+        // ---- Acquisitions and records ----
 
-        /// <summary>One acquisition: new records, one more sample for the statistics of each active measurement.</summary>
+        /// <summary>One acquisition: new records, and one more sample in the statistics of each active measurement.</summary>
         void Acquire(bool countForMask)
         {
             mAcquisitions++;
             mCache.Clear();
             foreach (MeasStats m in mMeasList)
-            {
                 m.Add(MeasureSafe(m.Name, m.Sources));
-            }
             if (countForMask && mMask.Started)
-            {
                 mMask.Waveforms++;
-            }
         }
 
-        /// <summary>A running scope acquires all the time: measurement queries then see a new acquisition.</summary>
+        /// <summary>A running scope acquires all the time, so a measurement query then sees a new acquisition.</summary>
         void EnsureFresh()
         {
             if (mRunning)
-            {
                 Acquire(false);
-            }
         }
 
+        /// <summary>The record of a source: CHAN1-4, FUNC1-16, WMEM1-4 (a copy of CHAN1 until loaded) or MTR (jitter trend).</summary>
         Waveform Wave(string source)
         {
             string src = Scpi.NormalizeWord(Scpi.Unquote(source));
+            int n = Number(src);
             Waveform w;
             if (mCache.TryGetValue(src, out w))
-            {
                 return w;
-            }
             if (mDepth > 8)
-            {
                 throw new ScpiException(-222, "Data out of range; sources refer to each other");
-            }
             mDepth++;
             try
             {
-                w = MakeWave(src);
+                if (Regex.IsMatch(src, "^CHAN[1-4]$"))
+                    w = ChannelRecord(n, mAcquisitions, int.MaxValue);
+                else if (Regex.IsMatch(src, "^FUNC([1-9]|1[0-6])$"))
+                    w = FunctionRecord(n);
+                else if (Regex.IsMatch(src, "^WMEM[1-4]$"))
+                    w = mMemories.ContainsKey(src) ? mMemories[src] : Wave("CHAN1");
+                else if (src == "MTR")
+                    w = TrendRecord();
+                else
+                    throw new ScpiException(-222, "Data out of range; no source " + src);
             }
             finally
             {
@@ -677,94 +460,47 @@ namespace ScopeSim
             return w;
         }
 
-        Waveform MakeWave(string src)
-        {
-            int n = Number(src);
-            switch (Pattern(src))
-            {
-                case "CHAN#":
-                    if (n >= 1 && n <= 4)
-                    {
-                        return ChannelRecord(n, mAcquisitions, int.MaxValue);
-                    }
-                    break;
-                case "FUNC#":
-                    if (n >= 1 && n <= 16)
-                    {
-                        return FunctionRecord(n);
-                    }
-                    break;
-                case "WMEM#":
-                    if (n >= 1 && n <= 4)
-                    {
-                        Waveform memory;
-                        return mMemories.TryGetValue(src, out memory) ? memory : Wave("CHAN1");
-                    }
-                    break;
-                case "MTR":
-                    return TrendRecord();
-            }
-            throw new ScpiException(-222, "Data out of range; no such source " + src);
-        }
-
-        /// <summary>Channel n over the time base (:ACQ:POINts points, :TIM:RANGe wide, centred on :TIM:POSition), clipped to the screen.</summary>
+        /// <summary>Channel n over the time base (:ACQ:POINts points over :TIM:RANGe around :TIM:POSition), clipped to the screen.</summary>
         Waveform ChannelRecord(int n, long acquisition, int maxPoints)
         {
             string c = "CHAN" + n;
             int points = (int)Math.Min(maxPoints, Num("ACQ:POIN"));
-            double range = Num("TIM:RANG");
             Waveform w = new Waveform();
-            w.XInc = range / points;
-            w.XOrg = Num("TIM:POS") - range / 2;
+            w.XInc = Num("TIM:RANG") / points;
+            w.XOrg = Num("TIM:POS") - Num("TIM:RANG") / 2;
             w.YRange = Num(c + ":RANG");
             w.YCenter = Num(c + ":OFFS");
             w.ScreenScaled = true;
-            double noiseScale = Scpi.IsTrue(Get("ACQ:AVER")) ? 1 / Math.Sqrt(Math.Max(1, Num("ACQ:AVER:COUN"))) : 1;
+            double noiseScale = Scpi.IsTrue(Get("ACQ:AVER")) ? 1 / Math.Sqrt(Num("ACQ:AVER:COUN")) : 1;
             w.Y = mSignals[n].Generate(acquisition, n, w.XOrg, w.XInc, points, noiseScale);
-            double low = w.YCenter - w.YRange / 2;
-            double high = w.YCenter + w.YRange / 2;
             for (int i = 0; i < w.Y.Length; i++)
-            {
-                w.Y[i] = Math.Max(low, Math.Min(high, w.Y[i]));
-            }
+                w.Y[i] = Math.Max(w.YCenter - w.YRange / 2, Math.Min(w.YCenter + w.YRange / 2, w.Y[i]));
             return w;
         }
 
-        /// <summary>FUNCn: its operator (ADD, SUBT, MULT, DIV, INV, ABS, MAGN ...) on its sources; undefined = a copy of CHAN1.</summary>
+        /// <summary>FUNCn: its operator (ADD, SUBT, MULT, DIV, INV, ABS; others copy) on its sources; undefined: a copy of CHAN1.</summary>
         Waveform FunctionRecord(int n)
         {
-            string prefix = "FUNC" + n + ":";
-            string op = "MAGN";
-            List<string> sources = new List<string>();
+            string op = "MAGN", value;
+            List<string> sources = new List<string> { "CHAN1" };
             foreach (string candidate in FuncOps)
             {
-                string value;
-                if (mSettings.TryGetValue(prefix + candidate, out value))
+                if (mSettings.TryGetValue("FUNC" + n + ":" + candidate, out value) && Scpi.Args(value).Count > 0)
                 {
                     op = candidate;
                     sources = Scpi.Args(value);
                 }
             }
-            Waveform w = Wave(sources.Count > 0 ? sources[0] : "CHAN1").Copy();
-            w.ScreenScaled = false;
-            Waveform other = sources.Count > 1 && (op == "ADD" || op == "SUBT" || op == "MULT" || op == "DIV") ? Wave(sources[1]) : null;
+            Waveform w = Wave(sources[0]).Copy();
+            Waveform other = sources.Count > 1 ? Wave(sources[1]) : w;
             for (int i = 0; i < w.Count; i++)
             {
-                double y = w.Y[i];
-                double z = other != null && i < other.Count ? other.Y[i] : 0;
-                switch (op)
-                {
-                    case "INV": y = -y; break;
-                    case "ABS": y = Math.Abs(y); break;
-                    case "ADD": y += z; break;
-                    case "SUBT": y -= z; break;
-                    case "MULT": y *= z; break;
-                    case "DIV": y = z == 0 ? double.NaN : y / z; break;
-                }
-                w.Y[i] = y;
+                double y = w.Y[i], z = i < other.Count ? other.Y[i] : double.NaN;
+                w.Y[i] = op == "INV" ? -y : op == "ABS" ? Math.Abs(y) : op == "ADD" ? y + z : op == "SUBT" ? y - z : op == "MULT" ? y * z : op == "DIV" ? y / z : y;
             }
-            w.YRange = Num(prefix + "VERT:RANG");
-            w.YCenter = Num(prefix + "VERT:OFFS");
+            w.ScreenScaled = false;
+            w.YRange = Num("FUNC" + n + ":VERT:RANG");
+            w.YCenter = Num("FUNC" + n + ":VERT:OFFS");
             return w;
         }
 
@@ -772,146 +508,99 @@ namespace ScopeSim
         Waveform TrendRecord()
         {
             string src = Sources(new List<string>(), 1)[0];
-            Waveform source = Wave(src);
-            List<double> times;
-            List<double> ties;
-            Measurements.Tie(Measurements.Edges(source, Thr(src)), out times, out ties);
-            Waveform w = source.Copy();
+            List<double> times, ties;
+            Measurements.Tie(Measurements.Edges(Wave(src), Thr(src)), out times, out ties);
+            Waveform w = Wave(src).Copy();
             w.InSeconds = true;
             w.ScreenScaled = false;
             w.YRange = Num("MEAS:JITT:TREN:VERT:RANG");
             w.YCenter = Num("MEAS:JITT:TREN:VERT:OFFS");
-            int k = -1;
-            for (int i = 0; i < w.Count; i++)
+            for (int i = 0, k = -1; i < w.Count; i++)
             {
                 while (k + 1 < ties.Count && times[k + 1] <= w.Time(i))
-                {
                     k++;
-                }
                 w.Y[i] = k < 0 ? double.NaN : ties[k];
             }
             return w;
         }
 
-        string WaveQuery(string h, out byte[] block)
+        string WaveQuery(string p)
         {
-            block = null;
             Waveform w = Wave(Get("WAV:SOUR"));
             string format = Get("WAV:FORM");
             double inc, org;
             w.Scale(format != "BYTE", out inc, out org);
-            switch (h)
+            switch (p)
             {
                 case "WAV:DATA":
                     byte[] data = w.Encode(format, Get("WAV:BYT") == "LSBF");
-                    if (format == "ASC")
-                    {
-                        return Encoding.ASCII.GetString(data);
-                    }
-                    block = Block(data);
+                    mBlock = format == "ASC" ? data : Block(data);
                     return null;
-                case "WAV:POIN": return w.Count.ToString(Scpi.Inv);
+                case "WAV:POIN": return Scpi.FmtInt(w.Count);
                 case "WAV:XINC": return Scpi.Fmt(w.XInc);
                 case "WAV:XOR": return Scpi.Fmt(w.XOrg);
                 case "WAV:YINC": return Scpi.Fmt(inc);
                 case "WAV:YOR": return Scpi.Fmt(org);
                 case "WAV:COUN": return "1";
             }
-            string[] idn = Idn.Split(',');
-            string model = (idn.Length > 1 ? idn[1] : "SCOPE") + ":" + (idn.Length > 2 ? idn[2] : "0");
-            string[] fields =
+            string[] idn = (Idn + ",,").Split(',');
+            return string.Join(",", new string[]
             {
-                format == "ASC" ? "0" : format == "BYTE" ? "1" : "2", "1", w.Count.ToString(Scpi.Inv), "1",
-                Scpi.Fmt(w.XInc), Scpi.Fmt(w.XOrg), "0", Scpi.Fmt(inc), Scpi.Fmt(org), "0", "1",
-                Scpi.Fmt(w.Count * w.XInc), Scpi.Fmt(w.XOrg + w.Count * w.XInc / 2), Scpi.Fmt(w.YRange), Scpi.Fmt(w.YCenter),
-                "\"01 JAN 2024\"", "\"00:00:00:00\"", Scpi.Quote(model), "0", "100", "2", w.InSeconds ? "2" : "1", "2.5E+09", "0",
-            };
-            return string.Join(",", fields);
+                format == "ASC" ? "0" : format == "BYTE" ? "1" : "2", "1", Scpi.FmtInt(w.Count), "1", Scpi.Fmt(w.XInc), Scpi.Fmt(w.XOrg), "0",
+                Scpi.Fmt(inc), Scpi.Fmt(org), "0", "1", Scpi.Fmt(w.Count * w.XInc), Scpi.Fmt(w.XOrg + w.Count * w.XInc / 2), Scpi.Fmt(w.YRange),
+                Scpi.Fmt(w.YCenter), "\"01 JAN 2024\"", "\"00:00:00:00\"", Scpi.Quote(idn[1] + ":" + idn[2]), "0", "100", "2", w.InSeconds ? "2" : "1", "2.5E+09", "0",
+            });
         }
 
         static byte[] Block(byte[] data)
         {
-            string length = data.Length.ToString(Scpi.Inv);
-            byte[] head = Encoding.ASCII.GetBytes("#" + length.Length + length);
-            byte[] all = new byte[head.Length + data.Length];
-            head.CopyTo(all, 0);
-            data.CopyTo(all, head.Length);
-            return all;
+            string length = Scpi.FmtInt(data.Length);
+            byte[] block = new byte[2 + length.Length + data.Length];
+            Encoding.ASCII.GetBytes("#" + length.Length + length).CopyTo(block, 0);
+            data.CopyTo(block, 2 + length.Length);
+            return block;
         }
 
+        /// <summary>:AUToscale sets the channels with a signal so that it spans 6 of the 8 divisions, and 4 periods across; :AUT:VERT the vertical only.</summary>
         void Autoscale(List<string> a, bool verticalOnly)
         {
-            List<int> channels = new List<int> { 1, 2, 3, 4 };
-            if (verticalOnly && a.Count > 0 && Scpi.NormalizeWord(a[0]) != "ALL")
-            {
-                string c = Scpi.NormalizeWord(a[0]);
-                int n = Number(c);
-                if (Pattern(c) != "CHAN#" || n < 1 || n > 4)
-                {
-                    throw new ScpiException(-222, "Data out of range");
-                }
-                channels = new List<int> { n };
-            }
+            string only = a.Count > 0 ? Scpi.NormalizeWord(a[0]) : "ALL";
+            if (verticalOnly && only != "ALL" && !Regex.IsMatch(only, "^CHAN[1-4]$"))
+                throw new ScpiException(-222, "Data out of range");
             double frequency = 0;
-            foreach (int n in channels)
+            for (int n = 1; n <= 4; n++)
             {
                 ChannelSignal s = mSignals[n];
                 bool signal = s.Function != "NONE";
                 if (!verticalOnly)
-                {
                     mSettings["CHAN" + n + ":DISP"] = signal ? "1" : "0";
-                    if (!signal)
-                    {
-                        continue;
-                    }
-                }
-                if (frequency == 0 && s.HasEdges)
-                {
-                    frequency = s.Frequency;
-                }
+                if ((!verticalOnly && !signal) || (verticalOnly && only != "ALL" && only != "CHAN" + n))
+                    continue;
+                frequency = frequency == 0 && signal ? s.Frequency : frequency;
                 double range = Math.Max(((signal ? s.Amplitude : 0) + 6 * s.Noise) / 0.75, 8e-3);
                 Put("CHAN" + n + ":RANG", range);
                 Put("CHAN" + n + ":SCAL", range / 8);
                 Put("CHAN" + n + ":OFFS", s.Offset);
             }
-            if (!verticalOnly && frequency > 0)
-            {
-                Put("TIM:RANG", 4 / frequency);
-                Put("TIM:SCAL", 0.4 / frequency);
-                Put("TIM:POS", 0);
-            }
+            if (verticalOnly || frequency <= 0)
+                return;
+            Put("TIM:RANG", 4 / frequency);
+            Put("TIM:SCAL", 0.4 / frequency);
+            Put("TIM:POS", 0);
         }
 
         // ---- Measurements ----
 
-        static bool IsSource(string s)
-        {
-            return Regex.IsMatch(s, @"^(CHAN[1-4]|FUNC\d+|WMEM[1-4]|MTR)$");
-        }
-
-        /// <summary>The sources named in the arguments, then those of :MEAS:SOURce, then CHAN1, CHAN2.</summary>
+        /// <summary>The sources named in the arguments, then those of :MEAS:SOURce, then CHAN1 and CHAN2.</summary>
         List<string> Sources(List<string> a, int count)
         {
             List<string> list = new List<string>();
             foreach (string s in a)
-            {
-                string w = Scpi.NormalizeWord(Scpi.Unquote(s));
-                if (IsSource(w) && list.Count < count)
-                {
-                    list.Add(w);
-                }
-            }
-            foreach (string s in Scpi.Args(Get("MEAS:SOUR")))
-            {
-                if (list.Count < count && IsSource(s) && !list.Contains(s))
-                {
+                if (list.Count < count && Regex.IsMatch(Scpi.NormalizeWord(Scpi.Unquote(s)), @"^(CHAN[1-4]|FUNC\d+|WMEM[1-4]|MTR)$"))
+                    list.Add(Scpi.NormalizeWord(Scpi.Unquote(s)));
+            foreach (string s in Scpi.Args(Get("MEAS:SOUR") + ",CHAN1,CHAN2"))
+                if (list.Count < count && !list.Contains(s) && Regex.IsMatch(s, @"^(CHAN[1-4]|FUNC\d+|WMEM[1-4])$"))
                     list.Add(s);
-                }
-            }
-            while (list.Count < count)
-            {
-                list.Add(list.Contains("CHAN1") ? "CHAN2" : "CHAN1");
-            }
             return list;
         }
 
@@ -921,25 +610,20 @@ namespace ScopeSim
             return mThresholds.TryGetValue(src, out t) ? t : mThresholds[string.Empty];
         }
 
-        /// <summary>The record a measurement sees: the zoom window when :TIM:VIEW is WINDow (unless :MEAS:WINDow MAIN).</summary>
-        Waveform MeasWave(string src)
-        {
-            Waveform w = Wave(src);
-            if (Get("TIM:VIEW") == "WIND" && Get("MEAS:WIND") != "MAIN")
-            {
-                double center = Num("TIM:WIND:POS");
-                double range = Num("TIM:WIND:RANG");
-                w = w.Crop(center - range / 2, center + range / 2);
-            }
-            return w;
-        }
-
+        /// <summary>A measurement on the current records, in the zoom window when :TIM:VIEW is WINDow (unless :MEAS:WINDow MAIN).</summary>
         double MeasureSafe(string name, List<string> sources)
         {
             try
             {
-                Waveform b = name == "DELT" ? MeasWave(sources[1]) : null;
-                return Measurements.Measure(name, MeasWave(sources[0]), Thr(sources[0]), b, b == null ? null : Thr(sources[1]));
+                Waveform[] w = new Waveform[sources.Count];
+                double center = Num("TIM:WIND:POS"), range = Num("TIM:WIND:RANG");
+                for (int i = 0; i < w.Length; i++)
+                {
+                    w[i] = Wave(sources[i]);
+                    if (Get("TIM:VIEW") == "WIND" && Get("MEAS:WIND") != "MAIN")
+                        w[i] = w[i].Crop(center - range / 2, center + range / 2);
+                }
+                return Measurements.Measure(name, w[0], Thr(sources[0]), w.Length > 1 ? w[1] : null, Thr(sources[sources.Count - 1]));
             }
             catch (ScpiException)
             {
@@ -947,37 +631,30 @@ namespace ScopeSim
             }
         }
 
+        /// <summary>:MEAS:name? [sources] answers a value; :MEAS:name [sources] adds the measurement to the active ones.</summary>
         string MeasureCommand(string name, List<string> a, bool query)
         {
             List<string> sources = Sources(a, name == "DELT" ? 2 : 1);
             if (query)
             {
                 EnsureFresh();
-                double value = MeasureSafe(name, sources);
-                return name == "NPUL" && value < Scpi.NotMeasured ? ((long)value).ToString(Scpi.Inv) : Scpi.Fmt(value);
+                return name == "NPUL" ? Scpi.FmtInt((long)MeasureSafe(name, sources)) : Scpi.Fmt(MeasureSafe(name, sources));
             }
             MeasStats m = new MeasStats();
             m.Name = name;
             m.Sources = sources;
-            foreach (MeasStats old in mMeasList)
-            {
-                if (old.Label() == m.Label() && old.Name == name)
-                {
-                    return null;
-                }
-            }
+            if (mMeasList.Exists(old => old.Name == name && old.Label() == m.Label()))
+                return null;
             m.Add(MeasureSafe(name, sources));
             mMeasList.Add(m);
             if (mMeasList.Count > 20)
-            {
                 mMeasList.RemoveAt(0);
-            }
             return null;
         }
 
         /// <summary>
-        /// :MEAS:RESults?: statistics ON (1): "name,current,min,max,mean,stddev,count" for each active measurement,
-        /// all joined by commas; OFF (0): the current values; CURR, MIN, MAX, MEAN, STDD, COUN: that column only.
+        /// :MEAS:RESults?: with :MEAS:STAT ON, "name,current,min,max,mean,stddev,count" for each active measurement, all
+        /// joined by commas; OFF: the current values; CURR, MIN, MAX, MEAN, STDD or COUN: that column only.
         /// </summary>
         string Results()
         {
@@ -986,17 +663,10 @@ namespace ScopeSim
             List<string> parts = new List<string>();
             foreach (MeasStats m in mMeasList)
             {
-                bool any = m.Count > 0;
-                switch (mode)
-                {
-                    case "1": parts.Add(m.Line()); break;
-                    case "MIN": parts.Add(Scpi.Fmt(any ? m.Min : Scpi.NotMeasured)); break;
-                    case "MAX": parts.Add(Scpi.Fmt(any ? m.Max : Scpi.NotMeasured)); break;
-                    case "MEAN": parts.Add(Scpi.Fmt(any ? m.Mean : Scpi.NotMeasured)); break;
-                    case "STDD": parts.Add(Scpi.Fmt(any ? m.StdDev : Scpi.NotMeasured)); break;
-                    case "COUN": parts.Add(Scpi.FmtInt(m.Count)); break;
-                    default: parts.Add(Scpi.Fmt(m.Current)); break;
-                }
+                if (mode == "1")
+                    parts.Add(m.Label() + "," + m.Get("CURR") + "," + m.Get("MIN") + "," + m.Get("MAX") + "," + m.Get("MEAN") + "," + m.Get("STDD") + "," + m.Get("COUN"));
+                else
+                    parts.Add(m.Get(mode == "0" ? "CURR" : mode));
             }
             return string.Join(",", parts.ToArray());
         }
@@ -1012,230 +682,97 @@ namespace ScopeSim
             }
             Thresholds t = new Thresholds();
             t.Mode = Scpi.NormalizeWord(Arg(a, 1));
-            int next = 2;
-            if (t.Mode == "PERC" || t.Mode == "VOLT")
+            if (t.Mode != "STAN" && t.Mode != "PERC" && t.Mode != "VOLT")
+                throw new ScpiException(-224, "Illegal parameter value");
+            int next = t.Mode == "STAN" ? 2 : 5;
+            if (t.Mode != "STAN")
             {
                 t.Upper = NumArg(a, 2);
                 t.Middle = NumArg(a, 3);
                 t.Lower = NumArg(a, 4);
                 if (t.Upper < t.Middle || t.Middle < t.Lower)
-                {
                     throw new ScpiException(-222, "Data out of range");
-                }
-                next = 5;
             }
-            else if (t.Mode != "STAN")
-            {
-                throw new ScpiException(-224, "Illegal parameter value");
-            }
-            if (a.Count > next)
-            {
-                mThresholds[Scpi.NormalizeWord(a[next])] = t;
-            }
-            else
-            {
+            if (a.Count <= next)
                 mThresholds.Clear();
-                mThresholds[string.Empty] = t;
-            }
+            mThresholds[a.Count > next ? Scpi.NormalizeWord(a[next]) : string.Empty] = t;
         }
 
-        string DefineQuery(List<string> a)
-        {
-            string kind = Scpi.NormalizeWord(Arg(a, 0));
-            if (kind == "THR")
-            {
-                return Thr(a.Count > 1 ? Scpi.NormalizeWord(a[1]) : string.Empty).ToString();
-            }
-            return Generic("MEAS:DEF:" + kind, string.Empty, true);
-        }
-
-        /// <summary>:MEAS:HISTogram:xxx? over the samples of :HIST:WINDow:SOURce inside the window limits.</summary>
+        /// <summary>:MEAS:HISTogram:xxx? over the samples of :HIST:WINDow:SOURce inside the window limits (L/R time, B/T value).</summary>
         string Histogram(string name)
         {
             EnsureFresh();
             Waveform w = Wave(Get("HIST:WIND:SOUR"));
-            double left = Limit("HIST:WIND:LLIM", double.MinValue);
-            double right = Limit("HIST:WIND:RLIM", double.MaxValue);
-            double bottom = Limit("HIST:WIND:BLIM", double.MinValue);
-            double top = Limit("HIST:WIND:TLIM", double.MaxValue);
-            bool vertical = Get("HIST:AXIS") != "HOR";
+            double[] limits = new double[4];
+            string[] keys = { "LLIM", "RLIM", "BLIM", "TLIM" };
+            for (int i = 0; i < 4; i++)
+                if (!Scpi.TryNumber(Get("HIST:WIND:" + keys[i]), out limits[i]))
+                    limits[i] = i % 2 == 0 ? double.MinValue : double.MaxValue;
             List<double> hits = new List<double>();
             for (int i = 0; i < w.Count; i++)
-            {
-                double t = w.Time(i);
-                double y = w.Y[i];
-                if (!double.IsNaN(y) && t >= left && t <= right && y >= bottom && y <= top)
-                {
-                    hits.Add(vertical ? y : t);
-                }
-            }
+                if (w.Time(i) >= limits[0] && w.Time(i) <= limits[1] && w.Y[i] >= limits[2] && w.Y[i] <= limits[3])
+                    hits.Add(Get("HIST:AXIS") == "HOR" ? w.Time(i) : w.Y[i]);
             double value = Measurements.Histogram(name, hits);
-            return name == "HITS" ? ((long)value).ToString(Scpi.Inv) : Scpi.Fmt(value);
-        }
-
-        double Limit(string key, double otherwise)
-        {
-            string text;
-            double v;
-            return mSettings.TryGetValue(key, out text) && Scpi.TryNumber(text, out v) ? v : otherwise;
+            return name == "HITS" ? Scpi.FmtInt((long)value) : Scpi.Fmt(value);
         }
 
         // ---- Mask test ----
-
-        bool Mask(string p, int n, List<string> a, string args, bool query, out string answer)
-        {
-            answer = null;
-            long failures, failed;
-            switch (query ? p + "?" : p)
-            {
-                case "MTES:STAR":
-                    mMask.Started = mMask.Running = true;
-                    mMask.Waveforms = 0;
-                    mMask.Ticks = 0;
-                    mRunning = true;
-                    mSettings["MTES:ENAB"] = "1";
-                    return true;
-                case "MTES:STOP":
-                    mMask.Running = false;
-                    return true;
-                case "MTES:ALIG":
-                    Align();
-                    return true;
-                case "MTES:LOAD":
-                    mSettings["MTES:LOAD"] = args;
-                    mSettings["MTES:ENAB"] = "1";
-                    Align();
-                    return true;
-                case "MTES:RUM":
-                    string mode = Scpi.NormalizeWord(Arg(a, 0));
-                    if (mode != "FOR" && mode != "WAV" && mode != "TIME" && mode != "UI")
-                    {
-                        throw new ScpiException(-224, "Illegal parameter value");
-                    }
-                    mMask.Limit = mode == "FOR" ? 0 : Positive(a, 1, false);
-                    mMask.Mode = mode;
-                    mSettings["MTES:RUM"] = Scpi.NormalizeValue(args);
-                    return true;
-                case "MTES:COUN:RES":
-                    mMask.Waveforms = 0;
-                    return true;
-                case "MTES:NREG?":
-                    answer = MaskTest.Regions.ToString(Scpi.Inv);
-                    return true;
-                case "MTES:RUN?":
-                    Progress();
-                    answer = mMask.Running && mRunning ? "1" : "0";
-                    return true;
-                case "MTES:COUN:WAV?":
-                    Progress();
-                    answer = Scpi.FmtInt(mMask.Waveforms);
-                    return true;
-                case "MTES:COUN:UI?":
-                    Progress();
-                    answer = Scpi.FmtInt((long)(mMask.Waveforms * UiPerWaveform()));
-                    return true;
-                case "MTES:COUN:FAIL?":
-                case "MTES:COUN:HITS?":
-                case "MTES:COUN:FWAV?":
-                    Progress();
-                    int region = a.Count > 0 ? Number(Scpi.NormalizeWord(a[0])) : 0;
-                    if (region < 0 || region > MaskTest.Regions)
-                    {
-                        throw new ScpiException(-222, "Data out of range");
-                    }
-                    mMask.Count(PoolHits(), region, out failures, out failed);
-                    answer = Scpi.FmtInt(p == "MTES:COUN:FWAV" ? failed : failures);
-                    return true;
-                case "MTES:SCAL:X#?":
-                    answer = Scpi.Fmt(mMask.X1);
-                    return true;
-                case "MTES:SCAL:XDEL?":
-                    answer = Scpi.Fmt(mMask.XDelta);
-                    return true;
-                case "MTES:SCAL:Y#?":
-                    answer = Scpi.Fmt(n == 1 ? mMask.Y1 : mMask.Y2);
-                    return true;
-                case "MTES:SCAL:X#":
-                    mMask.X1 = NumArg(a, 0);
-                    return true;
-                case "MTES:SCAL:XDEL":
-                    mMask.XDelta = Positive(a, 0, false);
-                    return true;
-                case "MTES:SCAL:Y#":
-                    // With BIND on, moving Y1 or Y2 slides the whole mask; with it off, it stretches.
-                    double v = NumArg(a, 0);
-                    double delta = v - (n == 1 ? mMask.Y1 : mMask.Y2);
-                    bool bind = Scpi.IsTrue(Get("MTES:SCAL:BIND"));
-                    mMask.Y1 += n == 1 || bind ? delta : 0;
-                    mMask.Y2 += n == 2 || bind ? delta : 0;
-                    return true;
-            }
-            return false;
-        }
 
         double UiPerWaveform()
         {
             return Num("TIM:RANG") / Math.Max(mMask.XDelta, 1e-15);
         }
 
-        /// <summary>A running mask test moves on at each query of its state; a finished one stops the acquisitions.</summary>
-        void Progress()
+        /// <summary>The state queries of the mask test; a running test moves on at each of them and stops the acquisitions when done.</summary>
+        string MaskCount(string p, List<string> a)
         {
-            if (!mMask.Started || !mMask.Running || !mRunning)
-            {
-                return;
-            }
-            mMask.Advance(UiPerWaveform());
             long failures, failed;
-            mMask.Count(PoolHits(), 0, out failures, out failed);
-            if (mMask.Running && failures > 0 && Scpi.IsTrue(Get("MTES:RUM:SOF")))
+            if (mMask.Started && mMask.Running && mRunning)
             {
-                mMask.Running = false;
+                mMask.Advance(UiPerWaveform());
+                mMask.Count(PoolHits(), 0, out failures, out failed);
+                mMask.Running &= failures == 0 || !Scpi.IsTrue(Get("MTES:RUM:SOF"));
+                mRunning = mMask.Running;
             }
-            if (!mMask.Running)
-            {
-                mRunning = false;
-            }
+            int region = a.Count > 0 ? Number(a[0]) : 0;
+            if (region > MaskTest.Regions)
+                throw new ScpiException(-222, "Data out of range");
+            if (p == "MTES:RUN")
+                return mMask.Running && mRunning ? "1" : "0";
+            if (p == "MTES:COUN:WAV" || p == "MTES:COUN:UI")
+                return Scpi.FmtInt((long)(mMask.Waveforms * (p == "MTES:COUN:UI" ? UiPerWaveform() : 1)));
+            mMask.Count(PoolHits(), region, out failures, out failed);
+            return Scpi.FmtInt(p == "MTES:COUN:FWAV" ? failed : failures);
         }
 
-        /// <summary>Hits per region of each pool waveform of the mask source (records with their own noise).</summary>
+        /// <summary>Hits per region of each pool record of the mask source (channels: records with their own noise).</summary>
         long[][] PoolHits()
         {
-            string src = Scpi.NormalizeWord(Get("MTES:SOUR"));
-            int n = Pattern(src) == "CHAN#" ? Number(src) : 0;
-            string key = src + "|" + (n >= 1 && n <= 4
-                ? mSignals[n].Key() + "|" + Get("TIM:RANG") + "|" + Get("TIM:POS") + "|" + Get("CHAN" + n + ":RANG") + "|" + Get("CHAN" + n + ":OFFS")
-                    + "|" + Get("ACQ:POIN") + "|" + Get("ACQ:AVER") + "|" + Get("ACQ:AVER:COUN")
-                : mAcquisitions.ToString(Scpi.Inv));
+            string src = Scpi.NormalizeWord(Get("MTES:SOUR")), c = Regex.IsMatch(src, "^CHAN[1-4]$") ? src : null;
+            string key = src + "|" + (c == null ? Scpi.FmtInt(mAcquisitions) : mSignals[Number(c)].Key() + "|" + Get("TIM:RANG") + "|" + Get("TIM:POS")
+                + "|" + Get(c + ":RANG") + "|" + Get(c + ":OFFS") + "|" + Get("ACQ:POIN") + "|" + Get("ACQ:AVER") + "|" + Get("ACQ:AVER:COUN"));
             if (key != mPoolKey)
             {
                 mPool = new Waveform[MaskTest.PoolSize];
                 for (int j = 0; j < MaskTest.PoolSize; j++)
-                {
-                    mPool[j] = n >= 1 && n <= 4 ? ChannelRecord(n, (1L << 40) + j, 4000) : Wave(src);
-                }
+                    mPool[j] = c == null ? Wave(src) : ChannelRecord(Number(c), (1L << 40) + j, 4000);
                 mPoolKey = key;
             }
             long[][] hits = new long[MaskTest.PoolSize][];
             for (int j = 0; j < MaskTest.PoolSize; j++)
-            {
                 hits[j] = mMask.Hits(mPool[j]);
-            }
             return hits;
         }
 
-        /// <summary>:MTES:ALIGn (and :MTES:LOAD): Y1 = base, Y2 = top, X1 = first edge, XDELTA = mean edge spacing of the source.</summary>
+        /// <summary>:MTES:ALIGn (and :MTES:LOAD): Y1 = base, Y2 = top, X1 = the first edge, XDELTA = the mean edge spacing of the source.</summary>
         void Align()
         {
             string src = Scpi.NormalizeWord(Get("MTES:SOUR"));
-            Waveform w = Wave(src);
             double top, bottom, max, min;
-            Measurements.Levels(w, out top, out bottom, out max, out min);
-            List<Edge> edges = Measurements.Edges(w, Thr(src));
+            Measurements.Levels(Wave(src), out top, out bottom, out max, out min);
+            List<Edge> edges = Measurements.Edges(Wave(src), Thr(src));
             if (edges.Count < 2)
-            {
                 throw new ScpiException(-221, "Settings conflict; no signal to align the mask to");
-            }
             mMask.Y1 = bottom;
             mMask.Y2 = top;
             mMask.X1 = edges[0].Time;
@@ -1244,164 +781,100 @@ namespace ScopeSim
 
         // ---- Screen and disk ----
 
-        byte[] Screen(List<string> a)
+        /// <summary>The screen picture; arguments from index first may name the format and NORMal or INVert (else :HARD:INKS).</summary>
+        byte[] Screen(List<string> a, int first, string format)
         {
-            string format = "PNG";
             bool invert = Scpi.IsTrue(Get("HARD:INKS"));
-            foreach (string arg in a)
+            for (int i = first; i < a.Count; i++)
             {
-                string w = Scpi.NormalizeWord(arg);
-                if (Array.IndexOf(new string[] { "GIF", "PNG", "BMP", "BMP8", "JPG", "JPEG", "TIF", "TIFF" }, w) >= 0)
-                {
-                    format = w;
-                }
-                invert = w == "INV" || (invert && w != "NORM");
+                string word = Scpi.NormalizeWord(a[i]);
+                format = Array.IndexOf(ImageFormats, word) >= 0 ? word : format;
+                invert = word == "INV" || (invert && word != "NORM");
             }
-            return Render(format, invert);
-        }
-
-        byte[] Render(string format, bool invert)
-        {
             List<Trace> traces = new List<Trace>();
-            for (int n = 1; n <= 12; n++)
+            string[] colors = { "Yellow", "LimeGreen", "DodgerBlue", "Red", "Orchid", "Orange" };
+            for (int k = 0; k < 12; k++)
             {
-                string kind = n <= 4 ? "CHAN" : n <= 8 ? "FUNC" : "WMEM";
-                string src = kind + ((n - 1) % 4 + 1);
+                string kind = new string[] { "CHAN", "FUNC", "WMEM" }[k / 4], src = kind + (k % 4 + 1);
+                string[] keys = kind == "CHAN" ? new string[] { "TIM:RANG", "TIM:POS", src + ":RANG", src + ":OFFS" }
+                    : kind == "FUNC" ? new string[] { src + ":HOR:RANG", src + ":HOR:POS", src + ":VERT:RANG", src + ":VERT:OFFS" }
+                    : new string[] { src + ":XRAN", src + ":XOFF", src + ":YRAN", src + ":YOFF" };
                 if (!Scpi.IsTrue(Get(src + ":DISP")))
-                {
                     continue;
-                }
                 Trace t = new Trace();
+                t.Color = Color.FromName(colors[Math.Min(k, 4 + k / 8)]);
+                t.HRange = Num(keys[0]);
+                t.HCenter = Num(keys[1]);
+                t.VRange = Num(keys[2]);
+                t.VCenter = Num(keys[3]);
                 try
                 {
                     t.Wave = Wave(src);
+                    traces.Add(t);
                 }
                 catch (ScpiException)
                 {
-                    continue;
+                    // A function of a missing source is not drawn.
                 }
-                t.Color = System.Drawing.Color.FromName(kind == "CHAN" ? Colors[n - 1] : kind == "FUNC" ? "Orchid" : "WhiteSmoke");
-                t.HRange = Num(kind == "CHAN" ? "TIM:RANG" : kind == "FUNC" ? src + ":HOR:RANG" : src + ":XRAN");
-                t.HCenter = Num(kind == "CHAN" ? "TIM:POS" : kind == "FUNC" ? src + ":HOR:POS" : src + ":XOFF");
-                t.VRange = Num(kind == "CHAN" ? src + ":RANG" : kind == "FUNC" ? src + ":VERT:RANG" : src + ":YRAN");
-                t.VCenter = Num(kind == "CHAN" ? src + ":OFFS" : kind == "FUNC" ? src + ":VERT:OFFS" : src + ":YOFF");
-                traces.Add(t);
             }
-            List<string> texts = new List<string>();
-            string[] idn = Idn.Split(',');
-            texts.Add(idn.Length > 1 ? idn[1] : Idn);
-            texts.Add(Scpi.Fmt(Num("TIM:SCAL")) + " s/div");
+            List<string> texts = new List<string> { (Idn + ",").Split(',')[1], Scpi.Fmt(Num("TIM:SCAL")) + " s/div" };
             if (mMask.Started)
-            {
-                texts.Add("Mask: " + mMask.Waveforms + " wfms");
-            }
+                texts.Add("Mask test: " + mMask.Waveforms + " waveforms");
             foreach (KeyValuePair<string, string> kv in mSettings)
-            {
                 if (Pattern(kv.Key) == "DISP:ANN#:TEXT" || kv.Key == "SYST:DSP" || kv.Key == "DISP:TEXT")
-                {
                     texts.Add(Scpi.Unquote(kv.Value));
-                }
-            }
             return ScreenImage.Render(traces, mMask, Scpi.IsTrue(Get("MTES:ENAB")), texts, invert, format);
         }
 
-        /// <summary>:DISK:SIMage "file"[,format,...]: a picture of the screen; the format comes from the arguments or the extension.</summary>
-        void SaveImage(List<string> a)
+        /// <summary>:DISK:STORe SETup|source,"file"[,format]: a setup as the command lines that restore it, or a waveform.</summary>
+        void Store(string source, string path, string format)
         {
-            string path = DiskFiles.MapPath(Arg(a, 0), mDiskDir);
-            string format = Path.GetExtension(path).TrimStart('.').ToUpperInvariant();
-            bool invert = Scpi.IsTrue(Get("HARD:INKS"));
-            for (int i = 1; i < a.Count; i++)
-            {
-                string w = Scpi.NormalizeWord(a[i]);
-                if (Array.IndexOf(new string[] { "GIF", "PNG", "BMP", "JPG", "TIF" }, w) >= 0)
-                {
-                    format = w;
-                }
-                invert = w == "INV" || (invert && w != "NORM");
-            }
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
-            File.WriteAllBytes(path, Render(format, invert));
-        }
-
-        /// <summary>:DISK:STORe SETup|source,"file"[,format]: a setup as command lines, or a waveform (see DiskFiles).</summary>
-        void Store(List<string> a)
-        {
-            string source = Scpi.NormalizeWord(Arg(a, 0));
-            string path = DiskFiles.MapPath(Arg(a, 1), mDiskDir);
             if (source != "SET")
             {
-                DiskFiles.WriteWaveform(path, Wave(source), a.Count > 2 ? a[2] : null);
+                DiskFiles.WriteWaveform(path, Wave(source), format);
                 return;
             }
             StringBuilder sb = new StringBuilder(SetupMarker + "\n");
             List<string> keys = new List<string>(mSettings.Keys);
             keys.Sort(StringComparer.Ordinal);
             foreach (string key in keys)
-            {
                 sb.Append(key.StartsWith("*") ? string.Empty : ":").Append(key).Append(' ').Append(mSettings[key]).Append('\n');
-            }
-            sb.Append(":MTES:SCAL:X1 ").Append(Scpi.Fmt(mMask.X1)).Append('\n');
-            sb.Append(":MTES:SCAL:XDEL ").Append(Scpi.Fmt(mMask.XDelta)).Append('\n');
-            sb.Append(":MTES:SCAL:BIND 0;:MTES:SCAL:Y1 ").Append(Scpi.Fmt(mMask.Y1)).Append(";:MTES:SCAL:Y2 ").Append(Scpi.Fmt(mMask.Y2));
-            sb.Append(";:MTES:SCAL:BIND ").Append(Get("MTES:SCAL:BIND")).Append('\n');
+            sb.Append(":MTES:SCAL:BIND 0;:MTES:SCAL:X1 " + Scpi.Fmt(mMask.X1) + ";:MTES:SCAL:XDEL " + Scpi.Fmt(mMask.XDelta) + ";:MTES:SCAL:Y1 "
+                + Scpi.Fmt(mMask.Y1) + ";:MTES:SCAL:Y2 " + Scpi.Fmt(mMask.Y2) + ";:MTES:SCAL:BIND " + Get("MTES:SCAL:BIND") + "\n");
             foreach (KeyValuePair<string, Thresholds> kv in mThresholds)
-            {
                 sb.Append(":MEAS:DEF ").Append(kv.Value).Append(kv.Key.Length > 0 ? "," + kv.Key : string.Empty).Append('\n');
-            }
             foreach (MeasStats m in mMeasList)
-            {
                 sb.Append(":MEAS:").Append(m.Name).Append(' ').Append(string.Join(",", m.Sources.ToArray())).Append('\n');
-            }
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+            DiskFiles.MakeFolder(path);
             File.WriteAllText(path, sb.ToString());
         }
 
-        /// <summary>:DISK:LOAD "file"[,WMEMn]: a setup restores the settings; a waveform goes into a memory (WMEM1 by default).</summary>
+        /// <summary>:DISK:LOAD "file"[,WMEMn]: a setup restores its settings; a waveform goes into a memory (WMEM1 by default).</summary>
         void Load(List<string> a)
         {
             string path = DiskFiles.MapPath(Arg(a, 0), mDiskDir);
             if (!File.Exists(path))
-            {
                 throw new ScpiException(-256, "File name not found");
-            }
             string[] lines = File.ReadAllLines(path);
-            if (lines.Length > 0 && lines[0].StartsWith(SetupMarker))
+            if (lines.Length == 0 || !lines[0].StartsWith(SetupMarker))
             {
-                Reset();
-                foreach (string line in lines)
-                {
-                    if (line.Trim().Length > 0 && !line.StartsWith("#"))
-                    {
-                        Execute(line);
-                    }
-                }
+                StoreMemory(a.Count > 1 ? Scpi.NormalizeWord(a[1]) : "WMEM1", DiskFiles.ReadWaveform(path, Num("TIM:RANG") / Num("ACQ:POIN")));
                 return;
             }
-            string dest = a.Count > 1 ? Scpi.NormalizeWord(a[1]) : "WMEM1";
-            if (!Regex.IsMatch(dest, "^WMEM[1-4]$"))
-            {
-                throw new ScpiException(-222, "Data out of range");
-            }
-            StoreMemory(dest, DiskFiles.ReadWaveform(path, Num("TIM:RANG") / Num("ACQ:POIN")));
+            Reset();
+            foreach (string line in lines)
+                if (!line.StartsWith("#"))
+                    Execute(line);
         }
 
+        /// <summary>Puts a waveform into WMEMn and shows it, scaled to its data unless it brings its own scale.</summary>
         void StoreMemory(string dest, Waveform w)
         {
             if (!Regex.IsMatch(dest, "^WMEM[1-4]$"))
-            {
                 throw new ScpiException(-222, "Data out of range");
-            }
-            double min = double.MaxValue, max = double.MinValue;
-            foreach (double y in w.Y)
-            {
-                if (!double.IsNaN(y))
-                {
-                    min = Math.Min(min, y);
-                    max = Math.Max(max, y);
-                }
-            }
-            if (!(w.YRange > 0) && max >= min)
+            double[] valid = w.Y.Where(y => !double.IsNaN(y)).DefaultIfEmpty(0).ToArray();
+            double min = valid.Min(), max = valid.Max();
+            if (!(w.YRange > 0))
             {
                 w.YRange = Math.Max((max - min) * 8 / 6, 1e-15);
                 w.YCenter = (max + min) / 2;

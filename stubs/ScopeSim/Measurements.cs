@@ -2,39 +2,27 @@
 // Measurements computed from waveform records: levels, edges, timing, jitter, histograms, statistics.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ScopeSim
 {
-    /// <summary>Measurement thresholds (:MEAS:DEF THR,...): STAN = 90/50/10 %, PERC u,m,l in %, VOLT u,m,l in volts.</summary>
+    /// <summary>:MEAS:DEFine THResholds: STAN = 90/50/10 %, PERC upper,middle,lower in %, VOLT upper,middle,lower in volts.</summary>
     public sealed class Thresholds
     {
         public string Mode = "STAN";
-        public double Upper = 90;
-        public double Middle = 50;
-        public double Lower = 10;
+        public double Upper = 90, Middle = 50, Lower = 10;
 
-        public void Levels(double top, double bottom, out double upper, out double middle, out double lower)
+        public double[] Levels(double top, double bottom)
         {
             if (Mode == "VOLT")
-            {
-                upper = Upper;
-                middle = Middle;
-                lower = Lower;
-                return;
-            }
-            double amplitude = top - bottom;
-            upper = bottom + amplitude * Upper / 100;
-            middle = bottom + amplitude * Middle / 100;
-            lower = bottom + amplitude * Lower / 100;
+                return new double[] { Upper, Middle, Lower };
+            double a = (top - bottom) / 100;
+            return new double[] { bottom + a * Upper, bottom + a * Middle, bottom + a * Lower };
         }
 
         public override string ToString()
         {
-            if (Mode == "STAN")
-            {
-                return "THR,STAN";
-            }
-            return "THR," + Mode + "," + Scpi.Fmt(Upper) + "," + Scpi.Fmt(Middle) + "," + Scpi.Fmt(Lower);
+            return Mode == "STAN" ? "THR,STAN" : "THR," + Mode + "," + Scpi.Fmt(Upper) + "," + Scpi.Fmt(Middle) + "," + Scpi.Fmt(Lower);
         }
     }
 
@@ -46,32 +34,22 @@ namespace ScopeSim
         public double Span;
     }
 
-    /// <summary>Running statistics of one active measurement.</summary>
+    /// <summary>An active measurement and its statistics over the acquisitions.</summary>
     public sealed class MeasStats
     {
         public string Name;
-        public List<string> Sources = new List<string>();
-        public double Current = Scpi.NotMeasured;
-        public double Min;
-        public double Max;
-        public double Mean;
-        public double M2;
+        public List<string> Sources;
+        public double Current = Scpi.NotMeasured, Min, Max, Mean, M2;
         public long Count;
 
         public void Add(double value)
         {
             Current = value;
             if (value >= Scpi.NotMeasured)
-            {
                 return;
-            }
+            Min = Count == 0 ? value : Math.Min(Min, value);
+            Max = Count == 0 ? value : Math.Max(Max, value);
             Count++;
-            if (Count == 1)
-            {
-                Min = Max = value;
-            }
-            Min = Math.Min(Min, value);
-            Max = Math.Max(Max, value);
             double delta = value - Mean;
             Mean += delta / Count;
             M2 += delta * (value - Mean);
@@ -81,36 +59,25 @@ namespace ScopeSim
         {
             Count = 0;
             Mean = M2 = 0;
-            Current = Scpi.NotMeasured;
         }
 
-        public double StdDev
+        /// <summary>One statistic: CURR, MIN, MAX, MEAN, STDD or COUN.</summary>
+        public string Get(string what)
         {
-            get { return Count > 0 ? Math.Sqrt(M2 / Count) : 0; }
+            if (what == "COUN")
+                return Scpi.FmtInt(Count);
+            if (what == "CURR" || Count == 0)
+                return Scpi.Fmt(what == "CURR" ? Current : Scpi.NotMeasured);
+            return Scpi.Fmt(what == "MIN" ? Min : what == "MAX" ? Max : what == "MEAN" ? Mean : Math.Sqrt(M2 / Count));
         }
 
-        /// <summary>"name,current,min,max,mean,stddev,count".</summary>
-        public string Line()
-        {
-            string none = Scpi.Fmt(Scpi.NotMeasured);
-            return Label() + "," + Scpi.Fmt(Current) + "," + (Count > 0 ? Scpi.Fmt(Min) : none) + "," + (Count > 0 ? Scpi.Fmt(Max) : none)
-                + "," + (Count > 0 ? Scpi.Fmt(Mean) : none) + "," + (Count > 0 ? Scpi.Fmt(StdDev) : none) + "," + Scpi.FmtInt(Count);
-        }
-
-        /// <summary>The Infiniium name of the measurement, e.g. "Frequency(1)", "Delta time(1-2)", "V p-p(f1)".</summary>
+        /// <summary>The Infiniium name, e.g. "Frequency(1)", "Delta time(1-2)", "V p-p(f1)" (f = function, m = memory).</summary>
         public string Label()
         {
-            string title;
-            if (!Measurements.Titles.TryGetValue(Name, out title))
-            {
-                title = Name;
-            }
-            List<string> shortSources = new List<string>();
+            List<string> shortNames = new List<string>();
             foreach (string s in Sources)
-            {
-                shortSources.Add(s.StartsWith("CHAN") ? s.Substring(4) : s.StartsWith("FUNC") ? "f" + s.Substring(4) : s.StartsWith("WMEM") ? "m" + s.Substring(4) : s);
-            }
-            return title + "(" + string.Join("-", shortSources.ToArray()) + ")";
+                shortNames.Add(s.Replace("CHAN", string.Empty).Replace("FUNC", "f").Replace("WMEM", "m"));
+            return Measurements.Titles[Name] + "(" + string.Join("-", shortNames.ToArray()) + ")";
         }
     }
 
@@ -126,92 +93,62 @@ namespace ScopeSim
             { "VUPP", "V upper" }, { "VMID", "V middle" }, { "VLOW", "V lower" }, { "NPUL", "Num pulses" },
         };
 
-        /// <summary>Top and base by the histogram mode of the upper and lower halves, as a scope does.</summary>
+        /// <summary>Max, min, and top and base as the histogram modes of the upper and lower halves, as a scope finds them.</summary>
         public static void Levels(Waveform w, out double top, out double bottom, out double max, out double min)
         {
-            max = double.MinValue;
-            min = double.MaxValue;
-            foreach (double y in w.Y)
-            {
-                if (!double.IsNaN(y))
-                {
-                    max = Math.Max(max, y);
-                    min = Math.Min(min, y);
-                }
-            }
-            if (min > max)
-            {
-                top = bottom = max = min = double.NaN;
+            double[] y = w.Y.Where(v => !double.IsNaN(v)).ToArray();
+            top = bottom = max = min = double.NaN;
+            if (y.Length == 0)
                 return;
-            }
-            const int Bins = 200;
-            int[] counts = new int[Bins];
-            double width = Math.Max((max - min) / Bins, 1e-15);
-            foreach (double y in w.Y)
-            {
-                if (!double.IsNaN(y))
-                {
-                    counts[Math.Min(Bins - 1, (int)((y - min) / width))]++;
-                }
-            }
-            top = ModeMean(w, counts, Bins / 2, Bins, min, width);
-            bottom = ModeMean(w, counts, 0, Bins / 2, min, width);
+            max = y.Max();
+            min = y.Min();
+            double width = Math.Max((max - min) / 200, 1e-15);
+            int[] counts = new int[200];
+            foreach (double v in y)
+                counts[Math.Min(199, (int)((v - min) / width))]++;
+            top = ModeMean(y, counts, 100, min, width);
+            bottom = ModeMean(y, counts, 0, min, width);
         }
 
-        static double ModeMean(Waveform w, int[] counts, int from, int to, double min, double width)
+        static double ModeMean(double[] y, int[] counts, int from, double min, double width)
         {
             int best = from;
-            for (int i = from; i < to; i++)
-            {
+            for (int i = from; i < from + 100; i++)
                 if (counts[i] > counts[best])
-                {
                     best = i;
-                }
-            }
-            double lo = min + (best - 3) * width;
-            double hi = min + (best + 4) * width;
-            double sum = 0;
-            int n = 0;
-            foreach (double y in w.Y)
-            {
-                if (y >= lo && y <= hi)
-                {
-                    sum += y;
-                    n++;
-                }
-            }
-            return n > 0 ? sum / n : min + (best + 0.5) * width;
+            double[] near = y.Where(v => v >= min + (best - 3) * width && v <= min + (best + 4) * width).ToArray();
+            return near.Length > 0 ? near.Average() : min + (best + 0.5) * width;
         }
 
-        /// <summary>Edges that go from below the lower to above the upper threshold (or back); time at the middle.</summary>
-        public static List<Edge> FindEdges(Waveform w, double upper, double middle, double lower)
+        /// <summary>True when the record has two clear levels (noise alone has not), so edges can be measured.</summary>
+        static bool TwoLevels(double top, double bottom, double max, double min)
         {
+            return top - bottom > 0.5 * (max - min);
+        }
+
+        /// <summary>Edges from below the lower to above the upper threshold (or back); their time is at the middle one.</summary>
+        public static List<Edge> Edges(Waveform w, Thresholds thr)
+        {
+            double top, bottom, max, min;
+            Levels(w, out top, out bottom, out max, out min);
             List<Edge> edges = new List<Edge>();
-            int state = 0;
-            int lastLow = -1;
-            int lastHigh = -1;
-            double[] y = w.Y;
-            for (int i = 0; i < y.Length; i++)
+            if (double.IsNaN(top) || !TwoLevels(top, bottom, max, min))
+                return edges;
+            double[] level = thr.Levels(top, bottom);
+            int state = 0, lastLow = -1, lastHigh = -1;
+            for (int i = 0; i < w.Count; i++)
             {
-                if (double.IsNaN(y[i]))
-                {
-                    continue;
-                }
-                if (y[i] <= lower)
+                if (w.Y[i] <= level[2])
                 {
                     if (state == 2)
-                    {
-                        edges.Add(MakeEdge(w, lastHigh, i, false, upper, middle, lower));
-                    }
+                        edges.Add(MakeEdge(w, lastHigh, i, false, level));
                     state = 1;
                     lastLow = i;
                 }
-                else if (y[i] >= upper)
+                else if (w.Y[i] >= level[0])
                 {
                     if (state == 1)
-                    {
-                        edges.Add(MakeEdge(w, lastLow, i, true, upper, middle, lower));
-                    }
+                        edges.Add(MakeEdge(w, lastLow, i, true, level));
                     state = 2;
                     lastHigh = i;
                 }
@@ -219,72 +156,40 @@ namespace ScopeSim
             return edges;
         }
 
-        static Edge MakeEdge(Waveform w, int from, int to, bool rising, double upper, double middle, double lower)
+        static Edge MakeEdge(Waveform w, int from, int to, bool rising, double[] level)
         {
             Edge e = new Edge();
             e.Rising = rising;
-            e.Time = Crossing(w, from, to, middle);
-            double start = Interpolate(w, from, rising ? lower : upper);
-            double end = Interpolate(w, to - 1, rising ? upper : lower);
-            e.Span = end - start;
-            return e;
-        }
-
-        static double Crossing(Waveform w, int from, int to, double level)
-        {
+            e.Time = w.Time(from);
             for (int j = from; j < to; j++)
             {
-                if ((w.Y[j] - level) * (w.Y[j + 1] - level) <= 0 && w.Y[j] != w.Y[j + 1])
+                if ((w.Y[j] - level[1]) * (w.Y[j + 1] - level[1]) <= 0 && w.Y[j] != w.Y[j + 1])
                 {
-                    return Interpolate(w, j, level);
+                    e.Time = Interpolate(w, j, level[1]);
+                    break;
                 }
             }
-            return w.Time(from);
+            e.Span = Interpolate(w, to - 1, rising ? level[0] : level[2]) - Interpolate(w, from, rising ? level[2] : level[0]);
+            return e;
         }
 
         static double Interpolate(Waveform w, int j, double level)
         {
-            double a = w.Y[j];
-            double b = w.Y[j + 1];
-            double f = b == a ? 0 : (level - a) / (b - a);
-            return w.Time(j) + Math.Max(0, Math.Min(1, f)) * w.XInc;
+            double a = w.Y[j], b = w.Y[j + 1];
+            return w.Time(j) + (b == a ? 0 : Math.Max(0, Math.Min(1, (level - a) / (b - a)))) * w.XInc;
         }
 
-        public static List<Edge> Edges(Waveform w, Thresholds thr)
+        static List<double> Select(List<Edge> edges, bool rising, bool spans)
         {
-            double top, bottom, max, min, upper, middle, lower;
-            Levels(w, out top, out bottom, out max, out min);
-            if (double.IsNaN(top) || top - bottom <= 0.5 * (max - min))
-            {
-                return new List<Edge>();
-            }
-            thr.Levels(top, bottom, out upper, out middle, out lower);
-            return FindEdges(w, upper, middle, lower);
-        }
-
-        static List<double> Times(List<Edge> edges, bool rising)
-        {
-            List<double> times = new List<double>();
-            foreach (Edge e in edges)
-            {
-                if (e.Rising == rising)
-                {
-                    times.Add(e.Time);
-                }
-            }
-            return times;
+            return edges.Where(e => e.Rising == rising).Select(e => spans ? e.Span : e.Time).ToList();
         }
 
         /// <summary>Time interval error of each rising edge against the straight line fitted through all of them.</summary>
         public static void Tie(List<Edge> edges, out List<double> times, out List<double> ties)
         {
-            times = Times(edges, true);
+            times = Select(edges, true, false);
             ties = new List<double>();
             int n = times.Count;
-            if (n < 3)
-            {
-                return;
-            }
             double sx = 0, sy = 0, sxx = 0, sxy = 0;
             for (int i = 0; i < n; i++)
             {
@@ -294,66 +199,41 @@ namespace ScopeSim
                 sxy += i * times[i];
             }
             double slope = (n * sxy - sx * sy) / (n * sxx - sx * sx);
-            double intercept = (sy - slope * sx) / n;
-            for (int i = 0; i < n; i++)
-            {
-                ties.Add(times[i] - (intercept + slope * i));
-            }
+            for (int i = 0; n >= 3 && i < n; i++)
+                ties.Add(times[i] - ((sy - slope * sx) / n + slope * i));
         }
 
         static double Mean(List<double> values)
         {
-            if (values.Count == 0)
-            {
-                return Scpi.NotMeasured;
-            }
-            double sum = 0;
-            foreach (double v in values)
-            {
-                sum += v;
-            }
-            return sum / values.Count;
+            return values.Count == 0 ? Scpi.NotMeasured : values.Average();
         }
 
-        /// <summary>Widths between an edge of one kind and the next edge of the other kind.</summary>
-        static List<double> Widths(List<Edge> edges, bool positive)
+        /// <summary>Differences between each edge of the given kind and the next edge (of the other kind when widths).</summary>
+        static List<double> Gaps(List<Edge> edges, bool rising, bool periods)
         {
-            List<double> widths = new List<double>();
-            for (int i = 0; i + 1 < edges.Count; i++)
-            {
-                if (edges[i].Rising == positive && edges[i + 1].Rising != positive)
-                {
-                    widths.Add(edges[i + 1].Time - edges[i].Time);
-                }
-            }
-            return widths;
-        }
-
-        static List<double> Periods(List<Edge> edges)
-        {
-            List<double> rising = Times(edges, true);
-            List<double> periods = new List<double>();
-            for (int i = 1; i < rising.Count; i++)
-            {
-                periods.Add(rising[i] - rising[i - 1]);
-            }
-            return periods;
+            List<double> list = new List<double>();
+            List<double> times = Select(edges, true, false);
+            for (int i = 0; periods && i + 1 < times.Count; i++)
+                list.Add(times[i + 1] - times[i]);
+            for (int i = 0; !periods && i + 1 < edges.Count; i++)
+                if (edges[i].Rising == rising && edges[i + 1].Rising != rising)
+                    list.Add(edges[i + 1].Time - edges[i].Time);
+            return list;
         }
 
         /// <summary>
-        /// One measurement by its short name on waveform a (b for two-source measurements).
-        /// Timing values are the mean over all cycles in the record; TIE is that of the last rising edge.
+        /// One measurement by its short name on a (b: second source of DELT). Timing values are the mean over the
+        /// cycles of the record; TIE is that of the last rising edge; CTCJ the largest change between periods.
         /// </summary>
-        public static double Measure(string name, Waveform a, Thresholds thrA, Waveform b, Thresholds thrB)
+        public static double Measure(string name, Waveform a, Thresholds thr, Waveform b, Thresholds thrB)
         {
             double top, bottom, max, min;
             Levels(a, out top, out bottom, out max, out min);
             if (double.IsNaN(top))
-            {
                 return Scpi.NotMeasured;
-            }
-            double upper, middle, lower;
-            thrA.Levels(top, bottom, out upper, out middle, out lower);
+            double[] level = thr.Levels(top, bottom);
+            bool twoLevels = TwoLevels(top, bottom, max, min);
+            IEnumerable<double> valid = a.Y.Where(y => !double.IsNaN(y));
             switch (name)
             {
                 case "VPP": return max - min;
@@ -362,63 +242,32 @@ namespace ScopeSim
                 case "VTOP": return top;
                 case "VBAS": return bottom;
                 case "VAMP": return top - bottom;
-                case "VUPP": return upper;
-                case "VMID": return middle;
-                case "VLOW": return lower;
-                case "OVER": return top - bottom > 0.5 * (max - min) ? (max - top) / (top - bottom) * 100 : Scpi.NotMeasured;
-                case "PRES": return top - bottom > 0.5 * (max - min) ? (bottom - min) / (top - bottom) * 100 : Scpi.NotMeasured;
-                case "VAV":
-                case "VRMS":
-                    double sum = 0, squares = 0;
-                    int n = 0;
-                    foreach (double y in a.Y)
-                    {
-                        if (!double.IsNaN(y))
-                        {
-                            sum += y;
-                            squares += y * y;
-                            n++;
-                        }
-                    }
-                    return name == "VAV" ? sum / n : Math.Sqrt(squares / n);
+                case "VUPP": return level[0];
+                case "VMID": return level[1];
+                case "VLOW": return level[2];
+                case "VAV": return valid.Average();
+                case "VRMS": return Math.Sqrt(valid.Average(y => y * y));
+                case "OVER": return twoLevels ? (max - top) / (top - bottom) * 100 : Scpi.NotMeasured;
+                case "PRES": return twoLevels ? (bottom - min) / (top - bottom) * 100 : Scpi.NotMeasured;
             }
-            // Edge based measurements need a signal with two clear levels (noise alone has none).
-            List<Edge> edges = top - bottom > 0.5 * (max - min) ? FindEdges(a, upper, middle, lower) : new List<Edge>();
-            List<double> periods = Periods(edges);
+            List<Edge> edges = Edges(a, thr);
+            List<double> periods = Gaps(edges, true, true);
+            double period = Mean(periods);
+            double width = Mean(Gaps(edges, true, false));
             switch (name)
             {
-                case "PER": return Mean(periods);
-                case "FREQ":
-                    double period = Mean(periods);
-                    return period >= Scpi.NotMeasured || period <= 0 ? Scpi.NotMeasured : 1 / period;
-                case "RIS":
-                case "FALL":
-                    List<double> spans = new List<double>();
-                    foreach (Edge e in edges)
-                    {
-                        if (e.Rising == (name == "RIS"))
-                        {
-                            spans.Add(e.Span);
-                        }
-                    }
-                    return Mean(spans);
-                case "PWID": return Mean(Widths(edges, true));
-                case "NWID": return Mean(Widths(edges, false));
-                case "NPUL": return Widths(edges, true).Count;
-                case "DUTY":
-                    double width = Mean(Widths(edges, true));
-                    double cycle = Mean(periods);
-                    return width >= Scpi.NotMeasured || cycle >= Scpi.NotMeasured ? Scpi.NotMeasured : width / cycle * 100;
+                case "PER": return period;
+                case "FREQ": return period >= Scpi.NotMeasured ? period : 1 / period;
+                case "RIS": return Mean(Select(edges, true, true));
+                case "FALL": return Mean(Select(edges, false, true));
+                case "PWID": return width;
+                case "NWID": return Mean(Gaps(edges, false, false));
+                case "NPUL": return Gaps(edges, true, false).Count;
+                case "DUTY": return width >= Scpi.NotMeasured || period >= Scpi.NotMeasured ? Scpi.NotMeasured : width / period * 100;
                 case "CTCJ":
-                    if (periods.Count < 2)
-                    {
-                        return Scpi.NotMeasured;
-                    }
-                    double worst = 0;
+                    double worst = periods.Count < 2 ? Scpi.NotMeasured : 0;
                     for (int i = 1; i < periods.Count; i++)
-                    {
                         worst = Math.Max(worst, Math.Abs(periods[i] - periods[i - 1]));
-                    }
                     return worst;
                 case "TIEC":
                 case "TIED":
@@ -426,44 +275,26 @@ namespace ScopeSim
                     Tie(edges, out times, out ties);
                     return ties.Count > 0 ? ties[ties.Count - 1] : Scpi.NotMeasured;
                 case "DELT":
-                    List<double> first = Times(edges, true);
-                    List<double> second = b == null ? new List<double>() : Times(Edges(b, thrB), true);
+                    List<double> first = Select(edges, true, false);
+                    List<double> second = b == null ? new List<double>() : Select(Edges(b, thrB), true, false);
                     if (first.Count == 0 || second.Count == 0)
-                    {
                         return Scpi.NotMeasured;
-                    }
                     double best = second[0];
                     foreach (double t in second)
-                    {
                         if (Math.Abs(t - first[0]) < Math.Abs(best - first[0]))
-                        {
                             best = t;
-                        }
-                    }
                     return best - first[0];
             }
             return Scpi.NotMeasured;
         }
 
-        /// <summary>:MEAS:HIST:xxx? of the values (vertical) or times (horizontal) inside the histogram window.</summary>
+        /// <summary>:MEAS:HISTogram:xxx? (PP, MAX, MIN, MEAN, MED, STDD, HITS, M1S/M2S/M3S) of the values hit.</summary>
         public static double Histogram(string name, List<double> hits)
         {
-            if (name == "HITS")
-            {
-                return hits.Count;
-            }
-            if (hits.Count == 0)
-            {
-                return Scpi.NotMeasured;
-            }
+            if (name == "HITS" || hits.Count == 0)
+                return name == "HITS" ? hits.Count : Scpi.NotMeasured;
             hits.Sort();
-            double mean = Mean(hits);
-            double sq = 0;
-            foreach (double h in hits)
-            {
-                sq += (h - mean) * (h - mean);
-            }
-            double sd = Math.Sqrt(sq / hits.Count);
+            double mean = hits.Average(), sd = Math.Sqrt(hits.Average(h => (h - mean) * (h - mean)));
             switch (name)
             {
                 case "PP": return hits[hits.Count - 1] - hits[0];
@@ -472,19 +303,7 @@ namespace ScopeSim
                 case "MEAN": return mean;
                 case "MED": return hits[hits.Count / 2];
                 case "STDD": return sd;
-                case "M1S":
-                case "M2S":
-                case "M3S":
-                    int k = name[1] - '0';
-                    int inside = 0;
-                    foreach (double h in hits)
-                    {
-                        if (Math.Abs(h - mean) <= k * sd)
-                        {
-                            inside++;
-                        }
-                    }
-                    return 100.0 * inside / hits.Count;
+                case "M1S": case "M2S": case "M3S": return 100.0 * hits.Count(h => Math.Abs(h - mean) <= (name[1] - '0') * sd) / hits.Count;
             }
             return Scpi.NotMeasured;
         }

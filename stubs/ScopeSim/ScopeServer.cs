@@ -1,5 +1,5 @@
 // Stand-in for the oscilloscope (a Keysight Infiniium) used for tries and tests; not a real instrument.
-// The TCP side: SCPI lines over a socket on 127.0.0.1, like the instrument's port 5025.
+// The TCP side: SCPI lines over a socket on 127.0.0.1, as on the instrument's port 5025.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,9 +11,9 @@ using System.Threading;
 namespace ScopeSim
 {
     /// <summary>
-    /// Serves one simulated scope. Any number of connections, each on its own thread, share the one
-    /// instrument; each received line runs as a whole under a lock. Lines end in "\n" ("\r\n" is fine);
-    /// an answer is one line ending in "\n" (binary blocks are '#' N length data, then "\n").
+    /// Serves one simulated scope. Any number of connections, each on its own thread, share the one instrument;
+    /// each received line runs whole under a lock. Lines end in "\n" ("\r\n" too); an answer is one line ending
+    /// in "\n", a binary block ('#', N, N digits of length, the bytes) then "\n".
     /// </summary>
     public sealed class ScopeServer
     {
@@ -22,23 +22,21 @@ namespace ScopeSim
         readonly List<TcpClient> mClients = new List<TcpClient>();
         readonly int mRequestedPort;
         TcpListener mListener;
-        Thread mAcceptThread;
         volatile bool mStopping;
 
-        /// <param name="port">TCP port; 0 picks a free one (see Port after Start).</param>
+        /// <param name="port">The TCP port; 0 picks a free one (Port tells which after Start).</param>
         public ScopeServer(int port)
         {
             mRequestedPort = port;
         }
 
-        /// <summary>The port listened on, after Start.</summary>
         public int Port { get; private set; }
 
-        /// <summary>The *IDN? answer; set it to try other instrument families.</summary>
+        /// <summary>The *IDN? answer; change it to try other instrument families.</summary>
         public string Idn
         {
-            get { lock (mLock) { return mInstrument.Idn; } }
-            set { lock (mLock) { mInstrument.Idn = value; } }
+            get { lock (mLock) return mInstrument.Idn; }
+            set { lock (mLock) mInstrument.Idn = value; }
         }
 
         /// <summary>Print each line received and each answer on the console.</summary>
@@ -48,14 +46,12 @@ namespace ScopeSim
             set { mInstrument.Log = value; }
         }
 
-        /// <summary>Runs one line on the instrument directly (no socket); returns the answer text without "\n", or null.</summary>
+        /// <summary>Runs one line without a socket; returns the answer without its "\n", or null when there is none.</summary>
         public string Execute(string line)
         {
             byte[] answer;
             lock (mLock)
-            {
                 answer = mInstrument.Execute(line);
-            }
             return answer == null ? null : Encoding.UTF8.GetString(answer, 0, answer.Length - 1);
         }
 
@@ -65,55 +61,42 @@ namespace ScopeSim
             mListener = new TcpListener(IPAddress.Loopback, mRequestedPort);
             mListener.Start();
             Port = ((IPEndPoint)mListener.LocalEndpoint).Port;
-            mAcceptThread = new Thread(AcceptLoop);
-            mAcceptThread.IsBackground = true;
-            mAcceptThread.Name = "ScopeSim accept";
-            mAcceptThread.Start();
+            Thread accept = new Thread(AcceptLoop);
+            accept.IsBackground = true;
+            accept.Start();
         }
 
         public void Stop()
         {
             mStopping = true;
             if (mListener != null)
-            {
                 mListener.Stop();
-            }
             lock (mClients)
             {
                 foreach (TcpClient client in mClients)
-                {
                     client.Close();
-                }
                 mClients.Clear();
-            }
-            if (mAcceptThread != null)
-            {
-                mAcceptThread.Join(2000);
             }
         }
 
         void AcceptLoop()
         {
-            while (!mStopping)
+            try
             {
-                TcpClient client;
-                try
+                while (!mStopping)
                 {
-                    client = mListener.AcceptTcpClient();
+                    TcpClient client = mListener.AcceptTcpClient();
+                    client.NoDelay = true;
+                    lock (mClients)
+                        mClients.Add(client);
+                    Thread thread = new Thread(() => Serve(client));
+                    thread.IsBackground = true;
+                    thread.Start();
                 }
-                catch (Exception)
-                {
-                    return;
-                }
-                client.NoDelay = true;
-                lock (mClients)
-                {
-                    mClients.Add(client);
-                }
-                Thread thread = new Thread(() => Serve(client));
-                thread.IsBackground = true;
-                thread.Name = "ScopeSim connection";
-                thread.Start();
+            }
+            catch (Exception)
+            {
+                // The listener was stopped.
             }
         }
 
@@ -138,26 +121,20 @@ namespace ScopeSim
                         line.SetLength(0);
                         byte[] answer;
                         lock (mLock)
-                        {
                             answer = mInstrument.Execute(text);
-                        }
                         if (answer != null)
-                        {
                             stream.Write(answer, 0, answer.Length);
-                        }
                     }
                 }
             }
             catch (Exception)
             {
-                // The client went away (or Stop closed it).
+                // The client went away, or Stop closed the connection.
             }
             finally
             {
                 lock (mClients)
-                {
                     mClients.Remove(client);
-                }
                 client.Close();
             }
         }

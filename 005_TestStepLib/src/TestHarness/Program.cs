@@ -3,6 +3,8 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Agilent.Infiniium.AppFW.Basics;
+using RalroTra;
+using TestStepLib;
 
 namespace ZenriVio
 {
@@ -11,6 +13,10 @@ namespace ZenriVio
     /// </summary>
     static class Program
     {
+        internal const string APP_NAME = "Compliance Test Harness";
+        /// <summary>An environment variable that names another install folder.</summary>
+        internal const string INSTALL_DIR_VARIABLE = "TESTHARNESS_INSTALL_DIR";
+
         /// <summary>
         /// The folder that holds the program and the framework's config.txt.
         /// </summary>
@@ -24,18 +30,26 @@ namespace ZenriVio
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            ApplyInternalSettings(AppDir);
-            Application.Run(new TestHarness());
+            Start(AppDir);
+            TestHarness window = new TestHarness();
+            UserMsg.Initialize(APP_NAME, Settings.GetInstance().ProgramFilesDir, Settings.GetInstance().ApplicationDataLogDir, window);
+            Application.Run(window);
         }
 
         /// <summary>
-        /// Applies the internal settings of config.txt: the framework's from the program's folder,
-        /// then the application's from its "app" folder.
+        /// Sets the program's folders, applies the internal settings of config.txt (the framework's from the
+        /// program's folder, the application's from its install folder) and loads the plug-in assemblies.
         /// </summary>
-        internal static void ApplyInternalSettings(string appDir)
+        internal static void Start(string appDir)
         {
+            Settings settings = Settings.GetInstance();
+            settings.ProgramFilesDir = Environment.GetEnvironmentVariable(INSTALL_DIR_VARIABLE) ?? appDir;
+            settings.ApplicationDataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), APP_NAME);
+            settings.CommonDocumentsDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), APP_NAME);
+            settings.UpdatePathSettings();
             InternalSettingsMgr.I.ProcessFwSettings(appDir);
-            InternalSettingsMgr.I.ProcessAppSettings(Path.Combine(appDir, "app"));
+            CustomTypes.LoadSatelliteAssemblies(null);
+            InternalSettingsMgr.I.ProcessAppSettings(settings.ProgramFilesAppDir);
         }
     }
 }

@@ -1,7 +1,11 @@
 using System;
 using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
+using Agilent.Infiniium.AppFW.Basics;
 using Agilent.Infiniium.AppFW.Remote.ContextHelp;
+using RalroTra;
+using TestStepLib;
 
 namespace ZenriVio
 {
@@ -10,13 +14,16 @@ namespace ZenriVio
     /// </summary>
     public class TestHarness : Form
     {
-        private const string APP_TITLE = "Compliance Test Harness";
+        private const string DEVICES_FILE = "devices.xml";
 
         private ToolTip mToolTip;
         private readonly MainMenu mMainMenu = new MainMenu();
         private readonly MenuItem mnuShowToolTips = new MenuItem("Show &Tool Tips");
         private readonly MenuItem mnuShowRemoteHints = new MenuItem("Show &Remote Interface Hints");
         private readonly MenuItem mnuRemoteLanguage = new MenuItem("Remote &Language");
+        private readonly MenuItem ctxShowToolTips = new MenuItem("Show &Tool Tips");
+        private readonly MenuItem ctxShowRemoteHints = new MenuItem("Show &Remote Interface Hints");
+        private readonly WindowFader mFader;
         private readonly ToolBar mToolBar = new ToolBar();
         private readonly ToolBarButton tbRun = new ToolBarButton("Run");
         private readonly ToolBarButton tbStop = new ToolBarButton("Stop");
@@ -27,7 +34,7 @@ namespace ZenriVio
 
         public TestHarness()
         {
-            Text = APP_TITLE;
+            Text = Program.APP_NAME;
             ClientSize = new Size(900, 600);
             StartPosition = FormStartPosition.CenterScreen;
 
@@ -48,7 +55,55 @@ namespace ZenriVio
             mStatusBar.Text = "Ready";
             Controls.AddRange(new Control[] { mTabs, mToolBar, mStatusBar });
 
+            ctxShowToolTips.Click += new EventHandler(mnuShowToolTips_Click);
+            ctxShowRemoteHints.Click += new EventHandler(mnuShowRemoteHints_Click);
+            ContextMenu = new ContextMenu(new MenuItem[] { ctxShowToolTips, ctxShowRemoteHints });
+            mUpdateViewChecks();
+            mFader = new WindowFader(this, ContextMenu);
+
             mRegisterContextHelp();
+        }
+
+        /// <summary>
+        /// Once the window shows: reports the active internal settings and connects to the instrument.
+        /// </summary>
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            UserMsg.ReportInternalSettings();
+            if (!InternalSettingsMgr.I.NoScope)
+            {
+                new Thread(new ThreadStart(mConnectInstrument)).Start();
+            }
+        }
+
+        /// <summary>
+        /// Connects to the instrument named in devices.xml; an address where nothing answers gives an error message.
+        /// </summary>
+        private void mConnectInstrument()
+        {
+            string status;
+            try
+            {
+                SiclDevices.ReadFromFile(DEVICES_FILE);
+                status = "Connected to " + IOManager.I.Scope.Query("*IDN?").Trim();
+            }
+            catch (Exception ex)
+            {
+                status = "Not connected";
+                UserMsg.Tell("Unable to connect to the instrument.\n\n" + ex.Message, "Connection Error", UserMsg.EMsgType.Error);
+            }
+            mSetStatus(status);
+        }
+
+        private void mSetStatus(string status)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<string>(mSetStatus), status);
+                return;
+            }
+            mStatusBar.Text = status;
         }
 
         private void mBuildMenu()
@@ -56,10 +111,11 @@ namespace ZenriVio
             MenuItem mnuFile = new MenuItem("&File");
             mnuFile.MenuItems.Add(new MenuItem("E&xit", new EventHandler(mnuExit_Click)));
 
+            MenuItem mnuInstrument = new MenuItem("&Instrument");
+            mnuInstrument.MenuItems.Add(new MenuItem("&Connect...", new EventHandler(mnuConnect_Click)));
+
             MenuItem mnuView = new MenuItem("&View");
-            mnuShowToolTips.Checked = ContextHelpMgr.I.ShowToolTips;
             mnuShowToolTips.Click += new EventHandler(mnuShowToolTips_Click);
-            mnuShowRemoteHints.Checked = ContextHelpMgr.I.ShowRemoteInterfaceHints;
             mnuShowRemoteHints.Click += new EventHandler(mnuShowRemoteHints_Click);
             foreach (ContextHelpMgr.RemoteLanguage language in Enum.GetValues(typeof(ContextHelpMgr.RemoteLanguage)))
             {
@@ -68,9 +124,10 @@ namespace ZenriVio
                 item.Checked = (language == ContextHelpMgr.I.ActiveRemoteLanguage);
                 mnuRemoteLanguage.MenuItems.Add(item);
             }
-            mnuView.MenuItems.AddRange(new MenuItem[] { mnuShowToolTips, mnuShowRemoteHints, mnuRemoteLanguage });
+            mnuView.MenuItems.AddRange(new MenuItem[] { mnuShowToolTips, mnuShowRemoteHints, mnuRemoteLanguage,
+                new MenuItem("-"), new MenuItem("&Message Log", new EventHandler(mnuMessageLog_Click)) });
 
-            mMainMenu.MenuItems.AddRange(new MenuItem[] { mnuFile, mnuView });
+            mMainMenu.MenuItems.AddRange(new MenuItem[] { mnuFile, mnuInstrument, mnuView });
             Menu = mMainMenu;
         }
 
@@ -93,6 +150,28 @@ namespace ZenriVio
             }
         }
 
+        /// <summary>Connects the scope to one of the instruments found through VISA.</summary>
+        private void mnuConnect_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                string address = IOManager.I.ChooseExternalDevice();
+                if (address != null)
+                {
+                    mSetStatus("Connected to " + IOManager.I.GetConnection(null, address).Query("*IDN?").Trim());
+                }
+            }
+            catch (Exception ex)
+            {
+                UserMsg.Tell("Unable to connect to the instrument.\n\n" + ex.Message, "Connection Error", UserMsg.EMsgType.Error);
+            }
+        }
+
+        private void mnuMessageLog_Click(object sender, EventArgs e)
+        {
+            UserMsg.ShowLog();
+        }
+
         private void mnuExit_Click(object sender, EventArgs e)
         {
             Close();
@@ -100,14 +179,20 @@ namespace ZenriVio
 
         private void mnuShowToolTips_Click(object sender, EventArgs e)
         {
-            mnuShowToolTips.Checked = !mnuShowToolTips.Checked;
-            ContextHelpMgr.I.ShowToolTips = mnuShowToolTips.Checked;
+            ContextHelpMgr.I.ShowToolTips = !ContextHelpMgr.I.ShowToolTips;
+            mUpdateViewChecks();
         }
 
         private void mnuShowRemoteHints_Click(object sender, EventArgs e)
         {
-            mnuShowRemoteHints.Checked = !mnuShowRemoteHints.Checked;
-            ContextHelpMgr.I.ShowRemoteInterfaceHints = mnuShowRemoteHints.Checked;
+            ContextHelpMgr.I.ShowRemoteInterfaceHints = !ContextHelpMgr.I.ShowRemoteInterfaceHints;
+            mUpdateViewChecks();
+        }
+
+        private void mUpdateViewChecks()
+        {
+            mnuShowToolTips.Checked = ctxShowToolTips.Checked = ContextHelpMgr.I.ShowToolTips;
+            mnuShowRemoteHints.Checked = ctxShowRemoteHints.Checked = ContextHelpMgr.I.ShowRemoteInterfaceHints;
         }
 
         private void mnuRemoteLanguage_Click(object sender, EventArgs e)

@@ -246,10 +246,10 @@ namespace RalroTra
 
             // write actual waveform csv file
             int dataPointCount = 0;
-            using (StreamWriter csvWriter = new StreamWriter(filename))
+            using (StreamWriter csvWriter = new StreamWriter(filenameToWrite))
             {
                 // write edge (jitter) csv file
-                using (StreamWriter edgeCsvWriter = new StreamWriter(Path.ChangeExtension(filename, "txt")))
+                using (StreamWriter edgeCsvWriter = new StreamWriter(Path.ChangeExtension(filenameToWrite, "txt")))
                 {
                     bool hasFirst = true;
                     double previousPointValue = 0.0;

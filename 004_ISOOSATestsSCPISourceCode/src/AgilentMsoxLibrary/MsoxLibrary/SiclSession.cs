@@ -169,7 +169,7 @@ namespace RalroTra
             }
         }
 
-        /// <summary>Sends a query and returns its answer without the line end.</summary>
+        /// <summary>Sends a query and returns its answer, ending with its line end as the instrument sent it.</summary>
         public string Query(string query)
         {
             return Query(query, null);
@@ -183,8 +183,8 @@ namespace RalroTra
             {
                 bytes.Add(ReadByte());
             }
-            string answer = Encoding.ASCII.GetString(bytes.ToArray()).TrimEnd('\n', '\r');
-            mAddHistory("< " + (answer.Length > 80 ? answer.Substring(0, 80) + "..." : answer));
+            string answer = Encoding.ASCII.GetString(bytes.ToArray());
+            mAddHistory("< " + (answer.Length > 80 ? answer.Substring(0, 80) + "..." : answer.TrimEnd()));
             return answer;
         }
 
@@ -238,7 +238,7 @@ namespace RalroTra
                 {
                     firstError = error;
                 }
-                errors.Add(answer);
+                errors.Add(answer.Trim());
             }
             if (errors.Count == 0)
             {
