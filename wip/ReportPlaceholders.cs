@@ -23,7 +23,6 @@ namespace TestStepLib
         public static void AssertSingleComplianceItem() { throw new NotImplementedException(); }
         public static string GenerateScreenShot(string s) { throw new NotImplementedException(); }
     }
-    public class GeneratedFileSaveStatus { }
 }
 namespace TestStepLib.Objects
 {
