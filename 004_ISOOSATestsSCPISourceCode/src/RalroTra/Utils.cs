@@ -339,7 +339,7 @@ namespace RalroTra
         /// <summary>Formats a margin in percent.</summary>
         public static string FormatMargin(double margin)
         {
-            return margin.ToString("##0.0") + " %";
+            return margin.ToString("##0.0");
         }
 
         /// <summary>Turns a value such as "12.5 mV" with units "V" into its plain number.</summary>

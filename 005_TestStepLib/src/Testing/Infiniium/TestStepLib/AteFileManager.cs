@@ -127,7 +127,7 @@ public class AteFileManager
     {
         mPurgeInvalidEntries();
         PrepareForSerialization();
-        string pathFile = dir + @"\" + PERSISTENCE_FILENAME;
+        string pathFile = Path.Combine(dir, PERSISTENCE_FILENAME);
         TextWriter writer = new StreamWriter(pathFile);
         try
         {

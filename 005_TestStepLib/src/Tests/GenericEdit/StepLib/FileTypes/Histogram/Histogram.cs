@@ -63,15 +63,17 @@ namespace TestStepLib
 				mGlobalMin = Math.Min(mFirstValue, Value);
 				mLargestHitCount = Math.Max(mFirstValueCount, Count);
 				mRescaleBins(Value);
+				mBinCounts[(int)((mFirstValue - mFirstBinStart) / mBinWidth)] += mFirstValueCount;
 			}
 
-			int binNumber = (int)(Value / mBinWidth - mFirstBinStart);
+			int binNumber = (int)((Value - mFirstBinStart) / mBinWidth);
 			if (binNumber < 0 || binNumber >= mNumBins)
 			{
 				mRescaleBins(Value);
-				binNumber = (int)(Value / mBinWidth - mFirstBinStart);
+				binNumber = (int)((Value - mFirstBinStart) / mBinWidth);
 			}
 			mBinCounts[binNumber] += Count;
+			mLargestHitCount = Math.Max(mLargestHitCount, mBinCounts[binNumber]);
 		}
 
 		public void AddValue(double Value)
@@ -122,7 +124,7 @@ namespace TestStepLib
 			{
 				int position = (int)(i * barWidth + marginWidth);
 				double pctHeight = (double)mBinCounts[i] / mLargestHitCount;
-				g.DrawRectangle(p, position, marginHeight,
+				g.DrawRectangle(p, position, (float)(marginHeight - graphWidth * pctHeight),
 					barWidth, (float)(graphWidth * pctHeight));
 			}
 
