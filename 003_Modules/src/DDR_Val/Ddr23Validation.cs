@@ -1234,7 +1234,7 @@ namespace DDR_Val
                     statusOK = false;
                 }
 
-                if (testResult != ETestResult.NOT_TESTED)
+                if (testResult != ETestResult.NO_TEST_PERFORMED)
                 {
                     this.AccumulateSummaryData(CommandImpl.n_Test24, statusOK, failStateDelta, failTimeDelta);
                 }
@@ -1747,7 +1747,7 @@ namespace DDR_Val
                 statusOK = false;
             }
 
-            if (testResult != ETestResult.NOT_TESTED)
+            if (testResult != ETestResult.NO_TEST_PERFORMED)
             {
                 this.AccumulateSummaryData(CommandImpl.n_Test17, statusOK, failStateCountDelta, failTimeDelta);
             }
@@ -1771,7 +1771,7 @@ namespace DDR_Val
                 this.PushComplianceMessage(CommandImpl.n_Test18, stateNum, failStateCountDelta, failTimeDelta);
                 statusOK = false;
             }
-            if (testResult != ETestResult.NOT_TESTED)
+            if (testResult != ETestResult.NO_TEST_PERFORMED)
             {
                 this.AccumulateSummaryData(CommandImpl.n_Test18, statusOK, failStateCountDelta, failTimeDelta);
             }
@@ -1787,7 +1787,7 @@ namespace DDR_Val
                 this.PushComplianceMessage(CommandImpl.n_Test19, stateNum, failStateCountDelta, failTimeDelta);
                 statusOK = false;
             }
-            if (testResult != ETestResult.NOT_TESTED)
+            if (testResult != ETestResult.NO_TEST_PERFORMED)
             {
                 this.AccumulateSummaryData(CommandImpl.n_Test19, statusOK, failStateCountDelta, failTimeDelta);
             }
@@ -1803,7 +1803,7 @@ namespace DDR_Val
                 this.PushComplianceMessage(CommandImpl.n_Test20, stateNum, failStateCountDelta, failTimeDelta);
                 statusOK = false;
             }
-            if (testResult != ETestResult.NOT_TESTED)
+            if (testResult != ETestResult.NO_TEST_PERFORMED)
             {
                 this.AccumulateSummaryData(CommandImpl.n_Test20, statusOK, failStateCountDelta, failTimeDelta);
             }
@@ -1819,7 +1819,7 @@ namespace DDR_Val
                 this.PushComplianceMessage(CommandImpl.n_Test21, stateNum, failStateCountDelta, failTimeDelta);
                 statusOK = false;
             }
-            if (testResult != ETestResult.NOT_TESTED)
+            if (testResult != ETestResult.NO_TEST_PERFORMED)
             {
                 this.AccumulateSummaryData(CommandImpl.n_Test21, statusOK, failStateCountDelta, failTimeDelta);
             }
@@ -1835,7 +1835,7 @@ namespace DDR_Val
                 this.PushComplianceMessage(CommandImpl.n_Test22, stateNum, failStateCountDelta, failTimeDelta);
                 statusOK = false;
             }
-            if (testResult != ETestResult.NOT_TESTED)
+            if (testResult != ETestResult.NO_TEST_PERFORMED)
             {
                 this.AccumulateSummaryData(CommandImpl.n_Test22, statusOK, failStateCountDelta / 2, failTimeDelta);
             }
@@ -1851,7 +1851,7 @@ namespace DDR_Val
                 this.PushComplianceMessage(CommandImpl.n_Test23, stateNum, failStateCountDelta, failTimeDelta);
                 statusOK = false;
             }
-            if (testResult != ETestResult.NOT_TESTED)
+            if (testResult != ETestResult.NO_TEST_PERFORMED)
             {
                 this.AccumulateSummaryData(CommandImpl.n_Test23, statusOK, failStateCountDelta / 2, failTimeDelta);
             }
@@ -1873,7 +1873,7 @@ namespace DDR_Val
                 statusOK = false;
             }
 
-            if (testResult != ETestResult.NOT_TESTED)
+            if (testResult != ETestResult.NO_TEST_PERFORMED)
             {
                 this.AccumulateSummaryData(CommandImpl.n_Test25, statusOK, failStateCountDelta, failTimeDelta);
             }
@@ -1893,7 +1893,7 @@ namespace DDR_Val
                 statusOK = false;
             }
 
-            if (testResult != ETestResult.NOT_TESTED)
+            if (testResult != ETestResult.NO_TEST_PERFORMED)
             {
                 this.AccumulateSummaryData(CommandImpl.n_Test26, statusOK, failStateCountDelta, failTimeDelta);
             }
@@ -2201,7 +2201,7 @@ namespace DDR_Val
                 statusOK = false;
             }
 
-            if (testResult != ETestResult.NOT_TESTED)
+            if (testResult != ETestResult.NO_TEST_PERFORMED)
             {
                 this.AccumulateSummaryData(CommandImpl.n_Test37, statusOK, failStateCountDelta, failTimeDelta);
             }

@@ -81,6 +81,11 @@ namespace TestStepLib
 
         public class AbortRunException : System.Exception
         {
+            public AbortRunException(string message)
+                : base(message)
+            {
+            }
+
             public AbortRunException(string message, System.Exception innerException)
                 : base(message, innerException)
             {

@@ -28,7 +28,7 @@ namespace Agilent.Logic.Apps.DDR
             {
                 cantAccessProject = false;
             }
-            return cantAccessProject ? ProjectAccess.ReadOnly : ProjectAccess.EditAll;
+            return cantAccessProject ? ProjectAccess.ReadOnly : ProjectAccess.Full;
         }
 
         /// <summary>Fires, state=eProjectLoaded, after app loads a project file.  Invoked asynchronously, starting state=eStarted.</summary>

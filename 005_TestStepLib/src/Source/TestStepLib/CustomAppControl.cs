@@ -8,7 +8,34 @@ namespace TestStepLib
     //
     public class ATEApplicationAttribute : System.Attribute
     {
+        private string mApplicationName;
+        private string mTabName;
+
         public ATEApplicationAttribute() {}
+
+        /// <param name="applicationName">The application's name.</param>
+        /// <param name="tabName">The caption of the application's set-up tab.</param>
+        public ATEApplicationAttribute(string applicationName, string tabName)
+        {
+            mApplicationName = applicationName;
+            mTabName = tabName;
+        }
+
+        public string ApplicationName
+        {
+            get { return mApplicationName; }
+        }
+
+        public string TabName
+        {
+            get { return mTabName; }
+        }
+
+        /// <summary>The program identifier of the application's set-up class.</summary>
+        public string ApplicationProgId { get; set; }
+
+        /// <summary>What the application tests.</summary>
+        public string Description { get; set; }
     }
 
     /// <summary>

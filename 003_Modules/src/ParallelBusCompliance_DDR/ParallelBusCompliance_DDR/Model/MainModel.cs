@@ -544,7 +544,7 @@ namespace Agilent.Logic.Apps.DDR
 			if (!bLoadInProgress)
 			{
 				oOptions.Name = "DDR Example";
-				oOptions.Type = LimitSetType.Ddr;
+				oOptions.Type = LimitSetType.Official;
 				if (bNemo == true)
 				{
 					if (nDDRType == DDR1)
@@ -743,7 +743,7 @@ namespace Agilent.Logic.Apps.DDR
 				sMessage += "\n";
 				sMessage += "Once you have done one of the above then exit, and restart the DDR Post Process Compliance Tool." + "\n";
 				sMessage += "Finally, reload the desired project with the specified module name.";
-				UserMsg.Tell(sMessage, "Logic Analyzer Module Not Found", UserMsg.EMsgType.OKCancel);
+				UserMsg.Tell(sMessage, "Logic Analyzer Module Not Found", UserMsg.EMsgType.Error);
 				SetAvailableModules();
 			}
 			else

@@ -1,0 +1,18 @@
+using System;
+using TestStepLib.Steps;
+
+namespace Agilent.Logic.Apps.DDR
+{
+    public class Test3200 : TestStep
+    {
+        public string MyXmlVariable;
+
+        public override bool ImplementPerformStep()
+        {
+			bool procCompleted;
+			Int32 num = Int32.Parse(MyXmlVariable);
+            procCompleted = MainModel.I.Test3200(num);
+            return procCompleted;
+        }
+    }
+}
