@@ -25,6 +25,12 @@ namespace Tests
 
         public RunSession()
         {
+            Settings settings = Settings.GetInstance();
+            settings.ProgramFilesDir = Path.Combine(Root, "install");
+            settings.ApplicationDataDir = Path.Combine(Root, "data");
+            settings.TestHarnessLoaded = true;
+            InternalSettingsMgr.I.NoScope = true;
+            Directory.CreateDirectory(settings.ConfigDir);
             if (sEngine == null)
             {
                 // As in the program, the engine is made once the main window has registered its context help.
@@ -34,12 +40,6 @@ namespace Tests
                 }
             }
             Engine = sEngine;
-            Settings settings = Settings.GetInstance();
-            settings.ProgramFilesDir = Path.Combine(Root, "install");
-            settings.ApplicationDataDir = Path.Combine(Root, "data");
-            settings.TestHarnessLoaded = true;
-            InternalSettingsMgr.I.NoScope = true;
-            Directory.CreateDirectory(settings.ConfigDir);
             string dataDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Data");
             File.Copy(Path.Combine(dataDir, TEST_FILE), Path.Combine(settings.ConfigDir, TEST_FILE));
             using (Bitmap probe = new Bitmap(4, 4))
