@@ -82,6 +82,7 @@ namespace Tests
                     Assert.Equal("Run stopped by user.", end.CompletionMessage);
                     Assert.Equal(end.CompletedTrials, session.Result(1).TrialSummary.NumTrials);
                     Assert.False(RunMgr.I.UserStopped);
+                    Assert.False(RalroTra.Sicl.UserStopped);   // the instrument waits again after the run
                 }
                 finally
                 {

@@ -24,6 +24,12 @@ namespace Tests
         public readonly ProjectMgr Projects;
 
         public RunSession()
+            : this(TEST_FILE)
+        {
+        }
+
+        /// <summary>The run set up with the tests of the given file of Data/.</summary>
+        public RunSession(string testFile)
         {
             if (sEngine == null)
             {
@@ -41,7 +47,7 @@ namespace Tests
             InternalSettingsMgr.I.NoScope = true;
             Directory.CreateDirectory(settings.ConfigDir);
             string dataDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Data");
-            File.Copy(Path.Combine(dataDir, TEST_FILE), Path.Combine(settings.ConfigDir, TEST_FILE));
+            File.Copy(Path.Combine(dataDir, testFile), Path.Combine(settings.ConfigDir, testFile));
             using (Bitmap probe = new Bitmap(4, 4))
             {
                 probe.Save(Path.Combine(settings.ConfigDir, "probe.png"), ImageFormat.Png);
@@ -49,7 +55,7 @@ namespace Tests
             CustomTypes.LoadSatelliteAssemblies(null);
             Evaluator.Instance.SetVar("ramp", 0);
             Evaluator.Instance.SetVar("skew", 0);
-            Tests = new TestList(TEST_FILE, Evaluator.Instance);
+            Tests = new TestList(testFile, Evaluator.Instance);
             Engine.TestList = Tests;
             Projects = new ProjectMgr(Engine);
             Projects.New();

@@ -57,8 +57,12 @@ namespace Tests
                 Settings.GetInstance().ProgramFilesDir = InstallDir;
                 Settings.GetInstance().ApplicationDataDir = sDataDir;
                 Settings.GetInstance().UpdatePathSettings();
-                WriteDevices("TCPIP0::127.0.0.1::" + sServer.Port + "::SOCKET");
+                string address = "TCPIP0::127.0.0.1::" + sServer.Port + "::SOCKET";
+                WriteDevices(address);
                 SiclDevices.ReadFromFile("devices.xml");
+                // Connections that other tests made to other scopes are made again to this one.
+                IOManager.I.GetConnection("scope", address);
+                IOManager.I.GetConnection("dut", address);
             }
         }
 

@@ -17,7 +17,7 @@ namespace TestStepLib
 		//---------------- Expose The SymbolTable -----------------------
 		// A public method is provided so that other parts of the executable
 		// can get at the symbol table
-		private static MathExpr.SymbolTable sSymbolTable = new MathExpr.SymbolTable();
+		private static MathExpr.SymbolTable sSymbolTable;
 		public static MathExpr.SymbolTable SymbolTable{ get {return sSymbolTable;} }
 
 		//---------------- Constants, and the parser object ---------------

@@ -1622,7 +1622,7 @@ namespace TestStepLib.Objects
 
     public void OnRunEnded()
     {
-      mUserStopped = false;
+      UserStopped = false;
       FinishRunInvisibly = false;
       CheckDoEmail("RunEnded");
     }

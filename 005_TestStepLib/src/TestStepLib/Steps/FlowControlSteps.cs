@@ -1,7 +1,8 @@
 namespace TestStepLib.Steps
 {
     /// <summary>
-    /// Leaves the innermost loop (Repeat or While): StepList raises the evaluator's Reserved_BreakStepFlag.
+    /// Leaves the innermost loop: when StepList hands the step out it raises the evaluator's
+    /// Reserved_BreakStepFlag, each container up to the loop ends, and a WhileStep clears the flag.
     /// </summary>
     public class BreakStep : TestStep
     {
@@ -12,7 +13,8 @@ namespace TestStepLib.Steps
     }
 
     /// <summary>
-    /// Goes on with the next pass of the innermost loop: StepList raises Reserved_ContinueStepFlag.
+    /// Goes on with the next pass of the innermost loop: StepList raises Reserved_ContinueStepFlag,
+    /// each container up to the loop ends, and a WhileStep starts its next pass and clears the flag.
     /// </summary>
     public class ContinueStep : TestStep
     {
@@ -23,7 +25,8 @@ namespace TestStepLib.Steps
     }
 
     /// <summary>
-    /// Ends the test (or the included test): StepList raises Reserved_ReturnStepFlag.
+    /// Ends the included test (XmlTestStep) that holds it: StepList raises Reserved_ReturnStepFlag, every
+    /// container up to the test's own step list ends, and that list clears the flag and goes on.
     /// </summary>
     public class ReturnStep : TestStep
     {
