@@ -13,6 +13,8 @@ namespace ScopeSim
         /// <summary>The Infiniium answer for a value that cannot be measured.</summary>
         public const double NotMeasured = 9.99999E+37;
         public static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+        /// <summary>The suffix multipliers of numbers, from 1E18 down to 1E-18 in steps of 1E3 (none for 1E0).</summary>
+        static readonly string[] Multipliers = { "EX", "PE", "T", "G", "MA", "K", "", "M", "U", "N", "P", "F", "A" };
 
         /// <summary>Splits text at a separator that is not inside '...' or "..." quotes; parts are trimmed.</summary>
         public static List<string> Split(string text, char separator)
@@ -109,9 +111,22 @@ namespace ScopeSim
             return "\"" + text.Replace("\"", "\"\"") + "\"";
         }
 
+        /// <summary>
+        /// A number as the Infiniium takes it: exponent form, or with a suffix multiplier (28000m = 0.028K = 28E-3K = 28):
+        /// EX, PE, T, G, MA (mega), K, M (milli), U, N, P, F, A, in either case.
+        /// </summary>
         public static bool TryNumber(string text, out double value)
         {
-            return double.TryParse(Unquote(text ?? string.Empty), NumberStyles.Float, Inv, out value) && !double.IsNaN(value) && !double.IsInfinity(value);
+            text = Unquote(text ?? string.Empty);
+            Match suffix = Regex.Match(text, @"^([+-]?(\d+\.?\d*|\.\d+)(E[+-]?\d+)?)\s*(EX|PE|MA|[TGKMUNPFA])$", RegexOptions.IgnoreCase);
+            if (suffix.Success)
+            {
+                if (!double.TryParse(suffix.Groups[1].Value, NumberStyles.Float, Inv, out value))
+                    return false;
+                value *= Math.Pow(10, 18 - 3 * Array.IndexOf(Multipliers, suffix.Groups[4].Value.ToUpperInvariant()));
+                return !double.IsInfinity(value);
+            }
+            return double.TryParse(text, NumberStyles.Float, Inv, out value) && !double.IsNaN(value) && !double.IsInfinity(value);
         }
 
         /// <summary>A number as the sim answers it: invariant culture, exponent form, up to 12 digits.</summary>

@@ -75,7 +75,7 @@ namespace TestStepLib.Steps
                 string batchReloadFilename = Utils.GetShortPath(strBatchReloadFilename, true);
                 string batchExtractFilename = batchReloadFilename;
 
-                int idx = batchReloadFilename.LastIndexOf("\\");
+                int idx = batchReloadFilename.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
                 if (idx == -1)    // if there is no \ char...
                 {
                     batchExtractFilename = batchReloadFilename.Substring(idx + 1);
