@@ -29,6 +29,7 @@ namespace Tests
         public void MainWindowShowsToolTipAndRemoteHintMenuItem()
         {
             Agilent.Infiniium.AppFW.Basics.InternalSettingsMgr.I.NoScope = true;
+            TestScope.Start();
             using (ZenriVio.TestHarness window = new ZenriVio.TestHarness())
             {
                 window.Show();

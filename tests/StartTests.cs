@@ -13,6 +13,7 @@ namespace Tests
         public void MainWindowOpens()
         {
             InternalSettingsMgr.I.NoScope = true;
+            TestScope.Start();
             using (ZenriVio.TestHarness window = new ZenriVio.TestHarness())
             {
                 window.Show();
