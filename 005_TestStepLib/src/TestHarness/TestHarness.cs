@@ -272,6 +272,10 @@ namespace ZenriVio
 
         #endregion
 
+        #region Set-up, configuration, custom menus and the application's event sinks
+
+        #endregion
+
         #region Tests
 
         /// <summary>Loads the application's test list from its config folder and lists its tests.</summary>
@@ -413,6 +417,10 @@ namespace ZenriVio
 
         #endregion
 
+        #region Run settings
+
+        #endregion
+
         #region Results and report
 
         private void mRefreshResults()
@@ -478,6 +486,14 @@ namespace ZenriVio
                 }
             }
         }
+
+        #endregion
+
+        #region Limit sets
+
+        #endregion
+
+        #region Test plans
 
         #endregion
 
