@@ -559,6 +559,10 @@ namespace ZenriVio
 
         #endregion
 
+        #region Remote control
+
+        #endregion
+
         #region Instrument
 
         /// <summary>
