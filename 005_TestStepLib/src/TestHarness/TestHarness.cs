@@ -10,6 +10,7 @@ using RalroTra;
 using TestStepLib;
 using TestStepLib.Objects;
 using TestStepLib.Steps;
+using TestStepLib.TestPlan;
 
 namespace ZenriVio
 {
@@ -86,6 +87,7 @@ namespace ZenriVio
             mEngine = RunEngine.I;
             mSubscribe(true);
             mLoadTestList();
+            mInitializeTestPlans(null);
             RunMgr.I.SetSelectedTestIdListProvider(this);
             RunMgr.I.ConfigureProviders();
             RunMgr.I.RunDialog = this;
@@ -494,6 +496,48 @@ namespace ZenriVio
         #endregion
 
         #region Test plans
+
+        private readonly CheckBox chkTestPlanRun = new CheckBox();
+        private readonly Button btnManageTestPlans = new Button();
+
+        /// <summary>
+        /// Offers test plans when the application's set-up tab has test-plan settings: the Select Tests tab
+        /// gains the check box that enables test-plan runs and the button of the test-plan dialog.
+        /// </summary>
+        private void mInitializeTestPlans(CustomDeviceDescription setUp)
+        {
+            TestPlanMgr.I.CapabilityEnabled = setUp != null && new List<PermutationTerm>(setUp.TestPlanSettings).Count > 0;
+            if (!TestPlanMgr.I.CapabilityEnabled || mEngine.TestList == null)
+            {
+                return;
+            }
+            List<TestInfo> tests = new List<TestInfo>();
+            List<int> ids = new List<int>();
+            foreach (Test test in mEngine.TestList.Tests)
+            {
+                TestInfo info = new TestInfo();
+                info.TestId = test.Header.ID;
+                info.TestName = test.Header.Name;
+                info.TestPlanExclude = test.Header.TestPlanExclude;
+                tests.Add(info);
+                ids.Add(test.Header.ID);
+            }
+            TestPlanMgr.I.MainWindow = this;
+            TestPlanMgr.I.Initialize(tests, mEngine.Reporter);
+            TestPlanMgr.I.AvailableTestIds = ids;
+            TestPlanMgr.I.SetUpGui = setUp;
+
+            Panel panel = new Panel();
+            panel.Dock = DockStyle.Bottom;
+            panel.Height = 34;
+            chkTestPlanRun.Tag = btnManageTestPlans.Tag = "FW";
+            chkTestPlanRun.SetBounds(6, 6, 180, 24);
+            btnManageTestPlans.SetBounds(190, 4, 150, 26);
+            panel.Controls.AddRange(new Control[] { chkTestPlanRun, btnManageTestPlans });
+            tabTests.Controls.Add(panel);
+            TestPlanMgr.I.RegisterCheckBox(chkTestPlanRun);
+            TestPlanMgr.I.RegisterButton(btnManageTestPlans);
+        }
 
         #endregion
 
