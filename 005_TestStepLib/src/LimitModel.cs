@@ -26,6 +26,7 @@ namespace ZenriVio
         private readonly IWin32Window mParentForm;
         private static List<String> sDisplayableOfficialLimitSets = new List<string>();
         private static TestList sTestInfoProvider;
+        private static TestLimitSet sActiveLimitSet;
 
         private LimitView mDialog;
         private string mLimitSetFullPath;
@@ -103,6 +104,41 @@ namespace ZenriVio
             }
         }
 
+
+        /// <summary>
+        /// The active limit set, whose limits the compliance steps judge against; null until one is activated.
+        /// </summary>
+        public static TestLimitSet ActiveLimitSet
+        {
+            get { return sActiveLimitSet; }
+        }
+
+        /// <summary>
+        /// Makes a limit set the active one: the tests of the test list that it names are judged by its
+        /// limits from now on (they are copied into each test's last compliance step), and
+        /// Settings.LimitSetName names it.
+        /// </summary>
+        public static void ActivateLimitSet(TestLimitSet limitSet)
+        {
+            if (TestInfoProvider != null)
+            {
+                foreach (TestLimit limit in limitSet.TestLimits)
+                {
+                    foreach (int testId in limit.TestIDs)
+                    {
+                        Test test = TestInfoProvider.GetTest(testId);
+                        ComplianceStep step = (test == null) ? null : test.GetLastComplianceStep();
+                        if (step != null && limit.OverwriteLimits)
+                        {
+                            step.PassLimits = limit.PassLimits.CopyFrom();
+                            step.PrecisionLevel = limit.PrecisionLevel;
+                        }
+                    }
+                }
+            }
+            sActiveLimitSet = limitSet;
+            Settings.LimitSetName = limitSet.Name;
+        }
 
         public void RegisterObserver(LimitView observer)
         {

@@ -86,6 +86,7 @@ namespace ZenriVio
             mEngine = RunEngine.I;
             mSubscribe(true);
             mLoadTestList();
+            mInitLimitSets();
             RunMgr.I.SetSelectedTestIdListProvider(this);
             RunMgr.I.ConfigureProviders();
             RunMgr.I.RunDialog = this;
@@ -198,7 +199,7 @@ namespace ZenriVio
             mnuView.MenuItems.AddRange(new MenuItem[] { mnuShowToolTips, mnuShowRemoteHints, mnuRemoteLanguage,
                 new MenuItem("-"), new MenuItem("&Message Log", new EventHandler(mnuMessageLog_Click)) });
 
-            mMainMenu.MenuItems.AddRange(new MenuItem[] { mnuFile, mnuInstrument, mnuView });
+            mMainMenu.MenuItems.AddRange(new MenuItem[] { mnuFile, mnuInstrument, mBuildLimitSetsMenu(), mnuView });
             Menu = mMainMenu;
         }
 
@@ -490,6 +491,85 @@ namespace ZenriVio
         #endregion
 
         #region Limit sets
+
+        private readonly MenuItem mnuEditLimitSet = new MenuItem("&Edit User-Defined Limit Set...");
+
+        // The Limit Sets menu: activate an official or a user-defined limit set; edit user-defined ones.
+        private MenuItem mBuildLimitSetsMenu()
+        {
+            MenuItem mnuActivateLimitSet = new MenuItem("&Activate Limit Set...", new EventHandler(mnuActivateLimitSet_Click));
+            mnuEditLimitSet.Click += new EventHandler(mnuEditLimitSet_Click);
+            MenuItem mnuLimitSets = new MenuItem("&Limit Sets", new MenuItem[] { mnuActivateLimitSet, mnuEditLimitSet });
+            mnuLimitSets.Popup += delegate
+            {
+                mnuActivateLimitSet.Enabled = mnuEditLimitSet.Enabled = !mEngine.IsRunning;
+                mnuEditLimitSet.Visible = LimitModel.UserDefinedLimitsEnabled;
+            };
+            return mnuLimitSets;
+        }
+
+        /// <summary>
+        /// Makes the limit sets known to LimitModel: the official ones are the *.lim files of the config folder,
+        /// made for the application that the set-up type names (or this program), for the tests of the test list.
+        /// </summary>
+        private void mInitLimitSets()
+        {
+            Settings settings = Settings.GetInstance();
+            settings.LimitSetDir = "config";
+            object[] apps = (CustomTypes.CustomDeviceDescriptionType == null) ? new object[0]
+                : CustomTypes.CustomDeviceDescriptionType.GetCustomAttributes(typeof(ATEApplicationAttribute), false);
+            settings.LongAppName = (apps.Length > 0) ? ((ATEApplicationAttribute)apps[0]).ApplicationName : Program.APP_NAME;
+            LimitModel.TestInfoProvider = mEngine.TestList;
+        }
+
+        /// <summary>
+        /// Activates the limit set of a file. The tests whose existing results were judged by other limits
+        /// are named, and the set is activated only once the user agrees to discard their results.
+        /// </summary>
+        private void mActivateLimitSet(string fullPath)
+        {
+            TestLimitSet limitSet = LimitModel.GetLimitSet(fullPath);
+            if (!limitSet.IsValid)
+            {
+                return;
+            }
+            List<int> incompatible = LimitModel.GetTestIdsOfIncompatibleResults(mEngine.GetResultLimits(), limitSet);
+            if (incompatible.Count > 0)
+            {
+                List<string> names = incompatible.ConvertAll<string>(delegate(int id) { return mEngine.TestList.TestIdToName(id); });
+                if (UserMsg.Ask("The results of these tests were judged by other limits than those of the limit set '" + limitSet.Name +
+                        "':\n\n" + string.Join("\n", names.ToArray()) + "\n\nDiscard their results and activate the limit set?",
+                        "Activate Limit Set", MessageBoxButtons.YesNo, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
+                {
+                    return;
+                }
+                mEngine.ClearResults(incompatible);
+            }
+            LimitModel.ActivateLimitSet(limitSet);
+            mSetStatus("Limit set '" + limitSet.Name + "' is active.");
+        }
+
+        private void mnuActivateLimitSet_Click(object sender, EventArgs e)
+        {
+            string fullPath = new LimitModel("Activate", this).GetLimitSetFullPathFromUser();
+            if (!string.IsNullOrEmpty(fullPath))
+            {
+                mActivateLimitSet(fullPath);
+            }
+        }
+
+        private void mnuEditLimitSet_Click(object sender, EventArgs e)
+        {
+            LimitModel model = new LimitModel("Edit", this);
+            using (Forms.LimitsDialog editor = new Forms.LimitsDialog(model))
+            {
+                model.RegisterObserver(editor);
+                if (model.LoadLimitSet())
+                {
+                    editor.ShowDialog(this);
+                }
+            }
+        }
 
         #endregion
 

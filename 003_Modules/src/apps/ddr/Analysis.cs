@@ -13,34 +13,14 @@ namespace ZenriVio.Framework
     /// </summary>
     public class Analysis
     {
-        private TestLimitSet mActiveLimitSet;
-
         /// <summary>
-        /// Makes a limit set the active one: an official set by its name (a *.lim file of
-        /// Settings.LimitSetDir), a user-defined one by its path. The tests of the test list that it
-        /// names are judged by its limits from now on.
+        /// Makes a limit set the active one (LimitModel.ActivateLimitSet): an official set by its name (a
+        /// *.lim file of Settings.LimitSetDir), a user-defined one by its path. The tests of the test list
+        /// that it names are judged by its limits from now on.
         /// </summary>
         public void ActivateLimitSet(ActivateLimitSetOptions options)
         {
-            TestLimitSet limitSet = mLoad(options.Type == LimitSetType.UserDefined ? options.Path : mOfficialPath(options.Name));
-            if (LimitModel.TestInfoProvider != null)
-            {
-                foreach (TestLimit limit in limitSet.TestLimits)
-                {
-                    foreach (int testId in limit.TestIDs)
-                    {
-                        Test test = LimitModel.TestInfoProvider.GetTest(testId);
-                        ComplianceStep step = (test == null) ? null : test.GetLastComplianceStep();
-                        if (step != null && limit.OverwriteLimits)
-                        {
-                            step.PassLimits = limit.PassLimits.CopyFrom();
-                            step.PrecisionLevel = limit.PrecisionLevel;
-                        }
-                    }
-                }
-            }
-            mActiveLimitSet = limitSet;
-            Settings.LimitSetName = limitSet.Name;
+            LimitModel.ActivateLimitSet(mLoad(options.Type == LimitSetType.UserDefined ? options.Path : mOfficialPath(options.Name)));
         }
 
         /// <summary>The active limit set's limits of a test.</summary>
@@ -50,14 +30,15 @@ namespace ZenriVio.Framework
             {
                 throw new InvalidOperationException("No limit set is active.");
             }
-            if (mActiveLimitSet == null || mActiveLimitSet.Name != Settings.LimitSetName)
+            TestLimitSet activeLimitSet = LimitModel.ActiveLimitSet;
+            if (activeLimitSet == null || activeLimitSet.Name != Settings.LimitSetName)
             {
-                mActiveLimitSet = mLoad(mOfficialPath(Settings.LimitSetName));
+                activeLimitSet = mLoad(mOfficialPath(Settings.LimitSetName));
             }
-            TestLimit limit = mActiveLimitSet.GetTestLimit(testId);
+            TestLimit limit = activeLimitSet.GetTestLimit(testId);
             if (!limit.CoversId(testId))
             {
-                throw new ArgumentException("The limit set '" + mActiveLimitSet.Name + "' has no limits for test " + testId + ".");
+                throw new ArgumentException("The limit set '" + activeLimitSet.Name + "' has no limits for test " + testId + ".");
             }
             ComplianceLimits limits = limit.PassLimits;
             bool hasMin = limits.IsMinType() && !string.IsNullOrEmpty(limits.Min);

@@ -433,6 +433,15 @@ namespace TestStepLib
             mGetOrMakeReportedTest(test).ReportTable(table);
         }
 
+        /// <summary>Removes the results of a test.</summary>
+        public void Remove(int testId)
+        {
+            lock (mReportedTests)
+            {
+                mReportedTests.Remove(testId);
+            }
+        }
+
         /// <summary>Removes all results and the report header.</summary>
         public void Clear()
         {

@@ -601,6 +601,10 @@ namespace TestStepLib.Objects
             Config config = Config.GetInstance();
             header.AddHeader("Application", config.LongAppName ?? string.Empty);
             header.AddHeader("Application Version", config.AppVersion);
+            if (!string.IsNullOrEmpty(Settings.LimitSetName))
+            {
+                header.AddHeader("Limit Set", Settings.LimitSetName);
+            }
             header.AddHeader("Last Test Date", DateTime.Now.ToString(CultureInfo.CurrentCulture));
             if (!string.IsNullOrEmpty(Settings.GetInstance().UserProjectName))
             {
@@ -829,6 +833,48 @@ namespace TestStepLib.Objects
             }
             mSaveResults();
             mRaise(ResultsChanged, new ResultsChangedEventArgs(null));
+        }
+
+        /// <summary>Deletes the results of some tests: their report entries, raw results and generated files.</summary>
+        public void ClearResults(List<int> testIds)
+        {
+            if (mRunning)
+            {
+                throw new InvalidOperationException("Results cannot be cleared during a run.");
+            }
+            foreach (int testId in testIds)
+            {
+                AteFileManager.Instance.DeleteFilesForTestID(testId);
+                mReporter.Remove(testId);
+                Test test = (mTestList == null) ? null : mTestList.GetTest(testId);
+                if (test != null)
+                {
+                    test.ResetMultiTrial();
+                    test.Reset(true);
+                }
+            }
+            mRawResults.RemoveAllResultsForTestIds(testIds);
+            mSaveResults();
+            mRaise(ResultsChanged, new ResultsChangedEventArgs(null));
+        }
+
+        /// <summary>
+        /// The limits that the tests' existing results were judged by: those of each test's last compliance
+        /// step, which only the activation of a limit set changes.
+        /// </summary>
+        public List<TestIdLimitsPair> GetResultLimits()
+        {
+            List<TestIdLimitsPair> pairs = new List<TestIdLimitsPair>();
+            foreach (ReportedTest reportedTest in mReporter.ReportedTestsUnsorted)
+            {
+                Test test = (mTestList == null) ? null : mTestList.GetTest(reportedTest.TestDescription.TestID);
+                ComplianceStep step = (test == null) ? null : test.GetLastComplianceStep();
+                if (step != null && step.PassLimits != null)
+                {
+                    pairs.Add(new TestIdLimitsPair(test.Header.ID, step.PassLimits));
+                }
+            }
+            return pairs;
         }
 
         public void AddUserTable(Test test, TableData table)
