@@ -105,6 +105,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ABreakEndsOnlyItsRepeatAndAReturnAtTheEndLeavesNoFlagForTheNextTest()
+        {
+            TestList tests = mLoadTests();
+            string[] expected = { "ComputeStep:r = 0", "ComputeStep:r = r + 1", "ComputeStep:r = r + 1",
+                "ComputeStep:after = r", "ReturnStep:" };
+            Assert.Equal(expected, mWalk(tests.GetTest(10)));
+            Assert.Equal(expected, mWalk(tests.GetTest(10)));
+        }
+
+        [Fact]
         public void StepsEvaluateAndSubstituteAndTheVariablesAreSavedAndLoaded()
         {
             TestList tests = mLoadTests();

@@ -20,6 +20,8 @@ namespace TestStepLib
         public void Reset()
         {
             mCurrentStepIndex = 0;
+            if (mHoldsEntireTest)
+                Evaluator.Instance.SetVar("Reserved_ReturnStepFlag", 0);
             if (mSteps != null)
             {
                 foreach (TestStep step in mSteps)

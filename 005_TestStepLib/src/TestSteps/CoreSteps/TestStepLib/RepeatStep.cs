@@ -75,5 +75,11 @@ namespace TestStepLib.Steps
             Complete = false;
             PartiallyResetStep();            
         }
+
+        public override void HandleBreakOrContinueStep()
+        {
+            Eval.SetVar("Reserved_BreakStepFlag", 0);
+            Eval.SetVar("Reserved_ContinueStepFlag", 0);
+        }
     }	// end of class.
 }	// end of namespace.
