@@ -123,7 +123,9 @@ namespace ZenriVio
             UserMsg.ReportInternalSettings();
             if (!InternalSettingsMgr.I.NoScope)
             {
-                new Thread(new ThreadStart(mConnectInstrument)).Start();
+                Thread connect = new Thread(new ThreadStart(mConnectInstrument));
+                connect.IsBackground = true;
+                connect.Start();
             }
         }
 
