@@ -113,16 +113,20 @@ namespace Tests
                         Window.ChooseFile(f, mine);
                         return ModalDialog.Click(f, "Activate");
                     }
-                    ComboBox fileName = Window.Controls<ComboBox>(f).FirstOrDefault(c => c.Text == "Mine.lim");
-                    if (fileName != null)
+                    if (f.GetType().FullName.Contains("CommonDialog"))
                     {
+                        // Mono's save dialog: wait until it shows the proposed name, then save under the full path.
+                        ComboBox fileName = Window.Controls<ComboBox>(f).FirstOrDefault(c => c.Text == "Mine.lim");
+                        if (fileName == null)
+                        {
+                            return false;
+                        }
                         fileName.Text = mine;
                         return ModalDialog.Click(f, "Save");
                     }
-                    TextBox data = Window.Controls<TextBox>(f).SingleOrDefault();
-                    if (data != null)
+                    if (f is Agilent.Infiniium.AppFW.Remote.DataInputDlg)
                     {
-                        data.Text = "Both levels";
+                        Window.Controls<TextBox>(f).Single().Text = "Both levels";
                     }
                     return ModalDialog.Click(f, "OK");
                 }))
