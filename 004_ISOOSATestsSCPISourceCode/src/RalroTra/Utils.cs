@@ -315,13 +315,14 @@ namespace RalroTra
             }
         }
 
-        /// <summary>Sends an e-mail through the SMTP server that it names.</summary>
+        /// <summary>Sends an e-mail through the SMTP server that it names ("host", or "host:port" for a port other than 25).</summary>
         public static void SendEmail(EmailInfo email)
         {
             email.Validate();
             using (MailMessage message = new MailMessage(email.From, email.To, email.Subject ?? string.Empty, email.Body ?? string.Empty))
             {
-                SmtpClient client = new SmtpClient(email.Server);
+                string[] server = email.Server.Split(':');
+                SmtpClient client = (server.Length == 2) ? new SmtpClient(server[0], int.Parse(server[1])) : new SmtpClient(email.Server);
                 client.Send(message);
             }
         }

@@ -89,6 +89,7 @@ namespace ZenriVio
             RunMgr.I.SetSelectedTestIdListProvider(this);
             RunMgr.I.ConfigureProviders();
             RunMgr.I.RunDialog = this;
+            mBuildRunSettings();
             Settings.GetInstance().TestHarnessLoaded = true;
 
             mProjects = new ProjectMgr(mEngine);
@@ -418,6 +419,237 @@ namespace ZenriVio
         #endregion
 
         #region Run settings
+
+        private readonly Panel pnlRunSettings = new Panel();
+        private readonly Label lblRemainingEffort = new Label();
+        private readonly TextBox txtRunDescription = new TextBox();
+        private readonly ComboBox cmbRunRepetition = new ComboBox();
+        private readonly CheckBox chkRunEventAction = new CheckBox();
+        private readonly ComboBox cmbRunEventAction = new ComboBox();
+        private readonly ComboBox cmbPrimaryRunEvent = new ComboBox();
+        private readonly ComboBox cmbSecondaryRunEvent = new ComboBox();
+        private readonly ComboBox cmbStoreMode = new ComboBox();
+        private readonly CheckBox chkEmail = new CheckBox();
+        private readonly TextBox txtEmailTo = new TextBox();
+        private readonly TextBox txtEmailFrom = new TextBox();
+        private readonly TextBox txtEmailServer = new TextBox();
+        private readonly RunConfigurationHost pnlRepetitionConfig = new RunConfigurationHost();
+        private readonly RunConfigurationHost pnlPrimaryConfig = new RunConfigurationHost();
+        private readonly RunConfigurationHost pnlSecondaryConfig = new RunConfigurationHost();
+        private bool mUpdatingRunSettings;
+
+        /// <summary>
+        /// Hosts the configuration control of a run event. The control belongs to the event, which outlives
+        /// the window: the host lets go of it rather than dispose it.
+        /// </summary>
+        private class RunConfigurationHost : Panel
+        {
+            public void ShowConfiguration(TestStepLib.RunUntil.RunEventConfiguration control)
+            {
+                if (Controls.Count == 1 && Controls[0] == control)
+                {
+                    return;
+                }
+                Controls.Clear();
+                if (!control.Empty)
+                {
+                    Controls.Add(control);
+                }
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing)
+                {
+                    Controls.Clear();
+                }
+                base.Dispose(disposing);
+            }
+        }
+
+        /// <summary>
+        /// Adds RunMgr's run settings to the Run Tests tab (repetition, events and their action, store mode,
+        /// e-mail) and the remaining-effort text; they follow RunMgr.ModelChanged.
+        /// </summary>
+        private void mBuildRunSettings()
+        {
+            lblRemainingEffort.SetBounds(430, 115, 440, 20);
+            pnlRunSettings.SetBounds(0, 145, 880, 340);
+
+            GroupBox grpRunUntil = mAddRunGroup("Run Until", 20, 0, 420, 110);
+            mAddRunSetting(grpRunUntil, "Repetition:", cmbRunRepetition, 22);
+            pnlRepetitionConfig.SetBounds(10, 50, 400, 55);
+            grpRunUntil.Controls.Add(pnlRepetitionConfig);
+
+            GroupBox grpStoreMode = mAddRunGroup("Store Mode", 20, 115, 420, 55);
+            mAddRunSetting(grpStoreMode, "Keep details of:", cmbStoreMode, 22);
+
+            GroupBox grpEmail = mAddRunGroup("E-mail", 20, 175, 420, 140);
+            chkEmail.Text = "Send an e-mail when the run pauses or ends";
+            chkEmail.SetBounds(10, 20, 400, 22);
+            grpEmail.Controls.Add(chkEmail);
+            mAddRunSetting(grpEmail, "To:", txtEmailTo, 47);
+            mAddRunSetting(grpEmail, "From:", txtEmailFrom, 77);
+            mAddRunSetting(grpEmail, "SMTP server:", txtEmailServer, 107);
+
+            GroupBox grpRunEvent = mAddRunGroup("Run Event", 450, 0, 420, 200);
+            chkRunEventAction.Text = "When an event is detected:";
+            chkRunEventAction.SetBounds(10, 20, 190, 22);
+            cmbRunEventAction.DropDownStyle = ComboBoxStyle.DropDownList;
+            cmbRunEventAction.SetBounds(210, 20, 100, 22);
+            grpRunEvent.Controls.AddRange(new Control[] { chkRunEventAction, cmbRunEventAction });
+            mAddRunSetting(grpRunEvent, "Event:", cmbPrimaryRunEvent, 50);
+            pnlPrimaryConfig.SetBounds(10, 78, 400, 50);
+            mAddRunSetting(grpRunEvent, "Or event:", cmbSecondaryRunEvent, 133);
+            pnlSecondaryConfig.SetBounds(10, 160, 400, 35);
+            grpRunEvent.Controls.AddRange(new Control[] { pnlPrimaryConfig, pnlSecondaryConfig });
+
+            txtRunDescription.Multiline = txtRunDescription.ReadOnly = true;
+            txtRunDescription.ScrollBars = ScrollBars.Vertical;
+            txtRunDescription.BorderStyle = BorderStyle.None;
+            txtRunDescription.BackColor = SystemColors.Control;
+            txtRunDescription.SetBounds(450, 205, 420, 130);
+            pnlRunSettings.Controls.Add(txtRunDescription);
+            tabRun.Controls.AddRange(new Control[] { lblRemainingEffort, pnlRunSettings });
+
+            cmbRunRepetition.SelectedIndexChanged += delegate { mChangeRunSetting(delegate { RunMgr.I.ActivateRunRepetition(cmbRunRepetition.Text); }); };
+            chkRunEventAction.CheckedChanged += delegate { mChangeRunSetting(delegate { RunMgr.I.RunEventActionEnabled = chkRunEventAction.Checked; }); };
+            cmbRunEventAction.SelectedIndexChanged += delegate { mChangeRunSetting(delegate { RunMgr.I.RunEventAction = RunMgr.I.RunEventActionFromString(cmbRunEventAction.Text); }); };
+            cmbPrimaryRunEvent.SelectedIndexChanged += delegate { mChangeRunSetting(delegate { RunMgr.I.ActivatePrimaryRunEvent(mRunEventName(cmbPrimaryRunEvent.Text)); }); };
+            cmbSecondaryRunEvent.SelectedIndexChanged += delegate { mChangeRunSetting(delegate { RunMgr.I.ActivateSecondaryRunEvent(mRunEventName(cmbSecondaryRunEvent.Text)); }); };
+            cmbStoreMode.SelectedIndexChanged += delegate
+            {
+                mChangeRunSetting(delegate { RunMgr.I.SetStoreMode((RunMgr.StoreModeType)Enum.Parse(typeof(RunMgr.StoreModeType), cmbStoreMode.Text), false); });
+            };
+            chkEmail.CheckedChanged += delegate { mChangeRunSetting(delegate { RunMgr.I.EmailEnabled = chkEmail.Checked; }); };
+            EventHandler emailChanged = delegate { mChangeRunSetting(delegate { RunMgr.I.ConfigureEmail(txtEmailTo.Text, txtEmailFrom.Text, txtEmailServer.Text); }); };
+            txtEmailTo.TextChanged += emailChanged;
+            txtEmailFrom.TextChanged += emailChanged;
+            txtEmailServer.TextChanged += emailChanged;
+
+            RunMgr.I.ModelChanged += new EventHandler(RunMgr_ModelChanged);
+            mEngine.RunStarted += new EventHandler(mRunSettings_RunChanged);
+            mEngine.TestStarted += new EventHandler<RunEngine.TestEventArgs>(mRunSettings_RunChanged);
+            mEngine.RunEnded += new EventHandler<RunEngine.RunEndedEventArgs>(mRunSettings_RunChanged);
+            Disposed += delegate
+            {
+                RunMgr.I.ModelChanged -= new EventHandler(RunMgr_ModelChanged);
+                mEngine.RunStarted -= new EventHandler(mRunSettings_RunChanged);
+                mEngine.TestStarted -= new EventHandler<RunEngine.TestEventArgs>(mRunSettings_RunChanged);
+                mEngine.RunEnded -= new EventHandler<RunEngine.RunEndedEventArgs>(mRunSettings_RunChanged);
+            };
+            mUpdateRunSettings();
+        }
+
+        private GroupBox mAddRunGroup(string text, int x, int y, int width, int height)
+        {
+            GroupBox group = new GroupBox();
+            group.Text = text;
+            group.SetBounds(x, y, width, height);
+            pnlRunSettings.Controls.Add(group);
+            return group;
+        }
+
+        private static void mAddRunSetting(GroupBox group, string caption, Control control, int y)
+        {
+            Label label = new Label();
+            label.Text = caption;
+            label.SetBounds(10, y + 3, 110, 20);
+            ComboBox combo = control as ComboBox;
+            if (combo != null)
+            {
+                combo.DropDownStyle = ComboBoxStyle.DropDownList;
+            }
+            control.SetBounds(125, y, combo != null ? 160 : 280, 22);
+            group.Controls.AddRange(new Control[] { label, control });
+        }
+
+        // A choice of the user goes to RunMgr; changes that the window makes itself do not.
+        private void mChangeRunSetting(MethodInvoker change)
+        {
+            if (!mUpdatingRunSettings)
+            {
+                change();
+            }
+        }
+
+        private void RunMgr_ModelChanged(object sender, EventArgs e)
+        {
+            mInvoke(delegate { mUpdateRunSettings(); });
+        }
+
+        /// <summary>Shows RunMgr's run settings; an event that can't be chosen now carries the unavailability marker.</summary>
+        private void mUpdateRunSettings()
+        {
+            if (IsDisposed)
+            {
+                return;
+            }
+            RunMgr run = RunMgr.I;
+            TestStepLib.RunUntil.RunEventSet runEvent = run.RunEvent;
+            List<string> available = run.AvailableRunEventOptions;
+            Converter<string, string> mark = delegate(string name)
+            {
+                return available.Contains(name) ? name : AteConstants.RUN_UNTIL_UNAVAILABILITY_MARKER + name;
+            };
+            mUpdatingRunSettings = true;
+            try
+            {
+                mShowRunOptions(cmbRunRepetition, run.RunUntilRepetitionOptions, runEvent.RepetitionDefinition.Name);
+                pnlRepetitionConfig.ShowConfiguration(runEvent.RepetitionDefinition.ConfigurationControl);
+                chkRunEventAction.Checked = run.RunEventActionEnabled;
+                mShowRunOptions(cmbRunEventAction, run.RunEventActionOptions, run.RunEventAction.ToString());
+                cmbRunEventAction.Enabled = run.RunEventActionEnabled;
+                mShowRunOptions(cmbPrimaryRunEvent, run.PrimaryRunEventOptions.ConvertAll(mark), runEvent.EventDefinitions[0].Name);
+                mShowRunOptions(cmbSecondaryRunEvent, run.SecondaryRunEventOptions.ConvertAll(mark), runEvent.EventDefinitions[1].Name);
+                cmbPrimaryRunEvent.Enabled = cmbSecondaryRunEvent.Enabled = run.RunEventEnabled;
+                pnlPrimaryConfig.ShowConfiguration(runEvent.EventDefinitions[0].ConfigurationControl);
+                pnlSecondaryConfig.ShowConfiguration(runEvent.EventDefinitions[1].ConfigurationControl);
+                mShowRunOptions(cmbStoreMode, run.AvailableStoreModes, run.StoreMode.ToString());
+                chkEmail.Checked = run.EmailEnabled;
+                Agilent.Infiniium.AppFW.Remote.EmailInfo email = run.Email;
+                foreach (KeyValuePair<TextBox, string> box in new Dictionary<TextBox, string> {
+                    { txtEmailTo, email.To }, { txtEmailFrom, email.From }, { txtEmailServer, email.Server } })
+                {
+                    if (box.Key.Text != box.Value)
+                    {
+                        box.Key.Text = box.Value;
+                    }
+                }
+                txtRunDescription.Text = run.GetDescription();
+            }
+            finally
+            {
+                mUpdatingRunSettings = false;
+            }
+        }
+
+        private static void mShowRunOptions(ComboBox combo, List<string> options, string selected)
+        {
+            combo.BeginUpdate();
+            combo.Items.Clear();
+            combo.Items.AddRange(options.ToArray());
+            combo.SelectedIndex = options.FindIndex(delegate(string option) { return mRunEventName(option) == selected; });
+            combo.EndUpdate();
+        }
+
+        private static string mRunEventName(string option)
+        {
+            return option.StartsWith(AteConstants.RUN_UNTIL_UNAVAILABILITY_MARKER)
+                ? option.Substring(AteConstants.RUN_UNTIL_UNAVAILABILITY_MARKER.Length) : option;
+        }
+
+        // The remaining effort during a run; the settings can't change while it runs.
+        private void mRunSettings_RunChanged(object sender, EventArgs e)
+        {
+            bool ended = e is RunEngine.RunEndedEventArgs;
+            string remaining = ended ? string.Empty : "Remaining: " + RunMgr.I.RemainingEffortDescription;
+            mInvoke(delegate
+            {
+                lblRemainingEffort.Text = remaining;
+                pnlRunSettings.Enabled = ended;
+            });
+        }
 
         #endregion
 

@@ -937,6 +937,7 @@ namespace TestStepLib.Objects
         return false;
       }
 
+      mChanged();
       return true;
     }
     #endregion
@@ -945,7 +946,7 @@ namespace TestStepLib.Objects
     {
       get
       {
-        bool manualStop = !RunEvent.RepetitionDefinition.ConditionMet && !RunEvent.EventConditionMet;
+        bool manualStop = UserStopped || (!RunEvent.RepetitionDefinition.ConditionMet && !RunEvent.EventConditionMet);
         if (manualStop)
         {
           return "Run stopped by user.";
@@ -1377,7 +1378,7 @@ namespace TestStepLib.Objects
         mEmail.Subject = "Email from Infiniium";
         string message;
         message = "Osilloscope: " + Environment.MachineName + "\n\nApplication: " +
-                    Config.GetInstance().GetVariable("LongAppName") + "\n\n";
+                    Config.GetInstance().LongAppName + "\n\n";
       
 
         if (action == "RunEnded")
@@ -1622,9 +1623,9 @@ namespace TestStepLib.Objects
 
     public void OnRunEnded()
     {
+      CheckDoEmail("RunEnded");
       UserStopped = false;
       FinishRunInvisibly = false;
-      CheckDoEmail("RunEnded");
     }
     #endregion
   }
