@@ -24,14 +24,19 @@ namespace Tests
             using (ModalDialog dialogs = new ModalDialog(f => ModalDialog.Click(f, "OK")))
             {
                 ZenriVio.Program.Start(ZenriVio.Program.AppDir);
-                Assert.Equal(typeof(SetUpControl), CustomTypes.CustomDeviceDescriptionType);
+                Settings.GetInstance().ApplicationDataDir = TestScope.NewFolder();
+                Settings.GetInstance().UpdatePathSettings();
                 Assert.Contains(typeof(Test4600), CustomTypes.TypeArray);
-                AppEventSink sink = Assert.Single(CustomTypes.AppEventSinks);
+                ZenriVio.TestHarness window = new ZenriVio.TestHarness();
+                TabPage setUp = window.Controls.OfType<TabControl>().Single().TabPages[0];
+                Assert.Equal("Setup", setUp.Text);
+                Assert.IsType<SetUpControl>(setUp.Controls[0]);
 
-                Exception refused = Assert.Throws<Exception>(() => sink.OnAppStartup());
-                Assert.Equal("\nLicense Not Available!", refused.Message);
-                string message = Assert.Single(dialogs.Texts);
-                Assert.Contains("License Not Available|", message);
+                // The tool's licence check refuses; the start ends and the window closes.
+                window.Show();
+                Application.DoEvents();
+                Assert.True(window.IsDisposed);
+                string message = Assert.Single(dialogs.Texts, t => t.Contains("License Not Available|"));
                 Assert.Contains("No license for the \"DDR Post Process Compliance Tool\" is available on this system.", message);
             }
         }

@@ -37,6 +37,7 @@ namespace Tests
             settings.TestHarnessLoaded = true;
             InternalSettingsMgr.I.NoScope = true;
             Directory.CreateDirectory(settings.ConfigDir);
+            CustomTypes.LoadSatelliteAssemblies(null);
             if (sEngine == null)
             {
                 // As in the program, the engine is made once the main window has registered its context help.
@@ -52,7 +53,6 @@ namespace Tests
             {
                 probe.Save(Path.Combine(settings.ConfigDir, "probe.png"), ImageFormat.Png);
             }
-            CustomTypes.LoadSatelliteAssemblies(null);
             Evaluator.Instance.SetVar("ramp", 0);
             Evaluator.Instance.SetVar("skew", 0);
             Tests = new TestList(testFile, Evaluator.Instance);

@@ -57,6 +57,7 @@ namespace Tests
                 Settings.GetInstance().ProgramFilesDir = InstallDir;
                 Settings.GetInstance().ApplicationDataDir = sDataDir;
                 Settings.GetInstance().UpdatePathSettings();
+                CustomTypes.LoadSatelliteAssemblies(null);
                 string address = "TCPIP0::127.0.0.1::" + sServer.Port + "::SOCKET";
                 WriteDevices(address);
                 SiclDevices.ReadFromFile("devices.xml");

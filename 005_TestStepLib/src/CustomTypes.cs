@@ -102,6 +102,7 @@ namespace TestStepLib
             sExtraStepTypes.Clear();
             mAppEventSinks.Clear();
             sCustomControls.Clear();
+            sCustomDeviceDescriptionType = null;
 
             string installDir = Settings.GetInstance().ProgramFilesAppDir;
 

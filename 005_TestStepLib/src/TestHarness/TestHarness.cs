@@ -17,7 +17,7 @@ namespace ZenriVio
     /// The main window of the compliance test program: the application's set-up, the tests to run,
     /// the run, its results and the HTML report.
     /// </summary>
-    public class TestHarness : Form, ISelectedTestIdsProvider
+    public class TestHarness : Form, ISelectedTestIdsProvider, TestStepLib.Customizations.IFrameworkExtension
     {
         private const string DEVICES_FILE = "devices.xml";
         private const string TEST_LIST_FILE = "tests.xml";
@@ -86,6 +86,7 @@ namespace ZenriVio
             mEngine = RunEngine.I;
             mSubscribe(true);
             mLoadTestList();
+            mBuildApplication();
             RunMgr.I.SetSelectedTestIdListProvider(this);
             RunMgr.I.ConfigureProviders();
             RunMgr.I.RunDialog = this;
@@ -118,7 +119,7 @@ namespace ZenriVio
         {
             base.OnShown(e);
             UserMsg.ReportInternalSettings();
-            if (!InternalSettingsMgr.I.NoScope)
+            if (!InternalSettingsMgr.I.NoScope && mAppStarted)
             {
                 new Thread(new ThreadStart(mConnectInstrument)).Start();
             }
@@ -273,6 +274,307 @@ namespace ZenriVio
         #endregion
 
         #region Set-up, configuration, custom menus and the application's event sinks
+
+        private const string USER_CONFIG_FILE = "userconfig.xml";
+        private const string LIMIT_SET_DIR = "config";
+        private readonly TabPage tabConfig = new TabPage("Configuration");
+        private CustomDeviceDescription mSetUp;
+        private UserConfigs mUserConfigs;
+        private List<TreeNode> mAllTestNodes;
+        private bool mAppStarted;
+        private int mSinkTrialNum;
+
+        /// <summary>The main menu, into which the custom menus of customMenus.xml are merged.</summary>
+        System.Windows.Forms.Menu TestStepLib.Customizations.IFrameworkExtension.MainMenu
+        {
+            get { return mMainMenu; }
+        }
+
+        /// <summary>
+        /// Joins the application to the window: its name, limit sets and tests are made known; its set-up tab
+        /// (the plug-in's CustomDeviceDescription), the configuration tab of userconfig.xml and the custom menus
+        /// of customMenus.xml are added. Its event sinks start once the window shows.
+        /// </summary>
+        private void mBuildApplication()
+        {
+            Settings settings = Settings.GetInstance();
+            Type setUpType = CustomTypes.CustomDeviceDescriptionType;
+            if (setUpType != null)
+            {
+                settings.LongAppName = mApplicationAttribute(setUpType).ApplicationName;
+            }
+            settings.LimitSetDir = LIMIT_SET_DIR;
+            LimitModel.TestInfoProvider = mEngine.TestList;
+
+            if (File.Exists(Path.Combine(settings.ConfigDir, USER_CONFIG_FILE)))
+            {
+                mUserConfigs = (UserConfigs)Utils.GetObjectFromFile(typeof(UserConfigs), settings.ConfigDir, USER_CONFIG_FILE);
+                mUserConfigs.SetEvaluator(Evaluator.Instance);
+                mUserConfigs.Validate();
+                mBuildConfigTab();
+                mTabs.TabPages.Insert(0, tabConfig);
+            }
+            if (setUpType != null)
+            {
+                mSetUp = (CustomDeviceDescription)Activator.CreateInstance(setUpType);
+                mSetUp.SetObjects(Evaluator.Instance, mUserConfigs, mEngine.TestList, mEngine.Reporter);
+                mSetUp.TestFilterChanged += new CustomDeviceDescription.TestFilterEventHandler(mSetUp_TestFilterChanged);
+                TabPage tabSetUp = new TabPage(mApplicationAttribute(setUpType).TabName);
+                tabSetUp.AutoScroll = true;
+                tabSetUp.Controls.Add(mSetUp);
+                mTabs.TabPages.Insert(0, tabSetUp);
+            }
+            mTabs.SelectedIndex = 0;
+
+            TestStepLib.Customizations.AppCustomizations.Load();
+            TestStepLib.Customizations.AppCustomizations.Install(this);
+
+            Shown += new EventHandler(mApp_Shown);
+            FormClosed += new FormClosedEventHandler(mApp_FormClosed);
+        }
+
+        private static ATEApplicationAttribute mApplicationAttribute(Type setUpType)
+        {
+            return (ATEApplicationAttribute)Attribute.GetCustomAttribute(setUpType, typeof(ATEApplicationAttribute));
+        }
+
+        /// <summary>One drop-down list per setting of userconfig.xml, each with its label.</summary>
+        private void mBuildConfigTab()
+        {
+            tabConfig.AutoScroll = true;
+            int top = 12;
+            foreach (OneOfNCombo combo in mUserConfigs.Configs)
+            {
+                Label label = new Label();
+                label.Text = combo.RemoteLabel;
+                label.SetBounds(12, top + 3, 250, 20);
+                combo.SetBounds(270, top, 250, 21);
+                combo.ValidatingControl += new ValidatingControlEventHandler(mConfig_ValidatingControl);
+                combo.ControlChanging += new EventHandler(mConfig_ControlChanging);
+                combo.DropDown += new EventHandler(mConfig_DropDown);
+                combo.SyncWithPersistedValue(true);
+                tabConfig.Controls.AddRange(new Control[] { label, combo });
+                top += 30;
+            }
+        }
+
+        private void mConfig_ValidatingControl(object sender, ValidatingControlEventArgs e)
+        {
+            mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnValidatingControl((OneOfNCombo)sender, e.Info); });
+        }
+
+        private void mConfig_ControlChanging(object sender, EventArgs e)
+        {
+            mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnControlChanging((OneOfNCombo)sender); });
+        }
+
+        private void mConfig_DropDown(object sender, EventArgs e)
+        {
+            mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnControlPoppingUp((OneOfNCombo)sender); });
+        }
+
+        /// <summary>The tests that the set-up tab's filter allows are listed, in the order of the test list.</summary>
+        private void mSetUp_TestFilterChanged(object sender, CustomDeviceDescription.TestFilterEventArgs e)
+        {
+            if (mAllTestNodes == null)
+            {
+                mAllTestNodes = new List<TreeNode>();
+                foreach (TreeNode node in tvTests.Nodes)
+                {
+                    mAllTestNodes.Add(node);
+                }
+            }
+            tvTests.BeginUpdate();
+            foreach (TreeNode node in mAllTestNodes)
+            {
+                node.Remove();
+            }
+            foreach (TreeNode node in mAllTestNodes)
+            {
+                Test test = mEngine.TestList.GetTest((int)node.Tag);
+                test.Filtered = e.ApplyFilter && e.Filter != null && Array.IndexOf(e.Filter.AllowedTests, test.Header.ID) < 0;
+                if (!test.Filtered)
+                {
+                    tvTests.Nodes.Add(node);
+                }
+            }
+            tvTests.EndUpdate();
+        }
+
+        // The application starts once the window shows (the set-up tab has loaded): its sinks hear
+        // OnNeedUserDefinedAppInfo, then OnAppStartup. A sink that throws (having told the user why) ends the
+        // start: the sinks hear OnAppExit and the window closes. Otherwise they hear OnAppStarted, and from now
+        // on of runs, trials and projects.
+        private void mApp_Shown(object sender, EventArgs e)
+        {
+            if (mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnNeedUserDefinedAppInfo(); }) != null ||
+                mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnAppStartup(); }) != null)
+            {
+                mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnAppExit(); });
+                BeginInvoke(new MethodInvoker(Close));
+                return;
+            }
+            mAppStarted = true;
+            mEngine.RunStarted += new EventHandler(mApp_RunStarted);
+            mEngine.TestStarted += new EventHandler<RunEngine.TestEventArgs>(mApp_TestStarted);
+            mEngine.RunEnded += new EventHandler<RunEngine.RunEndedEventArgs>(mApp_RunEnded);
+            mProjects.NewProjectCreated += new EventHandler(mApp_NewProjectCreated);
+            mProjects.ProjectLoaded += new EventHandler(mApp_ProjectLoaded);
+            mProjects.SavingProject += new EventHandler(mApp_SavingProject);
+            mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnAppStarted(); });
+            mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnAppShown(true); });
+        }
+
+        private void mApp_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            if (!mAppStarted)
+            {
+                return;
+            }
+            mAppStarted = false;
+            mEngine.RunStarted -= new EventHandler(mApp_RunStarted);
+            mEngine.TestStarted -= new EventHandler<RunEngine.TestEventArgs>(mApp_TestStarted);
+            mEngine.RunEnded -= new EventHandler<RunEngine.RunEndedEventArgs>(mApp_RunEnded);
+            mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnAppExit(); });
+        }
+
+        // On the run thread: the set-up tab's settings join the report header, the sinks hear OnStartingRun.
+        private void mApp_RunStarted(object sender, EventArgs e)
+        {
+            mSinkTrialNum = -1;
+            if (mSetUp != null)
+            {
+                MethodInvoker addHeader = delegate
+                {
+                    foreach (ReportHeader.ReportHeaderGroup group in mSetUp.GetReportHeaderGroups())
+                    {
+                        foreach (ReportHeader.ReportHeaderItem item in group.ReportHeaderItems)
+                        {
+                            if (item != null)
+                            {
+                                mEngine.Reporter.ReportHeader.AddHeader(group.GroupName, item.Name, item.Value);
+                            }
+                        }
+                    }
+                };
+                if (InvokeRequired)
+                {
+                    Invoke(addHeader);
+                }
+                else
+                {
+                    addHeader();
+                }
+            }
+            mStopRunIfRefused(mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnStartingRun(); }));
+        }
+
+        // The first test of a trial starts the trial (OnStartingTrial), then each test (OnStartingTest).
+        private void mApp_TestStarted(object sender, RunEngine.TestEventArgs e)
+        {
+            Exception refused = null;
+            if (mEngine.CurrentTrialNum != mSinkTrialNum)
+            {
+                mSinkTrialNum = mEngine.CurrentTrialNum;
+                refused = mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnStartingTrial(); });
+            }
+            if (refused == null)
+            {
+                refused = mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnStartingTest(); });
+            }
+            mStopRunIfRefused(refused);
+        }
+
+        private void mApp_RunEnded(object sender, RunEngine.RunEndedEventArgs e)
+        {
+            mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnRunEnded(); });
+        }
+
+        // A sink that throws at a run or trial cancels the run; its message says why.
+        private void mStopRunIfRefused(Exception refused)
+        {
+            if (refused != null)
+            {
+                UserMsg.Tell(refused.Message.Trim(), "Run Cancelled", UserMsg.EMsgType.Error);
+                mEngine.Stop();
+            }
+        }
+
+        // The set-up and configuration tabs go back to their defaults.
+        private void mApp_NewProjectCreated(object sender, EventArgs e)
+        {
+            if (mSetUp != null)
+            {
+                mSetUp.ClearAllValues();
+                mSetUp.RefreshControlsFromSettings(false);
+            }
+            if (mUserConfigs != null)
+            {
+                foreach (OneOfNCombo combo in mUserConfigs.Configs)
+                {
+                    combo.ClearSetting();
+                }
+            }
+            mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnNewProjectCreated(); });
+        }
+
+        // The set-up and configuration tabs show the project's settings.
+        private void mApp_ProjectLoaded(object sender, EventArgs e)
+        {
+            if (mSetUp != null)
+            {
+                mSetUp.LoadingProject = true;
+                mSetUp.RefreshControlsFromSettings(false);
+                mSetUp.LoadingProject = false;
+            }
+            if (mUserConfigs != null)
+            {
+                foreach (OneOfNCombo combo in mUserConfigs.Configs)
+                {
+                    combo.SyncWithPersistedValue(false);
+                }
+            }
+            mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnProjectLoaded(); });
+        }
+
+        // A choice not yet committed is committed, and the set-up tab's settings stored, before the project's settings are saved.
+        private void mApp_SavingProject(object sender, EventArgs e)
+        {
+            if (mUserConfigs != null)
+            {
+                mUserConfigs.OnToolBarButtonClicked();
+            }
+            if (mSetUp != null)
+            {
+                mSetUp.SaveAllSettings();
+            }
+            mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnSavingProject(); });
+        }
+
+        /// <summary>
+        /// Calls each of the application's event sinks; returns the exception of a sink that threw (it is logged,
+        /// and the sinks after it are not called), or null.
+        /// </summary>
+        private static Exception mCallAppEventSinks(Action<AppEventSink> call)
+        {
+            AppEventSink[] sinks = CustomTypes.AppEventSinks;
+            try
+            {
+                if (sinks != null)
+                {
+                    foreach (AppEventSink sink in sinks)
+                    {
+                        call(sink);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                AppDebug.LogException(e, "Application event", e.Message);
+                return e;
+            }
+            return null;
+        }
 
         #endregion
 
@@ -588,6 +890,7 @@ namespace ZenriVio
                 string address = IOManager.I.ChooseExternalDevice();
                 if (address != null)
                 {
+                    mCallAppEventSinks(delegate(AppEventSink sink) { sink.OnConnectionChanging(address); });
                     mSetStatus("Connected to " + IOManager.I.GetConnection(null, address).Query("*IDN?").Trim());
                 }
             }
@@ -619,6 +922,10 @@ namespace ZenriVio
 
         private void mToolBar_ButtonClick(object sender, ToolBarButtonClickEventArgs e)
         {
+            if (mUserConfigs != null)
+            {
+                mUserConfigs.OnToolBarButtonClicked();
+            }
             if (ContextHelpMgr.I.HandleToolBarRemoteHint(e.Button))
             {
                 return;

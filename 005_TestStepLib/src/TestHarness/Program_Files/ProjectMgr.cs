@@ -26,6 +26,13 @@ namespace TestStepLib.Objects
         private readonly RunEngine mEngine;
         private readonly Dictionary<string, string> mDefaultConfig = new Dictionary<string, string>();
 
+        /// <summary>A new project has been made: its settings are at their defaults.</summary>
+        public event EventHandler NewProjectCreated;
+        /// <summary>A project has been opened: its settings, run configuration and results are back.</summary>
+        public event EventHandler ProjectLoaded;
+        /// <summary>The project is about to be saved: its settings are saved next.</summary>
+        public event EventHandler SavingProject;
+
         /// <summary>
         /// Joins the projects to the run engine. The Config variables as they are now are the defaults
         /// that New goes back to.
@@ -74,6 +81,7 @@ namespace TestStepLib.Objects
             mEngine.Reporter.Save(projectDir);
             mEngine.Reporter.WriteHtmlReport();
             mEngine.OnAllResultsChanged();
+            mRaise(NewProjectCreated);
         }
 
         /// <summary>Saves the project again under its name.</summary>
@@ -104,6 +112,7 @@ namespace TestStepLib.Objects
             {
                 throw new ArgumentException("A project cannot be saved into the working folder " + projectDir + ".");
             }
+            mRaise(SavingProject);
 
             settings.UserProjectBaseDir = baseDirectory;
             settings.UserProjectDir = folder;
@@ -221,10 +230,19 @@ namespace TestStepLib.Objects
             mEngine.Reporter.Save(projectDir);
             mEngine.Reporter.WriteHtmlReport();
             mEngine.OnAllResultsChanged();
+            mRaise(ProjectLoaded);
             return notes;
         }
 
         #region Helpers
+
+        private void mRaise(EventHandler handler)
+        {
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
+        }
 
         private void mAssertNotRunning()
         {
