@@ -150,7 +150,7 @@ namespace Tests
         /// The program started from an install folder of its own with the files of Data/AppSetUp and a
         /// customMenus.xml, and with this assembly loaded as its plug-in; its main window shown, no scope.
         /// </summary>
-        private sealed class App : IDisposable
+        internal sealed class App : IDisposable
         {
             public readonly string Root = TestScope.NewFolder();
             public readonly ZenriVio.TestHarness Window;
@@ -226,6 +226,7 @@ namespace Tests
         public readonly PersistentCheckBox Probe = new PersistentCheckBox();
         public readonly PersistentCfgCombo Family = new PersistentCfgCombo();
         public readonly NumericEntry Level = new NumericEntry();
+        public readonly PersistentCheckBox[] Plan = { PlanBox("Lane", "LaneA"), PlanBox("Lane", "LaneB"), PlanBox("Rate", "Slow"), PlanBox("Rate", "Fast") };
 
         public SampleSetUp()
         {
@@ -243,6 +244,20 @@ namespace Tests
             Level.Text = "1";
             Level.SetBounds(10, 100, 200, 20);
             Controls.AddRange(new Control[] { Board, Probe, Family, Level });
+            for (int i = 0; i < Plan.Length; i++)
+            {
+                Plan[i].SetBounds(10, 130 + 30 * i, 200, 20);
+                Controls.Add(Plan[i]);
+            }
+        }
+
+        /// <summary>A test-plan setting: the value (a check box of its own Config variable) of a test-plan variable.</summary>
+        private static PersistentCheckBox PlanBox(string variable, string value)
+        {
+            PersistentCheckBox box = new PersistentCheckBox();
+            box.Name = box.Text = value;
+            box.TestPlanConfigVar = variable;
+            return box;
         }
 
         protected override TestFilter mOnNeedStartupFilter()

@@ -392,6 +392,7 @@ namespace ZenriVio
             {
                 node.Remove();
             }
+            List<int> ids = new List<int>();
             foreach (TreeNode node in mAllTestNodes)
             {
                 Test test = mEngine.TestList.GetTest((int)node.Tag);
@@ -399,9 +400,14 @@ namespace ZenriVio
                 if (!test.Filtered)
                 {
                     tvTests.Nodes.Add(node);
+                    ids.Add(test.Header.ID);
                 }
             }
             tvTests.EndUpdate();
+            if (TestPlanMgr.I.SetUpGui != null)
+            {
+                TestPlanMgr.I.AvailableTestIds = ids;
+            }
         }
 
         // The application starts once the window shows (the set-up tab has loaded): its sinks hear
@@ -1119,7 +1125,7 @@ namespace ZenriVio
         /// </summary>
         private void mInitializeTestPlans(CustomDeviceDescription setUp)
         {
-            if (!TestPlanMgr.I.CapabilityEnabled || mEngine.TestList == null)
+            if (setUp == null || !TestPlanMgr.I.CapabilityEnabled || mEngine.TestList == null)
             {
                 return;
             }
@@ -1132,7 +1138,10 @@ namespace ZenriVio
                 info.TestName = test.Header.Name;
                 info.TestPlanExclude = test.Header.TestPlanExclude;
                 tests.Add(info);
-                ids.Add(test.Header.ID);
+                if (!test.Filtered)
+                {
+                    ids.Add(test.Header.ID);
+                }
             }
             TestPlanMgr.I.MainWindow = this;
             TestPlanMgr.I.Initialize(tests, mEngine.Reporter);

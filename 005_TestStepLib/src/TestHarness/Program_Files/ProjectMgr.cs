@@ -66,11 +66,12 @@ namespace TestStepLib.Objects
             string projectDir = Settings.GetInstance().ProjectDir;
             mClearFolder(projectDir);
             mRestoreDefaultConfig();
-            RunMgr.I.Reset();
+            // Test-plan runs end first: they hide the repetition Once that RunMgr.Reset activates.
             if (TestPlanMgr.I.CapabilityEnabled)
             {
                 TestPlanMgr.I.Reset();
             }
+            RunMgr.I.Reset();
             mResetFileManager(projectDir);
             mEngine.Reporter.Clear();
             mEngine.RawResults.PersistenceDirectory = projectDir;

@@ -25,6 +25,8 @@ namespace TestStepLib.TestPlan
         readonly Button mClose = new Button();
 
         readonly List<TestInfo> mTestInfo;
+        // Taken before the dialog shows: Mono disables the owner window, and with it the set-up's check boxes, while it is up.
+        readonly PermutationVariableContainer mEnabledVariables;
         int mSelectedIndex = -1;
         bool mDirty;
         bool mUpdating;
@@ -32,6 +34,7 @@ namespace TestStepLib.TestPlan
         public ManageTestPlansDlg(List<TestInfo> testInfo)
         {
             mTestInfo = testInfo ?? new List<TestInfo>();
+            mEnabledVariables = TestPlanMgr.I.SetUpGui != null ? TestPlanMgr.I.EnabledPermutationVariables : new PermutationVariableContainer();
 
             Text = "Manage Test Plans";
             FormBorderStyle = FormBorderStyle.Sizable;
@@ -164,13 +167,10 @@ namespace TestStepLib.TestPlan
             mSettings.BeginUpdate();
             mSettings.Nodes.Clear();
 
-            if (TestPlanMgr.I.SetUpGui != null)
+            foreach (PermutationVariable variable in mEnabledVariables)
             {
-                foreach (PermutationVariable variable in TestPlanMgr.I.EnabledPermutationVariables)
-                {
-                    foreach (PermutationValue value in variable.Values)
-                        mAddValueNode(variable.Name, value.Name, false);
-                }
+                foreach (PermutationValue value in variable.Values)
+                    mAddValueNode(variable.Name, value.Name, false);
             }
 
             TestInfo test = mSelectedTest;
