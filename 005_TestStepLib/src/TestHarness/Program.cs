@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using Agilent.Infiniium.AppFW.Basics;
@@ -33,6 +34,14 @@ namespace ZenriVio
             Start(AppDir);
             TestHarness window = new TestHarness();
             UserMsg.Initialize(APP_NAME, Settings.GetInstance().ProgramFilesDir, Settings.GetInstance().ApplicationDataLogDir, window);
+            try
+            {
+                RemoteAte.Publish(window, RemoteAte.PORT);
+            }
+            catch (SocketException e)
+            {
+                UserMsg.Tell("Remote control is not available: port " + RemoteAte.PORT + " is in use.\n\n" + e.Message, "Remote Control", UserMsg.EMsgType.Warning);
+            }
             Application.Run(window);
         }
 

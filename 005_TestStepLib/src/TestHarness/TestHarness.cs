@@ -66,6 +66,7 @@ namespace ZenriVio
             mToolBar.ButtonClick += new ToolBarButtonClickEventHandler(mToolBar_ButtonClick);
 
             mBuildTestsTab();
+            tvTests.AfterCheck += new TreeViewEventHandler(tvTests_AfterCheckRemote);
             mBuildRunTab();
             mBuildResultsTab();
             mBuildReportTab();
@@ -560,6 +561,64 @@ namespace ZenriVio
         #endregion
 
         #region Remote control
+
+        /// <summary>The user checked or unchecked a test (the remote clients hear of it).</summary>
+        internal event EventHandler TestSelectionChanged;
+
+        /// <summary>The .proj file of the project, or an empty string when it has not been saved.</summary>
+        internal string ProjectPathName
+        {
+            get { return mProjects.ProjectPathName; }
+        }
+
+        /// <summary>
+        /// Checks the tests of the IDs and unchecks the others, as a project's selection is restored;
+        /// an ID of no listed test that can run is refused.
+        /// </summary>
+        internal void CheckTests(int[] ids)
+        {
+            foreach (int id in ids)
+            {
+                Test test = (mEngine.TestList == null) ? null : mEngine.TestList.GetTest(id);
+                if (test == null || test.Hidden || !test.Available)
+                {
+                    throw new ArgumentException("Test " + id + " cannot be selected: " +
+                        ((test == null || test.Hidden) ? "there is no such test." : test.Header.DisableReason));
+                }
+            }
+            Config.GetInstance().SetVariable(Settings.SELECTED_TESTS_SETTING, string.Join(",", Array.ConvertAll(ids, delegate(int id) { return id.ToString(); })));
+            mRestoreTestSelection();
+            RunMgr.I.UpdateRunEventAvailability();
+        }
+
+        /// <summary>File, New Project, without asking.</summary>
+        internal void NewProject()
+        {
+            mProjects.New();
+            mAfterProjectChange(null);
+        }
+
+        /// <summary>File, Open Project of the .proj file.</summary>
+        internal void OpenProject(string projectPathName)
+        {
+            mAfterProjectChange(mProjects.Open(projectPathName));
+        }
+
+        /// <summary>File, Save Project As baseDirectory\name\name.proj, or Save Project when name is null; returns the .proj file.</summary>
+        internal string SaveProject(string baseDirectory, string name)
+        {
+            string projectFile = (name == null) ? mProjects.Save() : mProjects.Save(baseDirectory, name);
+            mAfterProjectChange(null);
+            return projectFile;
+        }
+
+        private void tvTests_AfterCheckRemote(object sender, TreeViewEventArgs e)
+        {
+            if (!mUpdatingTests && TestSelectionChanged != null)
+            {
+                TestSelectionChanged(this, EventArgs.Empty);
+            }
+        }
 
         #endregion
 
