@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.Threading;
@@ -26,13 +27,13 @@ namespace Tests
         [Fact]
         public void ClientConnectsPingsAndReadsTheVersion()
         {
-            using (RemoteProgram program = new RemoteProgram())
+            RemoteProgram.Run(program =>
             {
                 AteEventSink sink = RemoteAteUtilities.CreateAteEventSink(program.Ate, null, "localhost");
                 Assert.True(sink.PingServer(false));
                 Assert.Equal(new Version(1, 60), program.Ate.RemoteInterfaceVersion);
                 sink.Dispose();
-            }
+            });
         }
 
         [Fact]
@@ -59,7 +60,7 @@ namespace Tests
         [Fact]
         public void SelectedTestsRunStopAndGiveTheirResults()
         {
-            using (RemoteProgram program = new RemoteProgram())
+            RemoteProgram.Run(program =>
             {
                 IRemoteAte ate = program.Ate;
                 Assert.Throws<RemoteException>(() => ate.SelectedTests = new[] { 99 });
@@ -89,13 +90,13 @@ namespace Tests
                 Assert.True(ate.Stop());
                 Assert.True(run.Join(10000));
                 Assert.False(ate.Stop());
-            }
+            });
         }
 
         [Fact]
         public void ProjectsKeepTheConfigurationThatTheClientSets()
         {
-            using (RemoteProgram program = new RemoteProgram())
+            RemoteProgram.Run(program =>
             {
                 IRemoteAte ate = program.Ate;
                 ate.SetConfig("Lane", "2");
@@ -118,13 +119,13 @@ namespace Tests
                 Assert.Equal("2", ate.GetConfig("Lane"));
                 Assert.Equal(3, ate.NumRuns);
                 Assert.Equal(project, ate.ProjectPath);
-            }
+            });
         }
 
         [Fact]
         public void AnActivatedLimitSetJudgesTheTests()
         {
-            using (RemoteProgram program = new RemoteProgram())
+            RemoteProgram.Run(program =>
             {
                 ActivateLimitSetOptions options = new ActivateLimitSetOptions();
                 options.Type = LimitSetType.UserDefined;
@@ -138,13 +139,13 @@ namespace Tests
                 program.Ate.SelectedTests = new[] { 1 };
                 program.Ate.Run();
                 Assert.False(Assert.Single(program.Ate.GetResults().ExtremeResults).Passed);
-            }
+            });
         }
 
         [Fact]
         public void ScpiCommandsAndQueriesGoThroughTheProgram()
         {
-            using (RemoteProgram program = new RemoteProgram())
+            RemoteProgram.Run(program =>
             {
                 program.Ate.SendScpiCommand(":TIMebase:SCALe 2E-6");
                 Assert.Equal(2e-6, double.Parse(program.Ate.SendScpiQuery(":TIMebase:SCALe?"), CultureInfo.InvariantCulture));
@@ -154,13 +155,13 @@ namespace Tests
                 Assert.StartsWith("KEYSIGHT", program.Ate.SendScpiQueryCustom(query));
                 RemoteException error = Assert.Throws<RemoteException>(() => program.Ate.SendScpiCommand(":TIMebase:SCALe fast"));
                 Assert.Contains(":TIMebase:SCALe fast", error.Message);
-            }
+            });
         }
 
         [Fact]
         public void MessagesOfARunReachTheClientAndItsAnswerGoesBack()
         {
-            using (RemoteProgram program = new RemoteProgram())
+            RemoteProgram.Run(program =>
             {
                 IRemoteAte ate = program.Ate;
                 AteEventSink sink = RemoteAteUtilities.CreateAteEventSink(ate, null, "localhost");
@@ -185,13 +186,13 @@ namespace Tests
                 ate.SelectedTests = new[] { 2 };
                 Assert.Contains("message requiring user input was suppressed", Assert.ThrowsAny<RemoteException>(() => ate.Run()).Message);
                 sink.Dispose();
-            }
+            });
         }
 
         [Fact]
         public void ArslCommandLinesRunOnTheSameMembers()
         {
-            using (RemoteProgram program = new RemoteProgram())
+            RemoteProgram.Run(program =>
             {
                 IRemoteAte ate = program.Ate;
                 Assert.Equal("True", ate.ExecuteArsl("Launched?"));
@@ -202,13 +203,13 @@ namespace Tests
                 ate.ExecuteArsl("RunCustom 'StopRunIfTestAborts = False'");
                 Assert.Contains("\r\n4,Slow,1,Pass,", ate.ExecuteArsl("GetResultsCustom 'TestIds=4;IncludeCsvData=True'"));
                 Assert.Throws<ArslCommandException>(() => ate.ExecuteArsl("Frobnicate 1"));
-            }
+            });
         }
 
         [Fact]
         public void EventsReachTheClientsSink()
         {
-            using (RemoteProgram program = new RemoteProgram())
+            RemoteProgram.Run(program =>
             {
                 AteEventSink sink = RemoteAteUtilities.CreateAteEventSink(program.Ate, null, "localhost");
                 List<string> heard = new List<string>();
@@ -224,7 +225,7 @@ namespace Tests
                 WaitFor(() => heard.Contains("results") && heard.Contains("stopping"));
                 program.Dispose();
                 WaitFor(() => heard.Contains("closing"));
-            }
+            });
         }
 
         private static void Heard(List<string> heard, string what)
@@ -263,18 +264,18 @@ namespace Tests
     }
 
     /// <summary>
-    /// The program on a thread of its own: the main window, with the tests of Data/Remote.xml and the
-    /// stand-in scope, and its remote interface published as Program.Main publishes it; Ate is a client's
-    /// connection to it. A dialog that the program shows itself is answered with its first button.
+    /// The program: the main window on the test's thread, as the other tests have it, with the tests of
+    /// Data/Remote.xml and the stand-in scope, and its remote interface published as Program.Main publishes
+    /// it; the client's part runs on a thread of its own with Ate, a connection made as a client makes it.
+    /// A dialog that the program shows itself is answered with its first button.
     /// </summary>
     internal sealed class RemoteProgram : IDisposable
     {
-        public readonly IRemoteAte Ate;
+        public IRemoteAte Ate;
         public ZenriVio.TestHarness Window;
-        private readonly Thread mThread;
         private readonly string mTestList;
 
-        public RemoteProgram()
+        private RemoteProgram()
         {
             InternalSettingsMgr.I.NoScope = true;
             TestScope.Start();
@@ -282,35 +283,58 @@ namespace Tests
             mTestList = Path.Combine(Settings.GetInstance().ConfigDir, "tests.xml");
             File.Copy(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Data", "Remote.xml"), mTestList, true);
             Config.GetInstance().SetVariable(Settings.SELECTED_TESTS_SETTING, string.Empty);
-            ManualResetEvent shown = new ManualResetEvent(false);
-            mThread = new Thread(delegate()
-            {
-                Window = new ZenriVio.TestHarness();
-                ZenriVio.RemoteAte.Publish(Window, ZenriVio.RemoteAte.PORT);
-                ModalDialog dialogs = null;
-                Window.Shown += delegate
-                {
-                    dialogs = new ModalDialog(f => ModalDialog.Click(f, ModalDialog.AllControls(f).OfType<Button>().Select(b => b.Text.Replace("&", "")).FirstOrDefault()));
-                    shown.Set();
-                };
-                Application.Run(Window);
-                dialogs.Dispose();
-            });
-            mThread.SetApartmentState(ApartmentState.STA);
-            mThread.Start();
-            Assert.True(shown.WaitOne(20000));
-            Ate = RemoteAteUtilities.GetRemoteAte("localhost");
         }
 
+        /// <summary>Runs the program until the client's part has ended; a failure of the client's part is thrown here.</summary>
+        public static void Run(Action<RemoteProgram> client)
+        {
+            RemoteProgram program = new RemoteProgram();
+            Exception failure = null;
+            Thread clientThread = new Thread(delegate()
+            {
+                try
+                {
+                    program.Ate = RemoteAteUtilities.GetRemoteAte("localhost");
+                    client(program);
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+                finally
+                {
+                    program.Dispose();
+                }
+            });
+            program.Window = new ZenriVio.TestHarness();
+            ZenriVio.RemoteAte.Publish(program.Window, ZenriVio.RemoteAte.PORT);
+            ModalDialog dialogs = null;
+            program.Window.Shown += delegate
+            {
+                dialogs = new ModalDialog(f => ModalDialog.Click(f, ModalDialog.AllControls(f).OfType<Button>().Select(b => b.Text.Replace("&", "")).FirstOrDefault()));
+                clientThread.Start();
+            };
+            Application.Run(program.Window);
+            dialogs.Dispose();
+            clientThread.Join();
+            File.Delete(program.mTestList);
+            UserMsg.RemoteSuppressAllMessages = UserMsg.RemoteSuppressSimpleMessages = UserMsg.RemoteSuppressDataInputMessages = false;
+            RemoteTestUtils.ExistingResultsAction = ExistingResultsAction.Append;
+            if (failure != null)
+            {
+                ExceptionDispatchInfo.Capture(failure).Throw();
+            }
+        }
+
+        /// <summary>Closes the program's window.</summary>
         public void Dispose()
         {
-            if (mThread.IsAlive)
+            lock (this)
             {
-                Window.Invoke(new MethodInvoker(Window.Close));
-                mThread.Join();
-                File.Delete(mTestList);
-                UserMsg.RemoteSuppressAllMessages = UserMsg.RemoteSuppressSimpleMessages = UserMsg.RemoteSuppressDataInputMessages = false;
-                RemoteTestUtils.ExistingResultsAction = ExistingResultsAction.Append;
+                if (!Window.IsDisposed)
+                {
+                    Window.Invoke(new MethodInvoker(Window.Close));
+                }
             }
         }
     }

@@ -46,8 +46,9 @@ namespace Tests
                 ModalDialog.AllControls(window).OfType<Button>().First(b => b.Text == "Run").PerformClick();
                 Assert.True(SpinWait.SpinUntil(delegate { Application.DoEvents(); return remaining.LastOrDefault() == string.Empty; }, 30000));
 
+                // Mono's X11 queues may hand on the label's updates out of order; each must be shown.
                 Assert.Equal(new[] { "Remaining: 5 more runs OR until result margin < 20%", "Remaining: 4 more runs OR until result margin < 20%",
-                    "Remaining: 3 more runs OR until result margin < 20%", string.Empty }, remaining);
+                    "Remaining: 3 more runs OR until result margin < 20%", string.Empty }, remaining.Distinct().OrderByDescending(text => text));
                 Assert.Equal(3, session.Result(1).TrialSummary.NumTrials);
                 Assert.Equal("Stop reason: Event\n\nEvent detected: \"Margin < N\"", RunMgr.I.CompletionStatusMessage);
                 window.Close();

@@ -80,6 +80,7 @@ namespace Tests
                 app.SetUp.Plan[1].Checked = false;
                 app.SetUp.Plan[0].Checked = true;
                 Assert.Equal(51, TestPlanMgr.I.GetActiveChildIdForParent(5));
+                Config.GetInstance().SetVariable("Lane", string.Empty);
             }
         }
 

@@ -143,6 +143,11 @@ namespace ZenriVio
             if (disposing)
             {
                 mSubscribe(false);
+                if (TestPlanMgr.I.MainWindow == this)
+                {
+                    TestPlanMgr.I.ReplacingCustomDeviceDescription();
+                    TestPlanMgr.I.MainWindow = null;
+                }
             }
             base.Dispose(disposing);
         }

@@ -176,10 +176,21 @@ namespace TestStepLib.Objects
                 {
                     settings.LoadSettings(settingsFile);
                 }
+                // As in New, test-plan runs end before the run settings reset; loading the test plans activates
+                // the repetition of their run mode, so the loaded repetition is activated again where it is offered.
+                if (TestPlanMgr.I.CapabilityEnabled)
+                {
+                    TestPlanMgr.I.Reset();
+                }
                 RunMgr.I.Load(ref notes);
                 if (TestPlanMgr.I.CapabilityEnabled)
                 {
+                    string repetition = RunMgr.I.RunEvent.RepetitionDefinition.Name;
                     TestPlanMgr.I.Load();
+                    if (RunMgr.I.RunUntilRepetitionOptions.Contains(repetition))
+                    {
+                        RunMgr.I.ActivateRunRepetition(repetition);
+                    }
                 }
                 if (File.Exists(Path.Combine(projectDir, FILES_FILENAME)))
                 {
