@@ -44,6 +44,17 @@ namespace Tests
         }
 
         [Fact]
+        public void TheTestListOfTheScopesInstallFolderPassesOnTheStandInScope()
+        {
+            string shipped = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "scope", "app", "config", "tests.xml");
+            using (ScopeRun run = new ScopeRun(string.Empty, null, shipped))
+            {
+                Assert.True(run.Verdict(1).Passed);
+                Assert.True(run.Verdict(2).Passed);
+            }
+        }
+
+        [Fact]
         public void MeasuringIntoVariables()
         {
             using (ScopeRun run = new ScopeRun(":MEAS:FREQ CHAN1"))
@@ -269,13 +280,13 @@ namespace Tests
             public readonly List<string> Aborts = new List<string>();
             private readonly ModalDialog mDialogs;
 
-            public ScopeRun(string setup, Func<Form, bool> answer = null)
+            public ScopeRun(string setup, Func<Form, bool> answer = null, string testFile = null)
             {
                 // TestScope points the settings at its own folders when it starts, so it starts first.
                 string address = TestScope.Address;
                 Session = new RunSession();
                 string dataDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Data");
-                File.Copy(Path.Combine(dataDir, TEST_FILE), Path.Combine(Settings.GetInstance().ConfigDir, TEST_FILE));
+                File.Copy(testFile ?? Path.Combine(dataDir, TEST_FILE), Path.Combine(Settings.GetInstance().ConfigDir, TEST_FILE));
                 Session.Engine.TestList = new TestList(TEST_FILE, Evaluator.Instance);
                 Session.Engine.TestEnded += mOnTestEnded;
                 TestScope.WriteDevices(address);
