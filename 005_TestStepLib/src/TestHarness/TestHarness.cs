@@ -236,7 +236,7 @@ namespace ZenriVio
             btnRun.Click += new EventHandler(btnRun_Click);
             btnStop.Text = "Stop";
             btnStop.SetBounds(150, 20, 120, 40);
-            btnStop.Enabled = false;
+            btnStop.Enabled = tbStop.Enabled = false;
             btnStop.Click += new EventHandler(btnStop_Click);
             lblRunStatus.SetBounds(20, 70, 800, 40);
             mProgress.SetBounds(20, 115, 400, 20);
