@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
+using Agilent.Infiniium.AppFW.Remote;
+using Agilent.Infiniium.AppFW.Remote.Exceptions;
 using Agilent.Logic.Apps.DDR;
 using TestStepLib;
 using TestStepLib.Objects;
@@ -21,7 +24,17 @@ namespace Tests
         [Fact]
         public void StartedWithThePluginTheToolLoadsAndItsLicenceCheckRefuses()
         {
-            using (ModalDialog dialogs = new ModalDialog(f => ModalDialog.Click(f, "OK")))
+            // While the licence is refused, a remote client finds no program to drive.
+            GetRemoteAteOptions client = new GetRemoteAteOptions();
+            client.IpAddress = "localhost";
+            client.TimeoutInSeconds = 1;
+            Task<Exception> connect = null;
+            using (ModalDialog dialogs = new ModalDialog(f =>
+            {
+                connect = connect ?? Task.Run(() => Record.Exception(() => RemoteAteUtilities.GetRemoteAteCustom(client).SelectedTests = new[] { 100 }));
+                connect.Wait(20000);
+                return ModalDialog.Click(f, "OK");
+            }))
             {
                 ZenriVio.Program.Start(ZenriVio.Program.AppDir);
                 Settings.GetInstance().ApplicationDataDir = TestScope.NewFolder();
@@ -31,6 +44,7 @@ namespace Tests
                 TabPage setUp = window.Controls.OfType<TabControl>().Single().TabPages[0];
                 Assert.Equal("Setup", setUp.Text);
                 Assert.IsType<SetUpControl>(setUp.Controls[0]);
+                ZenriVio.RemoteAte.Publish(window, ZenriVio.RemoteAte.PORT);
 
                 // The tool's licence check refuses; the start ends and the window closes.
                 window.Show();
@@ -38,6 +52,7 @@ namespace Tests
                 Assert.True(window.IsDisposed);
                 string message = Assert.Single(dialogs.Texts, t => t.Contains("License Not Available|"));
                 Assert.Contains("No license for the \"DDR Post Process Compliance Tool\" is available on this system.", message);
+                Assert.IsType<RemoteException>(connect.Result);
             }
         }
 

@@ -99,6 +99,8 @@ namespace Tests
             RemoteProgram.Run(program =>
             {
                 IRemoteAte ate = program.Ate;
+                ate.SelectedTests = new[] { 1 };
+                ate.Run();
                 ate.SetConfig("Lane", "2");
                 ate.NumRuns = 3;
                 Assert.Equal("3", ate.GetConfig("RunRep_N Times_NumRuns"));
@@ -112,13 +114,33 @@ namespace Tests
                 string project = ate.SaveProjectCustom(save);
                 Assert.Equal(Path.Combine(save.BaseDirectory, "Lane2", "Lane2.proj"), project);
                 Assert.Throws<RemoteException>(() => ate.SaveProjectCustom(save));
-                ate.NewProject(true);
+                ate.NewProject(false);
                 Assert.Equal(string.Empty, ate.GetConfig("Lane"));
                 Assert.Equal(2, ate.NumRuns);
                 ate.OpenProject(project);
                 Assert.Equal("2", ate.GetConfig("Lane"));
                 Assert.Equal(3, ate.NumRuns);
                 Assert.Equal(project, ate.ProjectPath);
+            });
+        }
+
+        [Fact]
+        public void TheRunEventThatTheClientSetsStopsARepeatedRun()
+        {
+            RemoteProgram.Run(program =>
+            {
+                IRemoteAte ate = program.Ate;
+                ate.SelectedTests = new[] { 1 };
+                ate.RunRepetition = "Repeat";
+                ate.NumRuns = 3;
+                ate.RunEventAction = "Stop";
+                ate.StoreMode = "Last";
+                ate.SetConfig("RunEvent", "Pass");
+                Assert.Equal("Pass", ate.GetConfig("RunEvent"));
+                ate.Run();
+                Assert.Equal(1, ate.GetResults().CsvResults.Split('\n').Count(line => line.StartsWith("1,Level,")));
+                Assert.Contains("Run event 'Sometimes' does not exist", Assert.Throws<RemoteException>(() => ate.SetConfig("RunEvent", "Sometimes")).Message);
+                ate.RunEventAction = "None";
             });
         }
 
@@ -155,6 +177,8 @@ namespace Tests
                 Assert.StartsWith("KEYSIGHT", program.Ate.SendScpiQueryCustom(query));
                 RemoteException error = Assert.Throws<RemoteException>(() => program.Ate.SendScpiCommand(":TIMebase:SCALe fast"));
                 Assert.Contains(":TIMebase:SCALe fast", error.Message);
+                Assert.Contains("error(s) from scope after ':NOSUCH?': -113", Assert.Throws<RemoteException>(() => program.Ate.SendScpiQuery(":NOSUCH?")).Message);
+                program.Ate.SendScpiCommand(":TIMebase:SCALe 1E-6");
             });
         }
 

@@ -41,6 +41,7 @@ namespace ZenriVio
         private const string NUM_RUNS_CONFIG = "RunRep_N Times_NumRuns";
         private const string REPETITION_PAUSE_CONFIG = "RunRep_N Times_RepetitionPause";
         private const string LAUNCHED_COMMAND = "Launched";
+        private const string RUN_EVENT_CONFIG = "RunEvent";
         private static readonly Version sInterfaceVersion = new Version(1, 60);
         // The values of RunRepetition and the run repetitions of RunMgr that they stand for.
         private static readonly string[] sRepetitions = { "Stop", "Forever", "Repeat" };
@@ -67,7 +68,7 @@ namespace ZenriVio
         /// <summary>
         /// Publishes the window's remote interface on the port, until the window closes: a TCP channel
         /// whose binary formatter takes the clients' event sinks (TypeFilterLevel.Full), and the object
-        /// at OBJECT_URI.
+        /// at OBJECT_URI once the window shows and the application has started.
         /// </summary>
         public static RemoteAte Publish(TestHarness window, int port)
         {
@@ -80,7 +81,13 @@ namespace ZenriVio
             ChannelServices.RegisterChannel(channel, false);
             RemoteAte remoteAte = new RemoteAte(window);
             remoteAte.mChannel = channel;
-            RemotingServices.Marshal(remoteAte, OBJECT_URI, typeof(IRemoteAte));
+            window.Shown += delegate
+            {
+                if (window.AppStarted)
+                {
+                    RemotingServices.Marshal(remoteAte, OBJECT_URI, typeof(IRemoteAte));
+                }
+            };
             return remoteAte;
         }
 
@@ -643,10 +650,10 @@ namespace ZenriVio
             });
         }
 
-        // Results would be lost: the call goes on only when the client said to discard them.
+        // Unsaved results would be lost: the call goes on only when the client said to discard them.
         private void mAssertDiscard(bool discard)
         {
-            if (!discard && mEngine.ResultsExist)
+            if (!discard && mWindow.ResultsUnsaved)
             {
                 throw new InvalidOperationException("The project has results that would be discarded; save the project or ask to discard them.");
             }
@@ -707,18 +714,26 @@ namespace ZenriVio
 
         #region Configuration
 
-        /// <summary>A run setting (RunMgr's "RunRep_..."/"RunEvent_..." names) or a configuration variable.</summary>
+        /// <summary>
+        /// A run setting (RunMgr's "RunRep_..."/"RunEvent_..." names, "RunEvent": the primary run event) or a
+        /// configuration variable.
+        /// </summary>
         public string GetConfig(string configVariable)
         {
             return mOnWindow(delegate
             {
+                if (string.Equals(configVariable, RUN_EVENT_CONFIG, StringComparison.OrdinalIgnoreCase))
+                {
+                    return RunMgr.I.RunEvent.EventDefinitions[0].Name;
+                }
                 return RunMgr.I.ConfigExists(configVariable) ? RunMgr.I.GetConfig(configVariable) : Config.GetInstance().GetVariable(configVariable);
             });
         }
 
         /// <summary>
-        /// Sets a run setting, a variable of userconfig.xml (its value must be one of its available
-        /// choices) or another configuration variable.
+        /// Sets a run setting ("RunEvent" activates the primary run event, as the Run Tests tab does), a
+        /// variable of userconfig.xml (its value must be one of its available choices) or another
+        /// configuration variable.
         /// </summary>
         public void SetConfig(string configVariable, string configValue)
         {
@@ -726,7 +741,11 @@ namespace ZenriVio
             {
                 UserConfigs configs = UserConfigs.GetInstance();
                 OneOfNCombo combo = (configs == null || configs.Configs == null) ? null : configs.GetConfig(configVariable);
-                if (RunMgr.I.ConfigExists(configVariable))
+                if (string.Equals(configVariable, RUN_EVENT_CONFIG, StringComparison.OrdinalIgnoreCase))
+                {
+                    RunMgr.I.ActivatePrimaryRunEvent(configValue);
+                }
+                else if (RunMgr.I.ConfigExists(configVariable))
                 {
                     RunMgr.I.SetConfig(configVariable, configValue);
                 }
@@ -785,12 +804,17 @@ namespace ZenriVio
             return SendScpiQueryCustom(options);
         }
 
-        /// <summary>The instrument's answer to the query, without its line end.</summary>
+        /// <summary>The instrument's answer to the query, without its line end; an error that the instrument reports for it is thrown.</summary>
         public string SendScpiQueryCustom(SendScpiQueryOptions options)
         {
             return mRemote(delegate
             {
-                return mScpi(options, delegate(Sicl device) { return device.Query(options.Query).TrimEnd('\r', '\n'); });
+                return mScpi(options, delegate(Sicl device)
+                {
+                    string answer = device.Query(options.Query).TrimEnd('\r', '\n');
+                    device.CheckErrors(options.Query, null);
+                    return answer;
+                });
             });
         }
 

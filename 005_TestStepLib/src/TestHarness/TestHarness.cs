@@ -1241,6 +1241,18 @@ namespace ZenriVio
             get { return mProjects.ProjectPathName; }
         }
 
+        /// <summary>The application has started: its sinks' OnAppStartup passed.</summary>
+        internal bool AppStarted
+        {
+            get { return mAppStarted; }
+        }
+
+        /// <summary>The project has results that it has not saved.</summary>
+        internal bool ResultsUnsaved
+        {
+            get { return mProjects.ResultsUnsaved; }
+        }
+
         /// <summary>
         /// Checks the tests of the IDs and unchecks the others, as a project's selection is restored;
         /// an ID of no listed test that can run is refused.

@@ -214,6 +214,12 @@ namespace RalroTra
         public void CheckOutput(string command, ErrorCallback callback, string traceLabel)
         {
             Output(command, traceLabel);
+            CheckErrors(command, callback);
+        }
+
+        /// <summary>Checks the instrument's error queue after a command or query.</summary>
+        public void CheckErrors(string command, ErrorCallback callback)
+        {
             if (mSuspendCount > 0 || !mDevice.CheckErrors)
             {
                 return;

@@ -25,6 +25,7 @@ namespace TestStepLib.Objects
 
         private readonly RunEngine mEngine;
         private readonly Dictionary<string, string> mDefaultConfig = new Dictionary<string, string>();
+        private bool mResultsSaved;
 
         /// <summary>A new project has been made: its settings are at their defaults.</summary>
         public event EventHandler NewProjectCreated;
@@ -40,6 +41,7 @@ namespace TestStepLib.Objects
         public ProjectMgr(RunEngine engine)
         {
             mEngine = engine;
+            mEngine.ResultsChanged += delegate { mResultsSaved = false; };
             foreach (Setting setting in Settings.GetInstance().GetSettings())
             {
                 if (setting.Name.StartsWith(Config.CONFIG_PREFIX))
@@ -57,6 +59,12 @@ namespace TestStepLib.Objects
                 Settings settings = Settings.GetInstance();
                 return string.IsNullOrEmpty(settings.UserProjectName) ? string.Empty : settings.UserProjectPathName;
             }
+        }
+
+        /// <summary>The project has results that have changed since it was saved or opened.</summary>
+        public bool ResultsUnsaved
+        {
+            get { return !mResultsSaved && mEngine.ResultsExist; }
         }
 
         /// <summary>Starts a new project: no results, no generated files, the settings at their defaults.</summary>
@@ -140,6 +148,7 @@ namespace TestStepLib.Objects
 
             string projectFile = settings.UserProjectPathName;
             mWriteProjectFile(projectFile, projectName);
+            mResultsSaved = true;
             return projectFile;
         }
 
@@ -242,6 +251,7 @@ namespace TestStepLib.Objects
             mEngine.Reporter.Save(projectDir);
             mEngine.Reporter.WriteHtmlReport();
             mEngine.OnAllResultsChanged();
+            mResultsSaved = true;
             mRaise(ProjectLoaded);
             return notes;
         }
