@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Agilent.Infiniium.AppFW.Basics;
 using Agilent.Infiniium.AppFW.Remote.ContextHelp;
+using TestStepLib;
 using Xunit;
 
 namespace Tests
@@ -21,6 +22,64 @@ namespace Tests
                 Assert.True(window.Visible);
                 Assert.Equal(ContextHelpMgr.MAIN_GUI_TYPE_NAME, window.GetType().FullName);
                 window.Close();
+            }
+        }
+
+        [Fact]
+        public void ATestListWithAnUnknownStepTypeIsReportedAndNoTestsAreListed()
+        {
+            InternalSettingsMgr.I.NoScope = true;
+            TestScope.Start();
+            string tests = Path.Combine(Settings.GetInstance().ConfigDir, "tests.xml");
+            File.WriteAllText(tests, "<TestList xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"><Tests><Test><Header><ID>1</ID></Header>" +
+                "<Steps><Step xsi:type=\"ComputStep\" /></Steps></Test></Tests></TestList>");
+            try
+            {
+                using (ModalDialog dialogs = new ModalDialog(f => ModalDialog.Click(f, "OK")))
+                using (ZenriVio.TestHarness window = new ZenriVio.TestHarness())
+                {
+                    string error = Assert.Single(dialogs.Texts);
+                    Assert.Contains(tests, error);
+                    Assert.Contains("ComputStep", error);
+                    Assert.Empty(ModalDialog.AllControls(window).OfType<TreeView>().First().Nodes);
+                }
+            }
+            finally
+            {
+                File.Delete(tests);
+            }
+        }
+
+        [Fact]
+        public void SaveProjectAsksForANameAndABrokenProjectOpensAsANewOne()
+        {
+            InternalSettingsMgr.I.NoScope = true;
+            TestScope.Start();
+            string project = Path.Combine(TestScope.NewFolder(), "Bench");
+            using (ModalDialog dialogs = new ModalDialog(f =>
+            {
+                // Mono's file dialogs: the project's full path in the file name box.
+                ComboBox fileName = ModalDialog.AllControls(f).OfType<ComboBox>().FirstOrDefault(c => c.Parent == f && c.DropDownStyle == ComboBoxStyle.DropDown);
+                if (fileName != null)
+                {
+                    fileName.Text = (f.Text == "Save As") ? project : Path.Combine(project, "Bench.proj");
+                }
+                return ModalDialog.Click(f, f.Text == "Save As" ? "Save" : (f.Text == "Open" ? "Open" : "OK"));
+            }))
+            using (ZenriVio.TestHarness window = new ZenriVio.TestHarness())
+            {
+                window.Show();
+                MenuItem file = window.Menu.MenuItems[0];
+                file.MenuItems.Cast<MenuItem>().Single(m => m.Text == "&Save Project").PerformClick();
+                Assert.Equal("Compliance Test Harness - Bench", window.Text);
+
+                string settings = Path.Combine(project, "settings.dat");
+                File.WriteAllText(settings, "not a project");
+                file.MenuItems.Cast<MenuItem>().Single(m => m.Text == "&Open Project...").PerformClick();
+                Assert.Contains("The project could not be opened:\n" + Path.Combine(project, "Bench.proj"), dialogs.Texts.Last());
+                Assert.Equal("Compliance Test Harness", window.Text);
+                Assert.Equal(string.Empty, Settings.GetInstance().UserProjectName);
+                Assert.Equal("not a project", File.ReadAllText(settings));
             }
         }
 

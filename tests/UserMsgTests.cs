@@ -79,6 +79,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AMessageLogThatNoProgramCanOpenIsNamedToTheUser()
+        {
+            string dir = mNewLog();
+            string path = System.Environment.GetEnvironmentVariable("PATH");
+            System.Environment.SetEnvironmentVariable("PATH", dir);
+            try
+            {
+                using (ModalDialog dialogs = new ModalDialog(f => ModalDialog.Click(f, "OK")))
+                {
+                    UserMsg.ShowLog();
+                    Assert.Contains("The message log " + Path.Combine(dir, "message_1.log") + " could not be opened", dialogs.Texts.Single());
+                }
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
         public void SuppressedRemoteMessagesGetTheirAutoResponse()
         {
             mNewLog();

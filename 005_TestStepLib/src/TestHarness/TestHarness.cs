@@ -598,11 +598,21 @@ namespace ZenriVio
         /// <summary>Loads the application's test list from its config folder and lists its tests.</summary>
         private void mLoadTestList()
         {
-            if (!File.Exists(Path.Combine(Settings.GetInstance().ConfigDir, TEST_LIST_FILE)))
+            string file = Path.Combine(Settings.GetInstance().ConfigDir, TEST_LIST_FILE);
+            if (!File.Exists(file))
             {
                 return;
             }
-            mEngine.TestList = new TestList(TEST_LIST_FILE, Evaluator.Instance);
+            try
+            {
+                mEngine.TestList = new TestList(TEST_LIST_FILE, Evaluator.Instance);
+            }
+            catch (InvalidOperationException ex)
+            {
+                UserMsg.Tell("The test list failed to load:\n" + file + "\n\nReason: " + ex.Message +
+                             (ex.InnerException == null ? string.Empty : "\n" + ex.InnerException.Message), UserMsg.EMsgType.Error);
+                return;
+            }
             tvTests.BeginUpdate();
             tvTests.Nodes.Clear();
             foreach (Test test in mEngine.TestList.Tests)
@@ -1172,7 +1182,7 @@ namespace ZenriVio
 
         private void mAfterProjectChange(string notes)
         {
-            Text = Program.APP_NAME + (mProjects.ProjectPathName == null ? string.Empty : " - " + Path.GetFileNameWithoutExtension(mProjects.ProjectPathName));
+            Text = Program.APP_NAME + (string.IsNullOrEmpty(mProjects.ProjectPathName) ? string.Empty : " - " + Path.GetFileNameWithoutExtension(mProjects.ProjectPathName));
             mRestoreTestSelection();
             mRefreshResults();
             mShowReport();
@@ -1200,14 +1210,21 @@ namespace ZenriVio
                 dialog.Filter = PROJECT_FILTER;
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
-                    mAfterProjectChange(mProjects.Open(dialog.FileName));
+                    try
+                    {
+                        OpenProject(dialog.FileName);
+                    }
+                    catch (Exception ex)
+                    {
+                        UserMsg.Tell("The project could not be opened:\n" + dialog.FileName + "\n\nReason: " + ex.Message, "Open Project", UserMsg.EMsgType.Error);
+                    }
                 }
             }
         }
 
         private void mnuSaveProject_Click(object sender, EventArgs e)
         {
-            if (mProjects.ProjectPathName == null)
+            if (string.IsNullOrEmpty(mProjects.ProjectPathName))
             {
                 mnuSaveProjectAs_Click(sender, e);
                 return;
@@ -1222,7 +1239,14 @@ namespace ZenriVio
                 dialog.Filter = PROJECT_FILTER;
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
-                    mProjects.Save(Path.GetDirectoryName(dialog.FileName), Path.GetFileNameWithoutExtension(dialog.FileName));
+                    try
+                    {
+                        mProjects.Save(Path.GetDirectoryName(dialog.FileName), Path.GetFileNameWithoutExtension(dialog.FileName));
+                    }
+                    catch (Exception ex)
+                    {
+                        UserMsg.Tell("The project could not be saved:\n" + dialog.FileName + "\n\nReason: " + ex.Message, "Save Project", UserMsg.EMsgType.Error);
+                    }
                     mAfterProjectChange(null);
                 }
             }
@@ -1280,10 +1304,18 @@ namespace ZenriVio
             mAfterProjectChange(null);
         }
 
-        /// <summary>File, Open Project of the .proj file.</summary>
+        /// <summary>File, Open Project of the .proj file; a project that fails to load leaves a new project.</summary>
         internal void OpenProject(string projectPathName)
         {
-            mAfterProjectChange(mProjects.Open(projectPathName));
+            try
+            {
+                mAfterProjectChange(mProjects.Open(projectPathName));
+            }
+            catch
+            {
+                mAfterProjectChange(null);
+                throw;
+            }
         }
 
         /// <summary>File, Save Project As baseDirectory\name\name.proj, or Save Project when name is null; returns the .proj file.</summary>

@@ -156,7 +156,8 @@ namespace TestStepLib.Objects
         /// Opens the project of a .proj file: its files replace the working folder's, and its settings,
         /// run configuration, results and generated files come back; results of an older data format are
         /// brought up to date and the HTML report is written again. Returns notes for the user (what a
-        /// conversion changed, a run configuration that could not be restored), or an empty string.
+        /// conversion changed, a run configuration that could not be restored), or an empty string. A
+        /// project that fails to load is thrown, and a new project takes its place.
         /// </summary>
         public string Open(string projectPathName)
         {
@@ -242,6 +243,13 @@ namespace TestStepLib.Objects
                 settings.UserProjectBaseDir = Path.GetDirectoryName(folder);
                 settings.UserProjectDir = folder;
                 settings.UserProjectName = projectName;
+            }
+            catch
+            {
+                // The working folder holds no project now: a new one takes its place.
+                Utils.LoadingProject = false;
+                New();
+                throw;
             }
             finally
             {

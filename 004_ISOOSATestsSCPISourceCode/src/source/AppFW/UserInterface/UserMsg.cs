@@ -423,7 +423,14 @@ namespace RalroTra
 		/// </summary>
 		public static void ShowLog()
 		{
-			Utils.Launch("notepad.exe", s_strPathFile, false, true, true);
+			try
+			{
+				Utils.Launch("notepad.exe", s_strPathFile, false, true, true);
+			}
+			catch (System.ComponentModel.Win32Exception e)
+			{
+				Tell("The message log " + s_strPathFile + " could not be opened: " + e.Message, "Message Log", EMsgType.Error);
+			}
 		}		
 
 		/// <summary>
