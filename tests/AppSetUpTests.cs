@@ -214,6 +214,9 @@ namespace Tests
                     Window.Close();
                 }
                 CustomTypes.LoadSatelliteAssemblies(null);
+                // The program has one window: the next test's window starts without this application's test plans.
+                typeof(TestStepLib.TestPlan.TestPlanMgr).GetField("mCapabilityEnabled", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(TestStepLib.TestPlan.TestPlanMgr.I, false);
             }
         }
     }

@@ -214,6 +214,26 @@ namespace Tests
         }
 
         [Fact]
+        public void ATestThatFailsInARemoteRunIsReportedAsAMessageAndTheRunGoesOn()
+        {
+            RemoteProgram.Run(program =>
+            {
+                AteEventSink sink = RemoteAteUtilities.CreateAteEventSink(program.Ate, null, "localhost");
+                List<string> heard = new List<string>();
+                sink.SimpleMessageEvent += (sender, e) =>
+                {
+                    heard.Add(e.Message);
+                    e.Response = DialogResult.OK;
+                };
+                program.Ate.SelectedTests = new[] { 5, 1 };
+                program.Ate.Run();
+                Assert.Contains("invalid compute expression", Assert.Single(heard));
+                Assert.Equal(1, Assert.Single(program.Ate.GetResults().ExtremeResults).TestId);
+                sink.Dispose();
+            });
+        }
+
+        [Fact]
         public void ArslCommandLinesRunOnTheSameMembers()
         {
             RemoteProgram.Run(program =>

@@ -80,6 +80,7 @@ namespace Tests
                 Assert.Equal("Compliance Test Harness", window.Text);
                 Assert.Equal(string.Empty, Settings.GetInstance().UserProjectName);
                 Assert.Equal("not a project", File.ReadAllText(settings));
+                window.Close();
             }
         }
 

@@ -223,13 +223,13 @@ namespace Tests
         public void BookkeepingStepsRunAndAbortOrExitEndTheTestWithTheirMessage()
         {
             Evaluator.Instance.SetVar("never", 0);
+            bool cancelVerify = false;
             using (RunSession session = new RunSession(TEST_FILE))
-            using (ModalDialog dialogs = new ModalDialog(f => ModalDialog.Click(f, "Yes") || ModalDialog.Click(f, "OK")))
+            using (ModalDialog dialogs = new ModalDialog(f => (cancelVerify && f.Text.Contains("Verify Connection") && ModalDialog.Click(f, "Cancel")) ||
+                                                              ModalDialog.Click(f, "Yes") || ModalDialog.Click(f, "OK")))
             {
                 List<string> ended = new List<string>();
-                string verify = null;
                 EventHandler<RunEngine.TestEventArgs> onEnded = (s, e) => ended.Add(e.TestName + ": " + e.AbortMessage);
-                session.Tests.GetTest(6).NeedVerifyConnection += (s, e) => verify = e.Message;
                 session.Engine.TestEnded += onEnded;
                 try
                 {
@@ -246,7 +246,7 @@ namespace Tests
                 Assert.Contains(dialogs.Texts, t => t.Contains("Probe|\nMode fast?"));
                 Assert.Equal("Yes", Config.GetInstance().GetVariable("MessageBoxStepResult"));
                 Assert.Equal("fast", Config.GetInstance().GetVariable("Mode"));
-                Assert.Equal("Connect the fast probe", verify);
+                Assert.Contains(dialogs.Texts, t => t.Contains("Verify Connection|") && t.Contains("Connect the fast probe"));
                 Assert.Equal(1.5, mVar("worst"));
                 Assert.Equal(new double[] { 3, 5, 2, 4 }, new[] { "a_min", "a_max", "a_count", "a_mean" }.Select(mVar));
                 Assert.Equal("a=5", File.ReadAllText(Path.Combine(Settings.GetInstance().ApplicationDataDir, "trace.txt")).Trim());
@@ -254,6 +254,11 @@ namespace Tests
                 Assert.Equal("Lanes", table.ActualDescriptor);
                 // The rows padded to columns; ComplianceStep.ActualText turns the line ends into spaces.
                 Assert.Equal("Lane  Mean   0     4", table.ActualValue.Trim());
+
+                // Cancel at the connection prompt ends the test: no second trial.
+                cancelVerify = true;
+                session.Run(1, 6);
+                Assert.Equal(1, session.Result(6).TrialSummary.NumTrials);
             }
         }
 

@@ -41,7 +41,7 @@ namespace Tests
                 app.Run(1, 2, 3);
                 Assert.Equal(new[] { "LaneA Slow", "LaneB Slow" }, mRanPermutations(2));
                 Assert.Equal(GROUP_SOME_PASSED, TestPlanMgr.I.GetTestStatImageIndex(2));
-                string status = TestPlanMgr.I.GetCurrentStatus();
+                string status = enable.Parent.Controls.OfType<TextBox>().Single().Text;
                 Assert.Contains("Remaining Permutations Summary", status);
                 Assert.Contains("Fast", status);
                 Assert.DoesNotContain("Slow", status);
@@ -80,6 +80,28 @@ namespace Tests
                 app.SetUp.Plan[1].Checked = false;
                 app.SetUp.Plan[0].Checked = true;
                 Assert.Equal(51, TestPlanMgr.I.GetActiveChildIdForParent(5));
+                Config.GetInstance().SetVariable("Lane", string.Empty);
+            }
+        }
+
+        [Fact]
+        public void ANormalRunTakesTheSetUpTabsChoiceAndRunsTheChildOfAParent()
+        {
+            using (AppSetUpTests.App app = new AppSetUpTests.App())
+            using (ModalDialog dialogs = new ModalDialog(f => ModalDialog.Click(f, "OK")))
+            {
+                app.SetUp.Plan[1].Checked = true;
+                app.Run(1, 2, 5);
+                Assert.StartsWith("LaneB ", Assert.Single(mRanPermutations(2)));
+                Assert.NotNull(RunEngine.I.Reporter.GetReportedTest(52, false));
+                Assert.Null(RunEngine.I.Reporter.GetReportedTest(5, false));
+
+                app.SetUp.Plan[0].Checked = true;
+                app.Run(1, 2);
+                Assert.Contains("You must select one and only one TestPlan 'Lane' setting", dialogs.Texts.Last());
+                Assert.Single(mRanPermutations(2));
+                app.SetUp.Plan[0].Checked = app.SetUp.Plan[1].Checked = false;
+                app.Projects.New();
                 Config.GetInstance().SetVariable("Lane", string.Empty);
             }
         }

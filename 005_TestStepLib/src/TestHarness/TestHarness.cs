@@ -146,6 +146,7 @@ namespace ZenriVio
                 if (TestPlanMgr.I.MainWindow == this)
                 {
                     TestPlanMgr.I.ReplacingCustomDeviceDescription();
+                    TestPlanMgr.I.TestPlanChanged -= new EventHandler(mShowTestPlanStatus);
                     TestPlanMgr.I.MainWindow = null;
                 }
             }
@@ -706,6 +707,7 @@ namespace ZenriVio
                 mSetStatus("Run ended after " + e.CompletedTrials + " run(s). " + e.CompletionMessage.Replace("\n", " "));
                 mRefreshResults();
                 mShowReport();
+                mShowTestPlanStatus(this, EventArgs.Empty);
             });
         }
 
@@ -1134,10 +1136,12 @@ namespace ZenriVio
 
         private readonly CheckBox chkTestPlanRun = new CheckBox();
         private readonly Button btnManageTestPlans = new Button();
+        private readonly TextBox txtTestPlanStatus = new TextBox();
 
         /// <summary>
         /// Offers test plans when the application's set-up tab has test-plan settings: the Select Tests tab
-        /// gains the check box that enables test-plan runs and the button of the test-plan dialog.
+        /// gains the check box that enables test-plan runs, the button of the test-plan dialog and the
+        /// plans' completion summary.
         /// </summary>
         private void mInitializeTestPlans(CustomDeviceDescription setUp)
         {
@@ -1166,14 +1170,29 @@ namespace ZenriVio
 
             Panel panel = new Panel();
             panel.Dock = DockStyle.Bottom;
-            panel.Height = 34;
+            panel.Height = 90;
             chkTestPlanRun.Tag = btnManageTestPlans.Tag = "FW";
             chkTestPlanRun.SetBounds(6, 6, 180, 24);
             btnManageTestPlans.SetBounds(190, 4, 150, 26);
-            panel.Controls.AddRange(new Control[] { chkTestPlanRun, btnManageTestPlans });
+            panel.Padding = new Padding(346, 4, 4, 4);
+            txtTestPlanStatus.Dock = DockStyle.Fill;
+            txtTestPlanStatus.Multiline = txtTestPlanStatus.ReadOnly = true;
+            txtTestPlanStatus.ScrollBars = ScrollBars.Vertical;
+            panel.Controls.AddRange(new Control[] { chkTestPlanRun, btnManageTestPlans, txtTestPlanStatus });
             tabTests.Controls.Add(panel);
             TestPlanMgr.I.RegisterCheckBox(chkTestPlanRun);
             TestPlanMgr.I.RegisterButton(btnManageTestPlans);
+            TestPlanMgr.I.TestPlanChanged += new EventHandler(mShowTestPlanStatus);
+            mShowTestPlanStatus(this, EventArgs.Empty);
+        }
+
+        // The test plans' completion summary (after a run, when plans or the project change).
+        private void mShowTestPlanStatus(object sender, EventArgs e)
+        {
+            if (txtTestPlanStatus.Parent != null)
+            {
+                txtTestPlanStatus.Text = TestPlanMgr.I.GetCurrentStatus();
+            }
         }
 
         #endregion
@@ -1186,6 +1205,7 @@ namespace ZenriVio
             mRestoreTestSelection();
             mRefreshResults();
             mShowReport();
+            mShowTestPlanStatus(this, EventArgs.Empty);
             if (!string.IsNullOrEmpty(notes))
             {
                 UserMsg.Tell(notes, "Project", UserMsg.EMsgType.Info);

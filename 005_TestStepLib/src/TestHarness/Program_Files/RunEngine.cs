@@ -238,6 +238,7 @@ namespace TestStepLib.Objects
                         test.ReportNewImage -= mOnReportNewImage;
                         test.StatusChanged -= mOnStatusChanged;
                         test.NeedUserConfirmation -= mOnNeedUserConfirmation;
+                        test.NeedVerifyConnection -= mOnNeedVerifyConnection;
                     }
                 }
                 mTestList = value;
@@ -250,6 +251,7 @@ namespace TestStepLib.Objects
                         test.ReportNewImage += mOnReportNewImage;
                         test.StatusChanged += mOnStatusChanged;
                         test.NeedUserConfirmation += mOnNeedUserConfirmation;
+                        test.NeedVerifyConnection += mOnNeedVerifyConnection;
                     }
                     value.SetComplianceReport(mReporter);
                     RunMgr.I.SetTestNameProvider(value);
@@ -344,7 +346,9 @@ namespace TestStepLib.Objects
             mRawResults.PersistenceDirectory = Settings.GetInstance().ProjectDir;
 
             bool testPlanRun = TestPlanMgr.I.TestPlanRunEnabled;
-            if (testPlanRun)
+            // The set-up tab's test-plan settings are checked, and set in Config for a normal run.
+            bool testPlans = TestPlanMgr.I.CapabilityEnabled;
+            if (testPlans)
             {
                 string error = string.Empty;
                 if (!TestPlanMgr.I.StartingRun(ref error, testIds))
@@ -386,7 +390,7 @@ namespace TestStepLib.Objects
                 mRawResults.OnRunEnded();
                 mRawResults.PersistToFile();
                 AteFileManager.Instance.OnRunEnded();
-                if (testPlanRun)
+                if (testPlans)
                 {
                     TestPlanMgr.I.FinishRun();
                 }
@@ -411,12 +415,13 @@ namespace TestStepLib.Objects
                 List<int> permutationIds;
                 while (complete && TestPlanMgr.I.NextPermutation(testIds, out permutationIds))
                 {
-                    complete = mRunTests(permutationIds);
+                    complete = mRunTests(TestPlanMgr.I.SubstitutePermutationChildren(permutationIds));
                 }
             }
             else
             {
-                complete = mRunTests(testIds);
+                // A parent test of testmap.xml runs as its child that the configuration chooses.
+                complete = mRunTests(TestPlanMgr.I.CapabilityEnabled ? TestPlanMgr.I.SubstitutePermutationChildren(testIds) : testIds);
             }
             mRawResults.OnTrialEnded();
             mRawResults.PersistToFile();
@@ -586,7 +591,16 @@ namespace TestStepLib.Objects
                 mAbortedByTest = true;
                 mAbortRunMessage = "Run stopped: the test '" + test.Header.Name + "' was aborted.\n\n" + abort.Message;
             }
-            AppDebug.ShowException(e, Test.AbortTestException.TestExecutionErrorMessage, message);
+            if (RemoteAppUtils.IsRemote && !(e.GetBaseException() is RemoteException))
+            {
+                // AppDebug would end the client's run with the exception; the client hears of it as the window does
+                // (an error of the remote interface itself, such as a suppressed question, still ends the client's call).
+                UserMsg.Tell("Exception: " + Test.AbortTestException.TestExecutionErrorMessage + "\r\n" + message, UserMsg.EMsgType.Error);
+            }
+            else
+            {
+                AppDebug.ShowException(e, Test.AbortTestException.TestExecutionErrorMessage, message);
+            }
             return abort.Message;
         }
 
@@ -694,6 +708,16 @@ namespace TestStepLib.Objects
                 {
                     test.CancelTest(true);
                 }
+            }
+        }
+
+        // A step asks the user to verify the connection; Cancel ends the test.
+        private void mOnNeedVerifyConnection(object sender, TestStep.VerifyConnectionEventArgs e)
+        {
+            if (UserMsg.Ask(e.Message, "Verify Connection", MessageBoxButtons.OKCancel, MessageBoxDefaultButton.Button1) != DialogResult.OK &&
+                RunMgr.I.CurrentTest != null)
+            {
+                RunMgr.I.CurrentTest.CancelTest(true);
             }
         }
 
