@@ -111,6 +111,8 @@ namespace Tests
                 Assert.Equal(run.Var("M_REG2Failures"), run.Var("CTotalFailures"));
                 Assert.Contains("2        " + run.Var("M_REG2Failures"), mItem(trial, "Eye -- Failure Details").ActualValue);
                 Assert.Equal("20", mItem(trial, "Eye --  #Waveforms Tested").ActualValue);
+                string report = File.ReadAllText(Settings.GetInstance().GetReportFile());
+                Assert.Contains("<td>Eye -- Failure Details</td><td><pre>", report.Substring(report.IndexOf("Trial 1: reported items")));
                 Assert.Contains(trial.ReportedTestTrialItems, i => i.ActualDescriptor == "Eye -- " + run.Var("MTotalFailures") + " FAILURES" && i.HasImage);
                 // Aligned, the mask passes; the run until 10 waveforms stopped after the 11th.
                 Assert.InRange(run.Ask(":MTES:SCAL:Y2?"), 0.3, 0.6);
@@ -136,7 +138,9 @@ namespace Tests
                 Assert.Equal(1e-8, run.Ask(":WAV:XINC?"));
                 double[] trend = run.Data("FUNC4").Where(v => v < 9e37).ToArray();
                 Assert.Equal(numEdges, trend.Length);
-                string raw = Settings.GetInstance().ProjectDir + "\\hp_jitraw.wfm";
+                Assert.True(File.Exists(Path.Combine(Settings.GetInstance().ApplicationDataAppDir, "lt_mtrend.wfm")));
+                Assert.True(File.Exists(Path.Combine(Settings.GetInstance().ProjectDir, "hp_jitfilt.wfm")));
+                string raw = Path.Combine(Settings.GetInstance().ProjectDir, "hp_jitraw.wfm");
                 run.Scope.Output(":DISK:LOAD \"" + raw + "\",WMEM4");
                 mAssertClose(trend.Skip(1), run.Data("WMEM4").Skip(1), run.Ask(":WAV:SOUR FUNC4;:WAV:YINC?"));
             }
@@ -152,6 +156,7 @@ namespace Tests
 
                 string batch = Path.Combine(Settings.GetInstance().ProjectDir, "reload.bat");
                 Assert.Equal(batch, mItem(trial, "Saved WFM Data").LinkFile);
+                Assert.Contains("<td>Saved WFM Data</td><td><a href=\"reload.bat\">Click Here</a></td>", File.ReadAllText(Settings.GetInstance().GetReportFile()));
                 Assert.Equal("c:\\scope\\util\\executegpibscript.exe " + batch + ".gpb", File.ReadAllText(batch).Trim());
                 run.Scope.Output("*RST");
                 run.Scope.RunCmdFile(batch + ".gpb", null);

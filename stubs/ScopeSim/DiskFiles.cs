@@ -11,16 +11,15 @@ namespace ScopeSim
     public static class DiskFiles
     {
         /// <summary>
-        /// A path sent to the scope. The app and the sim share this machine's file system, so an existing or a
-        /// rooted local path is used as it is (a program under Mono may write names holding '\'). A Windows path
-        /// such as D:\User Files\x means nothing here and goes under the sim's working directory, into
-        /// ScopeSimDisk/D/User Files/x. A relative path is relative to the current folder (:DISK:CDIR, :DISK:PWD?).
+        /// A path sent to the scope. The app and the sim share this machine's file system, so a rooted local
+        /// path is used as it is. A Windows path such as D:\User Files\x means nothing here and goes under the
+        /// sim's working directory, into ScopeSimDisk/D/User Files/x. A relative path is relative to the current folder (:DISK:CDIR, :DISK:PWD?).
         /// </summary>
         public static string MapPath(string path, string currentDir)
         {
             path = Scpi.Unquote(path);
             Match drive = Regex.Match(path, @"^([A-Za-z]):[\\/]*(.*)$");
-            if (File.Exists(path) || Directory.Exists(path) || path.StartsWith("/"))
+            if (path.StartsWith("/"))
                 return path;
             if (drive.Success)
                 return Path.Combine(Environment.CurrentDirectory, "ScopeSimDisk", drive.Groups[1].Value.ToUpperInvariant(), drive.Groups[2].Value.Replace('\\', '/'));

@@ -305,7 +305,8 @@ namespace TestStepLib.Steps
 						if( this.StoreTrend )
 							IO.Output("TIM:RANGE "+Evaluator.FormatSci(acqRange));
 						/* General Setup */
-						string fileName = Settings.GetInstance().ApplicationDataAppDir + "\\" + this.BaseOutputVariable + "_mtrend.wfm";
+						Directory.CreateDirectory(Settings.GetInstance().ApplicationDataAppDir);
+						string fileName = Path.Combine(Settings.GetInstance().ApplicationDataAppDir, this.BaseOutputVariable + "_mtrend.wfm");
 						// Create the file if it doesn't already exist
 						if ( !File.Exists ( fileName ) ) 
 						{ 

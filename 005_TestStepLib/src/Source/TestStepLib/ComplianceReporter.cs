@@ -580,7 +580,8 @@ namespace TestStepLib
 
         /// <summary>
         /// Writes the HTML report (Settings.GetReportFile()): the header, a summary of every test and
-        /// per test its trial summary tables, images, user tables and a histogram of its values.
+        /// per test its trial summary tables, images, user tables, each trial's reported items and a
+        /// histogram of its values.
         /// Returns the report's path.
         /// </summary>
         public string WriteHtmlReport()
@@ -680,6 +681,10 @@ namespace TestStepLib
                 {
                     mAppendTable(html, table, reportDir);
                 }
+                foreach (ReportedTestTrial trial in reportedTest.ReportedTestTrials.GetStoredTrialResults(ViewFilterExtremeNTrials))
+                {
+                    mAppendTrialItems(html, trial, reportDir);
+                }
 
                 string histogram = mWriteHistogram(reportedTest);
                 if (histogram != null)
@@ -730,6 +735,26 @@ namespace TestStepLib
                     }
                     html.AppendLine("</tr>");
                 }
+            }
+            html.AppendLine("</table>");
+        }
+
+        // The items that the steps reported for a trial, by description and value; a link item links to its file.
+        private static void mAppendTrialItems(StringBuilder html, ReportedTestTrial trial, string reportDir)
+        {
+            if (trial.ReportedTestTrialItems.Count == 0)
+            {
+                return;
+            }
+            html.AppendLine("<table><caption>" + mEncode(trial.TrialName) + ": reported items</caption><tr><th>Item</th><th>Value</th></tr>");
+            foreach (ReportedTestTrialItem item in trial.ReportedTestTrialItems)
+            {
+                string value = item.IsFixedWidthText ? "<pre>" + mEncode(item.ActualValue) + "</pre>" : mEncode(item.ActualValue).Replace("\n", "<br>");
+                if (!string.IsNullOrEmpty(item.LinkFile))
+                {
+                    value = "<a href=\"" + mImageSource(item.LinkFile, reportDir) + "\">" + mEncode(item.LinkText) + "</a>";
+                }
+                html.AppendLine("<tr><td>" + mEncode(item.ActualDescriptor) + "</td><td>" + value + "</td></tr>");
             }
             html.AppendLine("</table>");
         }

@@ -429,8 +429,7 @@ namespace TestStepLib.Steps
                 }
                 FireStatusChanged("Analyzing Jitter...", "", mStatusInfo);
 
-                string fname = Settings.GetInstance().ProjectDir +
-                    "\\" + BaseVariable + "_jitfilt.wfm";
+                string fname = Path.Combine(Settings.GetInstance().ProjectDir, BaseVariable + "_jitfilt.wfm");
 
                 FileStream fs;
                 if (!File.Exists(fname))
@@ -439,8 +438,7 @@ namespace TestStepLib.Steps
                     fs.Close();
                 }
 
-                string fnameraw = Settings.GetInstance().ProjectDir +
-                    "\\" + BaseVariable + "_jitraw.wfm";
+                string fnameraw = Path.Combine(Settings.GetInstance().ProjectDir, BaseVariable + "_jitraw.wfm");
 
                 FileStream fsRawTemp;
                 if (!File.Exists(fnameraw))
