@@ -37,6 +37,7 @@ namespace Tests
             }))
             {
                 ZenriVio.Program.Start(ZenriVio.Program.AppDir);
+                ForgetOfficialLimitSets();
                 Settings.GetInstance().ApplicationDataDir = TestScope.NewFolder();
                 Settings.GetInstance().UpdatePathSettings();
                 Assert.Contains(typeof(Test4600), CustomTypes.TypeArray);
@@ -142,6 +143,12 @@ namespace Tests
             }
         }
 
+        /// <summary>The official limit sets that an earlier test's window read are of another install folder.</summary>
+        private static void ForgetOfficialLimitSets()
+        {
+            typeof(ZenriVio.LimitModel).GetField("mOfficialLimitSets", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
         /// <summary>
         /// The tool on a trace of the stand-in analyzer, set up as the program and its main window will set it
         /// up: the plug-in loaded, the application's name, limit sets and test list made known, the set-up tab
@@ -160,6 +167,7 @@ namespace Tests
                 Dialogs = new ModalDialog(f => ModalDialog.Click(f, "OK"));
                 Environment.SetEnvironmentVariable("AGTLA_TRACE_FILE", Path.Combine(ZenriVio.Program.AppDir, "ddr", trace));
                 ZenriVio.Program.Start(ZenriVio.Program.AppDir);
+                ForgetOfficialLimitSets();
                 ATEApplicationAttribute app = (ATEApplicationAttribute)CustomTypes.CustomDeviceDescriptionType
                     .GetCustomAttributes(typeof(ATEApplicationAttribute), false)[0];
                 Settings.GetInstance().LongAppName = app.ApplicationName;

@@ -71,6 +71,54 @@ namespace Tests
         }
 
         [Fact]
+        public void ATestThatTheActiveSetDoesNotNameIsJudgedByItsOwnLimits()
+        {
+            using (Window window = new Window())
+            {
+                string loose = Path.Combine(window.Session.Root, "Loose.lim");
+                File.WriteAllText(loose, File.ReadAllText(Window.Data("Strict.lim")).Replace("<Max>0.25</Max>", "<Max>0.5</Max>")
+                    .Replace("<Max>0.35</Max>", "<Max>0.05</Max>").Replace("<Name>Strict</Name>", "<Name>Loose</Name>"));
+                string swingOnly = Path.Combine(window.Session.Root, "SwingOnly.lim");
+                File.WriteAllText(swingOnly, string.Join("\n", File.ReadAllLines(Window.Data("Strict.lim")).Where(l => !l.Contains("<ID>2</ID>")))
+                    .Replace("<Name>Strict</Name>", "<Name>Swing only</Name>"));
+                string next = loose;
+                using (ModalDialog dialogs = new ModalDialog(f =>
+                {
+                    if (f is ChooseLimitSetDialog)
+                    {
+                        Window.ChooseFile(f, next);
+                        return ModalDialog.Click(f, "Activate");
+                    }
+                    return ModalDialog.Click(f, "Yes");
+                }))
+                {
+                    window.Menu("Activate Limit Set...");
+                    window.Session.Run(1, 2);
+                    Assert.False(window.Session.Result(2).TrialSummary.Pass);
+                    next = swingOnly;
+                    window.Menu("Activate Limit Set...");
+                    Assert.Contains("Offset", dialogs.Texts.Single(t => t.Contains("judged by other limits")));
+                }
+                Assert.Equal("Swing only", Settings.LimitSetName);
+                window.Session.Run(1, 2);
+                Assert.True(window.Session.Result(2).TrialSummary.Pass);
+            }
+        }
+
+        [Fact]
+        public void ABadOfficialSetIsReportedOnceAndTheMenuActivatesAGoodOne()
+        {
+            using (ModalDialog dialogs = new ModalDialog(f => ModalDialog.Click(f, "OK") || ModalDialog.Click(f, "Activate")))
+            using (Window window = new Window(File.ReadAllText(Window.Data("Strict.lim")).Replace("<Max>0.25</Max>", "<Max>abc</Max>")))
+            {
+                Assert.Single(dialogs.Texts, t => t.Contains("Broken.lim"));
+                window.Menu("Activate Limit Set...");
+                Assert.Equal("Strict", Settings.LimitSetName);
+                Assert.Single(dialogs.Texts, t => t.Contains("Broken.lim"));
+            }
+        }
+
+        [Fact]
         public void ALimitSetOfAnotherApplicationIsRefusedUnlessItsNameIsCompatible()
         {
             using (Window window = new Window())
@@ -196,11 +244,16 @@ namespace Tests
             public readonly RunSession Session = new RunSession("Limits.xml");
             private readonly ZenriVio.TestHarness mWindow;
 
-            public Window()
+            /// <param name="brokenLimitSet">The text of an official Broken.lim beside Strict.lim, if any.</param>
+            public Window(string brokenLimitSet = null)
             {
                 string config = Settings.GetInstance().ConfigDir;
                 File.Copy(Data("Limits.xml"), Path.Combine(config, "tests.xml"));
                 File.Copy(Data("Strict.lim"), Path.Combine(config, "Strict.lim"));
+                if (brokenLimitSet != null)
+                {
+                    File.WriteAllText(Path.Combine(config, "Broken.lim"), brokenLimitSet);
+                }
                 mForget();
                 mWindow = new ZenriVio.TestHarness();
                 mWindow.Show();
@@ -228,10 +281,11 @@ namespace Tests
                 Controls<TextBox>(chooser).Single().Text = path;
             }
 
-            /// <summary>Clicks an item of the Limit Sets menu.</summary>
+            /// <summary>Opens the Limit Sets menu and clicks an item.</summary>
             public void Menu(string item)
             {
                 MenuItem menu = mWindow.Menu.MenuItems.Cast<MenuItem>().Single(m => m.Text == "&Limit Sets");
+                typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { EventArgs.Empty });
                 menu.MenuItems.Cast<MenuItem>().Single(m => m.Text.Replace("&", "") == item).PerformClick();
             }
 

@@ -27,6 +27,8 @@ namespace ZenriVio
         private static List<String> sDisplayableOfficialLimitSets = new List<string>();
         private static TestList sTestInfoProvider;
         private static TestLimitSet sActiveLimitSet;
+        // Each test's limits from the test list (of its last compliance step), kept while limit sets replace them.
+        private static readonly Dictionary<ComplianceStep, TestLimit> sTestListLimits = new Dictionary<ComplianceStep, TestLimit>();
 
         private LimitView mDialog;
         private string mLimitSetFullPath;
@@ -115,13 +117,22 @@ namespace ZenriVio
 
         /// <summary>
         /// Makes a limit set the active one: the tests of the test list that it names are judged by its
-        /// limits from now on (they are copied into each test's last compliance step), and
-        /// Settings.LimitSetName names it.
+        /// limits from now on (they are copied into each test's last compliance step), the others by their
+        /// limits from the test list, and Settings.LimitSetName names it.
         /// </summary>
         public static void ActivateLimitSet(TestLimitSet limitSet)
         {
             if (TestInfoProvider != null)
             {
+                foreach (Test test in TestInfoProvider.Tests)
+                {
+                    TestLimit own = mTestListLimit(test.Header.ID);
+                    if (own != null)
+                    {
+                        test.GetLastComplianceStep().PassLimits = own.PassLimits.CopyFrom();
+                        test.GetLastComplianceStep().PrecisionLevel = own.PrecisionLevel;
+                    }
+                }
                 foreach (TestLimit limit in limitSet.TestLimits)
                 {
                     foreach (int testId in limit.TestIDs)
@@ -345,8 +356,38 @@ namespace ZenriVio
             }
         }
 
+        // The limits of a test from the test list, as a limit of that test; null when it has no judged compliance step.
+        private static TestLimit mTestListLimit(int testId)
+        {
+            Test test = (TestInfoProvider == null) ? null : TestInfoProvider.GetTest(testId);
+            ComplianceStep step = (test == null) ? null : test.GetLastComplianceStep();
+            if (step == null || step.PassLimits == null)
+            {
+                return null;
+            }
+            TestLimit limit;
+            if (!sTestListLimits.TryGetValue(step, out limit))
+            {
+                limit = new TestLimit();
+                limit.ID = testId.ToString();
+                limit.PassLimits = step.PassLimits.CopyFrom();
+                limit.PrecisionLevel = step.PrecisionLevel;
+                sTestListLimits[step] = limit;
+            }
+            return limit;
+        }
+
         private static bool mIsResultCompatibleWithLimitSet(int testId, ComplianceLimits result, TestLimitSet limitSet)
         {
+            TestLimit named = limitSet.GetTestLimit(testId);
+            if (!named.CoversId(testId) || !named.OverwriteLimits)
+            {
+                // A test that the set does not name is judged by its limits from the test list.
+                TestLimit own = mTestListLimit(testId);
+                TestLimitSet ownSet = new TestLimitSet();
+                ownSet.TestLimits = (own == null) ? new TestLimit[0] : new[] { own };
+                limitSet = ownSet;
+            }
             foreach (TestLimit testLimit in limitSet.TestLimits)
             {
                 if (!testLimit.TestIDs.Contains(testId))

@@ -691,20 +691,7 @@ namespace ZenriVio
                 {
                     throw new ArgumentException("The limit set " + path + " cannot be activated.");
                 }
-                foreach (TestLimit limit in limitSet.TestLimits)
-                {
-                    foreach (int id in limit.TestIDs)
-                    {
-                        Test test = mEngine.TestList.GetTest(id);
-                        ComplianceStep step = (test == null) ? null : test.GetLastComplianceStep();
-                        if (step != null && limit.OverwriteLimits)
-                        {
-                            step.PassLimits = limit.PassLimits.CopyFrom();
-                            step.PrecisionLevel = limit.PrecisionLevel;
-                        }
-                    }
-                }
-                Settings.LimitSetName = limitSet.Name;
+                LimitModel.ActivateLimitSet(limitSet);
                 mActivatedLimitSet = new LimitSetInfo(options);
                 mActivatedLimitSet.Name = limitSet.Name;
             });

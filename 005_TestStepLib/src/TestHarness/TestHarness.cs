@@ -1062,7 +1062,6 @@ namespace ZenriVio
             mnuLimitSets.Popup += delegate
             {
                 mnuActivateLimitSet.Enabled = mnuEditLimitSet.Enabled = !mEngine.IsRunning;
-                mnuEditLimitSet.Visible = LimitModel.UserDefinedLimitsEnabled;
             };
             return mnuLimitSets;
         }
@@ -1070,6 +1069,7 @@ namespace ZenriVio
         /// <summary>
         /// Makes the limit sets known to LimitModel: the official ones are the *.lim files of the config folder,
         /// made for the application that the set-up type names (or this program), for the tests of the test list.
+        /// They are read and checked here, once (their errors shown now rather than while the menu pops up).
         /// </summary>
         private void mInitLimitSets()
         {
@@ -1079,6 +1079,7 @@ namespace ZenriVio
                 : CustomTypes.CustomDeviceDescriptionType.GetCustomAttributes(typeof(ATEApplicationAttribute), false);
             settings.LongAppName = (apps.Length > 0) ? ((ATEApplicationAttribute)apps[0]).ApplicationName : Program.APP_NAME;
             LimitModel.TestInfoProvider = mEngine.TestList;
+            mnuEditLimitSet.Visible = LimitModel.UserDefinedLimitsEnabled;
         }
 
         /// <summary>
