@@ -37,7 +37,7 @@ namespace Tests
             }))
             {
                 ZenriVio.Program.Start(ZenriVio.Program.AppDir);
-                ForgetOfficialLimitSets();
+                mForgetOfficialLimitSets();
                 Settings.GetInstance().ApplicationDataDir = TestScope.NewFolder();
                 Settings.GetInstance().UpdatePathSettings();
                 Assert.Contains(typeof(Test4600), CustomTypes.TypeArray);
@@ -144,7 +144,7 @@ namespace Tests
         }
 
         /// <summary>The official limit sets that an earlier test's window read are of another install folder.</summary>
-        private static void ForgetOfficialLimitSets()
+        private static void mForgetOfficialLimitSets()
         {
             typeof(ZenriVio.LimitModel).GetField("mOfficialLimitSets", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
@@ -167,7 +167,7 @@ namespace Tests
                 Dialogs = new ModalDialog(f => ModalDialog.Click(f, "OK"));
                 Environment.SetEnvironmentVariable("AGTLA_TRACE_FILE", Path.Combine(ZenriVio.Program.AppDir, "ddr", trace));
                 ZenriVio.Program.Start(ZenriVio.Program.AppDir);
-                ForgetOfficialLimitSets();
+                mForgetOfficialLimitSets();
                 ATEApplicationAttribute app = (ATEApplicationAttribute)CustomTypes.CustomDeviceDescriptionType
                     .GetCustomAttributes(typeof(ATEApplicationAttribute), false)[0];
                 Settings.GetInstance().LongAppName = app.ApplicationName;
