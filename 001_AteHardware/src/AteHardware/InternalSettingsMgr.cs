@@ -240,10 +240,17 @@ namespace Agilent.Infiniium.AppFW.Basics {
                 } catch (Exception) {
                     success = false;
                 }
+            } else {
+                success = false;
             }
 
             if (!success) {
                 errorMessage = string.Format(BAD_TYPE, propertyValue, type);
+                return false;
+            }
+
+            if (!propertyInfo.CanWrite) {
+                errorMessage = "Property '" + propertyInfo.Name + "' is read-only.";
                 return false;
             }
 
