@@ -344,6 +344,8 @@ namespace Agilent.Infiniium.AppFW.Remote.Advanced {
                         this.mRemoteAte.PingEvent -= new EventHandler<RemoteAteEventArgs>(OnPingReply);
                         this.mRemoteAte.MessageEvent -= new EventHandler<MessageEventArgs>(OnMessage);
                         this.mRemoteAte.TestListChangedEvent -= new EventHandler<TestListChangedEventArgs>(OnTestListChanged);
+                        this.mRemoteAte.ResultsChangedEvent -= new EventHandler(OnResultsChanged);
+                        this.mRemoteAte.ClosingEvent -= new EventHandler<RemoteAteEventArgs>(OnAppClosing);
                         this.mRemoteAte.RunStoppingEvent -= new EventHandler<RemoteAteEventArgs>(OnRunStopping);
 #pragma warning disable 0618 // disable obsolete warning here too
                         this.mRemoteAte.ValidateClientsEvent -= new EventHandler<RemoteAteEventArgs>(OnValidateClients);
@@ -404,7 +406,16 @@ namespace Agilent.Infiniium.AppFW.Remote.Advanced {
             string[] dlls = Directory.GetFiles(applicationDirectory, "*.dll");
             foreach (string dllFile in dlls) {
                 // ReflectionOnlyLoadFrom has no way to do this...Use LoadFrom here...
-                Assembly assembly = Assembly.LoadFrom(dllFile);
+                Assembly assembly;
+                try {
+                    assembly = Assembly.LoadFrom(dllFile);
+                }
+                catch (BadImageFormatException) {
+                    continue;
+                }
+                catch (FileLoadException) {
+                    continue;
+                }
                 foreach (Type type in assembly.GetExportedTypes()) {
                     foreach (Type derivitive in type.GetInterfaces()) {
                         if (derivitive.FullName == "Agilent.Infiniium.AppFW.Remote.IRemoteAppUtilities") {
@@ -427,6 +438,13 @@ namespace Agilent.Infiniium.AppFW.Remote.Advanced {
                                                     }
                                                 }
                                                 catch (SocketException) {
+                                                    // squelch exception due to no app being there at this time.
+                                                    if (this.AppEventSink != null) {
+                                                        this.AppEventSink.Dispose();
+                                                    }
+                                                    this.mAppEventSink = null;
+                                                }
+                                                catch (System.Runtime.Remoting.RemotingException) {
                                                     // squelch exception due to no app being there at this time.
                                                     if (this.AppEventSink != null) {
                                                         this.AppEventSink.Dispose();
