@@ -76,6 +76,19 @@ namespace Tests
                 }
                 Assert.Equal(UserMsgDlg.EDlgStatus.Active, dlg.DlgStatus);
             }
+            // Escape answers a question only where it has a Cancel button: on Yes/No it is no Yes.
+            using (UserMsgDlg dlg = new UserMsgDlg())
+            {
+                dlg.Args.Buttons = MessageBoxButtons.YesNo;
+                using (new ModalDialog(f =>
+                {
+                    typeof(Form).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { Keys.Escape });
+                    return f.DialogResult != DialogResult.None || ModalDialog.Click(f, "No");
+                }))
+                {
+                    Assert.Equal(DialogResult.No, dlg.ShowDialog());
+                }
+            }
         }
 
         [Fact]

@@ -117,7 +117,7 @@ namespace Agilent.Infiniium.AppFW.Remote
                 AcceptButton = buttons[defaultIndex];
                 ActiveControl = buttons[defaultIndex];
             }
-            if (buttons.Count == 1 || CancelButton == null)
+            if (CancelButton == null && buttons[0].DialogResult == DialogResult.OK)
             {
                 CancelButton = buttons[0];
             }
