@@ -693,7 +693,7 @@ namespace DDR_Val
 
                         byte csMaskedState = (byte)(this.signal.CSn7_0[nState] & rankBit);
                         long currentCommand = this.signal.COMMAND[nState];
-                        if (csMaskedState == 0 && currentCommand == (int)Command.REFRESH)
+                        if (csMaskedState == 0 && currentCommand == (DDR == 3 ? 9 : (int)Command.REFRESH))
                         {
                             this.m_ckeTransitionEventDDR3[rank].eventType = CKELowEventTypeDDR3.SELF_REFRESH;
                         }
@@ -1223,6 +1223,7 @@ namespace DDR_Val
             double nowTime = this.signal.TIME[nCurrentStateNumber_p];
             for (int bank = 0; bank < this.NumberOfBanks; bank++)
             {
+                statusOK = true;
                 uint failStateDelta;
                 double failTimeDelta;
                 ETestResult testResult = this.m_refreshPerBankInfo.TestNumRefreshCommandsInTREFW(nRank_p, bank, stateNumber, nowTime, this.m_selfRefreshInfo[nRank_p], out failStateDelta, out failTimeDelta);
@@ -1451,7 +1452,7 @@ namespace DDR_Val
             double timeDelta = 0;     // testing state count only
             Boolean statusOK = true;
 
-            if ((DDR < 5 && this.signal.COMMAND[nCurrentStateNumber_p] == (int)Command.WRITE) || (DDR >= 5 && ((this.signal.COMMAND[nCurrentStateNumber_p] & 0x0e) == 0x08)))
+            if ((DDR < 5 && this.signal.COMMAND[nCurrentStateNumber_p] == (DDR == 3 ? 12 : (int)Command.WRITE)) || (DDR >= 5 && ((this.signal.COMMAND[nCurrentStateNumber_p] & 0x0e) == 0x08)))
             {
                 if (!this.m_sHistory[nRank_p, nBank_p].bWriteValid) return;
 
@@ -1501,7 +1502,7 @@ namespace DDR_Val
                 }
             }
 
-            if ((DDR < 5 && this.signal.COMMAND[nCurrentStateNumber_p] == (int)Command.READ) || (DDR >= 5 && ((this.signal.COMMAND[nCurrentStateNumber_p] & 0x0e) == 0x0a)))
+            if ((DDR < 5 && this.signal.COMMAND[nCurrentStateNumber_p] == (DDR == 3 ? 13 : (int)Command.READ)) || (DDR >= 5 && ((this.signal.COMMAND[nCurrentStateNumber_p] & 0x0e) == 0x0a)))
             {
                 if (!this.m_sHistory[nRank_p, nBank_p].bReadValid) return;
 
