@@ -675,82 +675,88 @@ namespace Agilent.Logic.Apps.DDR
 		public void OnProjectLoaded()
 		{
 			bLoadInProgress = true;
-			string sSetValue = TestStepLib.Config.GetInstance().GetVariable("DDRTypeSelect");
-			if (sSetValue == "DDR1")
+			try
 			{
-				SetActivateDDR(DDR1, false);
-			}
-			else if (sSetValue == "DDR2")
-			{
-				SetActivateDDR(DDR2, false);
-			}
-			else if (sSetValue == "DDR3")
-			{
-				SetActivateDDR(DDR3, false);
-			}
-			else if (sSetValue == "DDR4")
-			{
-				SetActivateDDR(DDR4, false);
-			}
-			else if (sSetValue == "LPDDR1")
-			{
-				SetActivateDDR(LPDDR1, false);
-			}
-			else if (sSetValue == "LPDDR2")
-			{
-				SetActivateDDR(LPDDR2, false);
-			}
-			else if (sSetValue == "LPDDR3")
-			{
-				SetActivateDDR(LPDDR3, false);
-			}
-			sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect0");
-			SetActivateCKE(0, sSetValue);
-			sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect1");
-			SetActivateCKE(1, sSetValue);
-			sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect2");
-			SetActivateCKE(2, sSetValue);
-			sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect3");
-			SetActivateCKE(3, sSetValue);
-			sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect4");
-			SetActivateCKE(4, sSetValue);
-			sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect5");
-			SetActivateCKE(5, sSetValue);
-			sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect6");
-			SetActivateCKE(6, sSetValue);
-			sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect7");
-			SetActivateCKE(7, sSetValue);
-			if (mModuleList.Count == 0)
-			{
-				SetAvailableModules();
-			}
-			sSetValue = TestStepLib.Config.GetInstance().GetVariable("DDRAvailableModules");
-			int i;
-			for (i = 0; i < mModuleList.Count; i++)
-			{
-				if (mModuleList[i] == sSetValue)
+				string sSetValue = TestStepLib.Config.GetInstance().GetVariable("DDRTypeSelect");
+				if (sSetValue == "DDR1")
 				{
-					break;
+					SetActivateDDR(DDR1, false);
+				}
+				else if (sSetValue == "DDR2")
+				{
+					SetActivateDDR(DDR2, false);
+				}
+				else if (sSetValue == "DDR3")
+				{
+					SetActivateDDR(DDR3, false);
+				}
+				else if (sSetValue == "DDR4")
+				{
+					SetActivateDDR(DDR4, false);
+				}
+				else if (sSetValue == "LPDDR1")
+				{
+					SetActivateDDR(LPDDR1, false);
+				}
+				else if (sSetValue == "LPDDR2")
+				{
+					SetActivateDDR(LPDDR2, false);
+				}
+				else if (sSetValue == "LPDDR3")
+				{
+					SetActivateDDR(LPDDR3, false);
+				}
+				sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect0");
+				SetActivateCKE(0, sSetValue);
+				sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect1");
+				SetActivateCKE(1, sSetValue);
+				sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect2");
+				SetActivateCKE(2, sSetValue);
+				sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect3");
+				SetActivateCKE(3, sSetValue);
+				sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect4");
+				SetActivateCKE(4, sSetValue);
+				sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect5");
+				SetActivateCKE(5, sSetValue);
+				sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect6");
+				SetActivateCKE(6, sSetValue);
+				sSetValue = TestStepLib.Config.GetInstance().GetVariable("CKESelect7");
+				SetActivateCKE(7, sSetValue);
+				if (mModuleList.Count == 0)
+				{
+					SetAvailableModules();
+				}
+				sSetValue = TestStepLib.Config.GetInstance().GetVariable("DDRAvailableModules");
+				int i;
+				for (i = 0; i < mModuleList.Count; i++)
+				{
+					if (mModuleList[i] == sSetValue)
+					{
+						break;
+					}
+				}
+				if (i == mModuleList.Count)
+				{
+					string sMessage = "The project loaded is attempting to find the module named \"" + sSetValue + "\".  This module does not exist in the configuration loaded." + "\n";
+					sMessage += "\n";
+					sMessage += "Please do one of the following:" + "\n";
+					sMessage += "1) Load a configuration that contains the name of the desired module." + "\n";
+					sMessage += "2) Change the name of the DDR module in the logic analyzer to match the desired module name." + "\n";
+					sMessage += "\n";
+					sMessage += "Once you have done one of the above then exit, and restart the DDR Post Process Compliance Tool." + "\n";
+					sMessage += "Finally, reload the desired project with the specified module name.";
+					UserMsg.Tell(sMessage, "Logic Analyzer Module Not Found", UserMsg.EMsgType.Error);
+					SetAvailableModules();
+				}
+				else
+				{
+					SetActivateModule(i);
 				}
 			}
-			if (i == mModuleList.Count)
+			finally
 			{
-				string sMessage = "The project loaded is attempting to find the module named \"" + sSetValue + "\".  This module does not exist in the configuration loaded." + "\n";
-				sMessage += "\n";
-				sMessage += "Please do one of the following:" + "\n";
-				sMessage += "1) Load a configuration that contains the name of the desired module." + "\n";
-				sMessage += "2) Change the name of the DDR module in the logic analyzer to match the desired module name." + "\n";
-				sMessage += "\n";
-				sMessage += "Once you have done one of the above then exit, and restart the DDR Post Process Compliance Tool." + "\n";
-				sMessage += "Finally, reload the desired project with the specified module name.";
-				UserMsg.Tell(sMessage, "Logic Analyzer Module Not Found", UserMsg.EMsgType.Error);
-				SetAvailableModules();
+				bLoadInProgress = false;
 			}
-			else
-			{
-				SetActivateModule(i);
-			}
-			bLoadInProgress = false;
 		}
 
         public void OnNewProjectCreated()
