@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Agilent.Infiniium.AppFW.Remote.Exceptions;
 using RalroTra;
 using RalroTra.Utilities;
@@ -50,6 +51,7 @@ namespace Tests
 
             string file = Path.Combine(TestScope.NewFolder(), "jitter.csv");
             waveform.OutputToCSVFile(file, 1e-9);
+            Assert.Equal(waveform.ActualSize, File.ReadAllLines(file).Length);
             Assert.True(File.Exists(Path.ChangeExtension(file, "txt")));
             MultiAcqWaveform loaded = new MultiAcqWaveform(1);
             loaded.LoadFromCSVFile(file, 1e-9);
@@ -57,6 +59,12 @@ namespace Tests
             {
                 Assert.InRange(loaded.ResultWaveform[i] - waveform.ResultWaveform[i], -1e-20, 1e-20);
             }
+
+            // An acquisition that crosses zero once holds no whole pulse: none is used, and the waveform waits for more.
+            MultiAcqWaveform waiting = new MultiAcqWaveform(300);
+            Task<int> processing = Task.Run(() => waiting.ProcessAcquisition(acquisition.Select(v => v < 0 ? -1.0 : 1.0).Take(100).ToArray(), 0, 99));
+            Assert.True(processing.Wait(10000));
+            Assert.Equal(0, processing.Result);
         }
 
         [Fact]

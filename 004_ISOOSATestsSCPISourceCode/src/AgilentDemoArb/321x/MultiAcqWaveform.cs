@@ -264,7 +264,7 @@ namespace RalroTra
                         {
                             // this could occur because the waveform can grow during the execution.
                             // see CR200678403 
-                            if (dataPointCount > ActualSize)
+                            if (dataPointCount >= ActualSize)
                                 break;
                             double jitterValue = previousPointValue - dataPointValue + nominalPeriod;
                             edgeCsvWriter.WriteLine(jitterValue);
@@ -440,6 +440,10 @@ namespace RalroTra
                         {
                             bContinue = false;
                         }
+                        break;
+
+                    default:
+                        bContinue = false;
                         break;
                 }
             }
