@@ -288,6 +288,7 @@ namespace RalroTra
                 mPendingResponses = 0;
                 mReadState = ReadState.MessageStart;
                 mBufferPos = mBufferLen = 0;
+                Close();
                 if (mFailOnIclearTimeout)
                 {
                     throw;
