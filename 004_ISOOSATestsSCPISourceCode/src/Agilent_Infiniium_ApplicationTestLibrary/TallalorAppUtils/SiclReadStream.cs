@@ -52,13 +52,13 @@ namespace RalroTra
             int reads = count;
             try
             {
-                if (mEof) return -1;
+                if (mEof) return 0;
                 mIO.ReadBinary(offset, count, ref reads, buffer);
             }
             catch (Sicl.SiclIOReadEndedException ) // MRE
             {
                 mEof = true;
-                reads = -1;
+                reads = 0;
             }
             return reads;
         }

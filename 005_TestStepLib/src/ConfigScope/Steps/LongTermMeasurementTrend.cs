@@ -174,7 +174,7 @@ namespace TestStepLib.Steps
 					{						
 						short* xyData = (short*)cbuf;
 						int bytesRead = stream.Read( buffer, 0, (int)NUM_BYTES );
-						if( bytesRead == -1 )
+						if( bytesRead == 0 )
 						{
 							done = true;
 							break;												

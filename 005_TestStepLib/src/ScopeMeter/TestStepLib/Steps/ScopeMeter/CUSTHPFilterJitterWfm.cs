@@ -273,7 +273,7 @@ namespace TestStepLib.Steps
                                     {
                                         int bytesread = bufferedStream.Read(siclBuffer, 0, (int)NumBytes);
 
-                                        if (bytesread == -1)
+                                        if (bytesread == 0)
                                         {
                                             // EOF
                                             endOfFile = true;
