@@ -55,7 +55,7 @@ namespace RalroTra.Utilities
                     return -1;
                 }
 
-                return -1;
+                return 0;
             }
 
         }
