@@ -19,7 +19,7 @@ namespace RalroTra
 
         public static EEyeLocation ToEEyeLocation(string strEnumValue)
         {
-            if (Sys.Enum.IsDefined(typeof(EEyeLocation), strEnumValue))
+            if (Array.Exists(Sys.Enum.GetNames(typeof(EEyeLocation)), s => string.Equals(s, strEnumValue, StringComparison.OrdinalIgnoreCase)))
             {
                 return (EEyeLocation)Sys.Enum.Parse(typeof(EEyeLocation), strEnumValue, true);
             }
