@@ -1070,7 +1070,7 @@ namespace RalroTra
 				!String.IsNullOrEmpty(args.Message) && !String.IsNullOrEmpty(argsWithResponse.Message))
 			{
 				string[] messageLine = args.Message.Split(new char[] {'\n', '\r', '\t'});
-				string[] messageLineWithResponse = args.Message.Split(new char[] {'\n', '\r', '\t'});
+				string[] messageLineWithResponse = argsWithResponse.Message.Split(new char[] {'\n', '\r', '\t'});
 
 				// IMPORTANT: The comparison of message lines above is kludgy and limited, but
 				// it should work in all circumstances if UserMsg is modified in ways that are
