@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using RalroTra;
 using Agilent.Infiniium.AppFW.Basics;
@@ -54,12 +55,12 @@ namespace TestStepLib.Steps
 
 				if (Axis == WindowOperation.HORIZONTAL || Axis == WindowOperation.VERTICAL_AND_HORIZONTAL) 
 				{
-					double numRecords = Double.Parse( sicl.Query(":ACQ:POINTS?") );
-					double sampleRate = Double.Parse( sicl.Query(":ACQ:SRATE?") );
-					double oldTimeRange = Double.Parse( sicl.Query(":TIM:RANGE?") );
+					double numRecords = Double.Parse( sicl.Query(":ACQ:POINTS?"), CultureInfo.InvariantCulture );
+					double sampleRate = Double.Parse( sicl.Query(":ACQ:SRATE?"), CultureInfo.InvariantCulture );
+					double oldTimeRange = Double.Parse( sicl.Query(":TIM:RANGE?"), CultureInfo.InvariantCulture );
 					double tRange = numRecords*1.0/sampleRate; //timerange is indepedent of display pt ratio
 					if ( Math.Abs( 1.0 - oldTimeRange/(tRange/srdRatio) ) > 0.01 )
-						sicl.Output(":TIM:RANGE "+(tRange/srdRatio) );
+						sicl.Output(":TIM:RANGE "+(tRange/srdRatio).ToString(CultureInfo.InvariantCulture) );
 
 					// Loop through and reset range on saved waveforms
 					for (int wmNum = 1; wmNum<=NUM_WAVEFORM_MEMORIES; wmNum++)
