@@ -220,7 +220,7 @@ namespace TestStepLib.Objects
         public override int GetHashCode()
         {
             int hash = (mActualValue != null) ? mActualValue.GetHashCode() : 0;
-            hash = (hash * 397) ^ ((mExtraValues != null) ? mExtraValues.GetHashCode() : 0);
+            hash = (hash * 397) ^ ((mExtraValues != null) ? mExtraValues.Count : 0);
             hash = (hash * 397) ^ ((mMargin != null) ? mMargin.GetHashCode() : 0);
             hash = (hash * 397) ^ mTestId;
             hash = (hash * 397) ^ ((mTestName != null) ? mTestName.GetHashCode() : 0);
