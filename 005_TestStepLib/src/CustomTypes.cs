@@ -127,7 +127,15 @@ namespace TestStepLib
                 string[] customAssemblies = Directory.GetFiles(installDir, "*.dll");
                 foreach (string customAssembly in customAssemblies)
                 {
-                    A = Assembly.LoadFrom(customAssembly);
+                    try
+                    {
+                        A = Assembly.LoadFrom(customAssembly);
+                    }
+                    catch (BadImageFormatException)
+                    {
+                        AppDebug.Trace("Skipping non-managed dll " + customAssembly);
+                        continue;
+                    }
                     if (A == null)
                         continue;
 
