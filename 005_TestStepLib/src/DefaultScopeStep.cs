@@ -21,8 +21,15 @@ namespace TestStepLib.Steps
         #endregion
 
         /// <summary> defaults the scope.  </summary>
-        [XmlAttribute("type")]
         private DefaultType type;
+
+        /// <summary> type of default to perform.  </summary>
+        [XmlAttribute("type")]
+        public DefaultType ScopeDefaultType
+        {
+            get { return type; }
+            set { type = value; }
+        }
 
         public bool DoPreset = true;
 
