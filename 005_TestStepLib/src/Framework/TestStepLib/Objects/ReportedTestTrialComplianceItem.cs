@@ -90,7 +90,9 @@ namespace TestStepLib
 		{			
 			if(MarginStr=="" ||MarginStr==null)
 				return eMarginStatus.PASS;
-			double margin = double.Parse(MarginStr);
+			double margin;
+			if(!double.TryParse(MarginStr, out margin))
+				return eMarginStatus.PASS;
 
 			if(double.IsNaN(margin) || Math.Abs(margin) >= double.MaxValue)
 				return eMarginStatus.PASS;
