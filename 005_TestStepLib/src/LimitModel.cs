@@ -609,7 +609,8 @@ namespace ZenriVio
                 }
                 catch (FormatException ex)
                 {
-                    string testName = sTestInfoProvider.GetTest(restoredTestLimit.TestIDs[0]).Header.Name;
+                    Test badTest = sTestInfoProvider.GetTest(restoredTestLimit.TestIDs[0]);
+                    string testName = (badTest == null) ? string.Empty : badTest.Header.Name;
                     string msg = "The file contains a bad limit for Test:\n\tName: " + testName + "\n\tID: "
                                  + restoredTestLimit.TestIDs[0] + ":\n" + ex.Message;
                     throw new FormatException(msg);
@@ -618,7 +619,12 @@ namespace ZenriVio
                 var unitsSet = new Set();
                 foreach (int id in restoredTestLimit.TestIDs)
                 {
-                    var units = sTestInfoProvider.GetTest(id).GetLastComplianceStep().Units;
+                    Test test = sTestInfoProvider.GetTest(id);
+                    if (test == null)
+                    {
+                        continue;
+                    }
+                    var units = test.GetLastComplianceStep().Units;
                     unitsSet.Add(units);
                 }
                 if (unitsSet.Count > 1)
@@ -705,7 +711,7 @@ namespace ZenriVio
                         if ( ! selectedTestLimit.PassLimits.IsRangeType() && !string.IsNullOrEmpty(nominalString))
                         {
                             nominal = Double.Parse(nominalString);
-                            if (nominal < 0)
+                            if (nominal < min)
                             {
                                 errorMessage =
                                     "Nominal entry '" + nominalString + "' is less than the specified min.";
@@ -742,7 +748,7 @@ namespace ZenriVio
                         if (!selectedTestLimit.PassLimits.IsRangeType() && !string.IsNullOrEmpty(nominalString))
                         {
                             nominal = Double.Parse(nominalString);
-                            if (nominal > 0)
+                            if (nominal > max)
                             {
                                 errorMessage =
                                     "Nominal entry '" + nominalString + "' is greather than than the specified max.";
