@@ -274,7 +274,8 @@ namespace TestStepLib
             RegistryKey RegKey;
 
 
-            RegKey = Registry.LocalMachine.OpenSubKey(KeyName, true);
+            try { RegKey = Registry.LocalMachine.OpenSubKey(KeyName, true); }
+            catch (System.Security.SecurityException) { RegKey = null; }
             if (RegKey == null) RegKey = Registry.CurrentUser.CreateSubKey(KeyName);
             return RegKey;
         }
