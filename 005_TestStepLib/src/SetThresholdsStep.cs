@@ -62,7 +62,7 @@ namespace TestStepLib.Steps
                 if (Method == ThreshMethod.LEVEL_HYSTERESIS)
                 {
                     // Define the three thresholds
-                    string cmd = ":MEAS:DEF THR, VOLT, " + upper + ", " + mid + ", " + lower + ", " + sigString;
+                    string cmd = ":MEAS:DEF THR, VOLT, " + upper.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + mid.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + lower.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + sigString;
                     scopeSicl.CheckOutput(cmd);
                 }
                 else
