@@ -856,8 +856,10 @@ namespace TestStepLib
             mReferenceStats.Clear();
             int itemNumber = 0;
             foreach (ReportedTestTrialItem rtti in extremeTrialResult.ReportedTestTrialItems) {
-                if (!mDoesItemNeedStats(rtti))
-                    return;
+                if (!mDoesItemNeedStats(rtti)) {
+                    itemNumber++;
+                    continue;
+                }
 
                 String tag = mMakeResultStatTag(rtti);
                 ResultStat rs = CoreResultsManager.CalculateStatsForItemId(TestID, itemNumber, tag, rtti.ActualDescriptor, rtti.Units);
