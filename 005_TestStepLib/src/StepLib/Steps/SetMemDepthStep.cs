@@ -54,6 +54,10 @@ namespace TestStepLib.Steps
 				}
 				status = true;
 			}
+			catch (RalroTra.Utilities.UserCancelledTestException)
+			{
+				throw;
+			}
 			catch (Exception e)
 			{
 				AppDebug.DoException(e, "Error Setting Memory Depth.");
