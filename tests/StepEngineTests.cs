@@ -125,6 +125,7 @@ namespace Tests
             Assert.Equal("1.234600e+000", config.GetVariable("Scaled"));
             Assert.Equal(1.2346 * 2 + 0.0012346, mVar("n"), 12);
             Assert.Equal(Path.Combine(TestScope.InstallDir, "app") + "/x", config.GetVariable("Where"));
+            Assert.Equal(5, mVar("m"));
 
             string file = Path.Combine(TestScope.NewFolder(), "variables.xml");
             Evaluator.Instance.SaveVariables(file);

@@ -9,12 +9,15 @@ namespace TestStepLib.Steps
     {
         #region Properties
 
+        // One argument of a call: its parentheses balance, and it holds commas only inside them.
+        private const string ARGUMENT = @"((?:[^(),]|\((?<d>)|\)(?<-d>)|(?(d),|(?!)))*(?(d)(?!)))";
+
         private static Regex reMin = new Regex(
-            @"^(.*)min\((.*),(.*)\)(.*)$",
+            @"^(.*)min\(" + ARGUMENT + "," + ARGUMENT + @"\)(.*)$",
             RegexOptions.Compiled);
 
         private static Regex reMax = new Regex(
-            @"^(.*)max\((.*),(.*)\)(.*)$",
+            @"^(.*)max\(" + ARGUMENT + "," + ARGUMENT + @"\)(.*)$",
             RegexOptions.Compiled);
 
         private static Regex reAssignment = new Regex(@"^\s*([0-9A-Za-z_]+)\s*=\s*(.*)$",
@@ -51,7 +54,7 @@ namespace TestStepLib.Steps
             }
 
             Regex regMargin = new Regex(
-                @"^(.*)margin\((.*),(.*),(.*)\)(.*)$",
+                @"^(.*)margin\(" + ARGUMENT + "," + ARGUMENT + "," + ARGUMENT + @"\)(.*)$",
                 RegexOptions.None
                 );
 
