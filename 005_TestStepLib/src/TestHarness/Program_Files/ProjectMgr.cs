@@ -339,7 +339,8 @@ namespace TestStepLib.Objects
         private static bool mSamePath(string a, string b)
         {
             return string.Equals(Path.GetFullPath(a).TrimEnd(Path.DirectorySeparatorChar),
-                                 Path.GetFullPath(b).TrimEnd(Path.DirectorySeparatorChar), StringComparison.Ordinal);
+                                 Path.GetFullPath(b).TrimEnd(Path.DirectorySeparatorChar),
+                                 Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
         }
 
         private static void mClearFolder(string folder)
