@@ -1163,7 +1163,7 @@ namespace TestStepLib.Objects
 
     private void mMoveRunEventBetweenLists(string name, ICollection<RunEvent> fromList, ICollection<RunEvent> toList)
     {
-      RunEvent runEvent = mGetRunRepetitionByName(name);
+      RunEvent runEvent = mGetRunUntilDefinition(name);
       if (runEvent.Name == AteConstants.RUN_UNTIL_NONE)
       {
         return;
