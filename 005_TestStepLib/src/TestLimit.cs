@@ -133,7 +133,7 @@ namespace TestStepLib.Objects
             {
                 result.mTestIDs.Add(id);
             }
-            result.PassLimits = PassLimits.CopyFrom();
+            result.PassLimits = (PassLimits != null) ? PassLimits.CopyFrom() : null;
             result.PrecisionLevel = this.PrecisionLevel;
             result.RawIDs = this.RawIDs;
             result.Reference = this.Reference;
