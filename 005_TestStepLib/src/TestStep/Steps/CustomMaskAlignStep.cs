@@ -817,6 +817,7 @@ namespace TestStepLib.Steps
                 case XNormMethod.CUSTOM_VALUE:
                     {
                         X1 = Eval.StringToDouble(CustomValueX1);
+                        IO.Output(":MTES:SCALE:X1 " + X1);
                     }
                     break;
                 default:
@@ -832,6 +833,7 @@ namespace TestStepLib.Steps
                 case YNormMethod.CUSTOM_VALUE:
                     {
                         Y1 = Eval.StringToDouble(CustomValueY1);
+                        IO.Output(":MTES:SCALE:Y1 " + Y1);
                     }
                     break;
                 default:
@@ -847,6 +849,7 @@ namespace TestStepLib.Steps
                 case YNormMethod.CUSTOM_VALUE:
                     {
                         Y2 = Eval.StringToDouble(CustomValueY2);
+                        IO.Output(":MTES:SCALE:Y2 " + Y2);
                     }
                     break;
                 default:
@@ -950,9 +953,9 @@ namespace TestStepLib.Steps
             // Now Align the mask as prescribed by the routine.
             AlignY(IO);
 
-            AlignX(IO);
+            bool xRc = AlignX(IO);
 
-            bRetVal = AlignY(IO);
+            bRetVal = AlignY(IO) && xRc;
 
             IO.Timeout = savedTimeout;
             return bRetVal;
@@ -986,7 +989,7 @@ namespace TestStepLib.Steps
 
                 mTotalFailures = NumFailures(IO);
 
-                bRetVal=true;
+                bRetVal=rc;
             }
             catch (Exception e)
             {
