@@ -50,7 +50,7 @@ namespace TestStepLib.Steps
                     if (result == null || result == "")
                         throw new Exception("timeout issuing query: " + query);
 
-                    currVal = double.Parse(result) * mult;
+                    currVal = double.Parse(result, System.Globalization.CultureInfo.InvariantCulture) * mult;
 
                     if (currVal < min)
                         min = currVal;
