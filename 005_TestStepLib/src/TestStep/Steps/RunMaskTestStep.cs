@@ -226,7 +226,7 @@ namespace TestStepLib.Steps
 
                 if (maskStep.ReportResults && ReportNumWaveforms)
                 {
-                    this.ReportFieldValue(ImagePrefix + " #Waveforms Tested", maskStep.NumWaveforms);
+                    this.ReportFieldValue(ImagePrefix + " #Waveforms Tested", string.Format("{0:0}", double.Parse(sicl.Query(":MTES:COUNT:WAVEFORMS?"))));
                 }
 
                 if (maskStep.ReportResults && totFailures > 0)
