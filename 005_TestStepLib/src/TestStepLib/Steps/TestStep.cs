@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -106,6 +107,7 @@ namespace TestStepLib.Steps
         #endregion
 
         private static TestStep sCurrentStep;
+        private static readonly Dictionary<string, XmlSerializer> sSerializers = new Dictionary<string, XmlSerializer>();
         private string mStepDescriptor;
         private Evaluator mEvaluator;
         private bool mComplete;
@@ -318,10 +320,25 @@ namespace TestStepLib.Steps
             {
                 return (TestStep)withXml.Invoke(new object[] { xmlImplementation });
             }
-            XmlSerializer serializer = new XmlSerializer(stepType, new XmlRootAttribute(xmlImplementation.Name));
+            XmlSerializer serializer = mGetSerializer(stepType, xmlImplementation.Name);
             using (XmlNodeReader reader = new XmlNodeReader(xmlImplementation))
             {
                 return (TestStep)serializer.Deserialize(reader);
+            }
+        }
+
+        private static XmlSerializer mGetSerializer(Type stepType, string rootName)
+        {
+            string key = stepType.AssemblyQualifiedName + "|" + rootName;
+            lock (sSerializers)
+            {
+                XmlSerializer serializer;
+                if (!sSerializers.TryGetValue(key, out serializer))
+                {
+                    serializer = new XmlSerializer(stepType, new XmlRootAttribute(rootName));
+                    sSerializers.Add(key, serializer);
+                }
+                return serializer;
             }
         }
 
