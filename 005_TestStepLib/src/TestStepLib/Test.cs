@@ -218,13 +218,19 @@ namespace TestStepLib
                 retval.DevelopmentStatus = this.DevelopmentStatus;
                 retval.DisableStartupConfigPrompt = this.DisableStartupConfigPrompt;
                 retval.ExtraData = new System.Collections.Generic.List<ExtraTestDataItem>();
-                foreach (ExtraTestDataItem testdata in this.ExtraData)
-                    retval.ExtraData.Add(new ExtraTestDataItem(testdata.Name, testdata.Value));
+                if (this.ExtraData != null)
+                    foreach (ExtraTestDataItem testdata in this.ExtraData)
+                        retval.ExtraData.Add(new ExtraTestDataItem(testdata.Name, testdata.Value));
                 retval.Hidden = this.Hidden;
+                retval.ShortName = this.ShortName;
+                retval.DependsOn = this.DependsOn;
+                retval.Devices = this.Devices;
+                retval.CompliancePermutations = this.CompliancePermutations;
+                retval.TestPlanExclude = this.TestPlanExclude;
                 retval.ID = this.ID;
                 retval.Namespace = this.Namespace;
                 retval.Name = this.Name;
-                retval.Prereqs = this.Prereqs;
+                retval.Prereqs = new ArrayList(this.Prereqs);
                 retval.Reference = this.Reference;
                 retval.StartingConfigTag = this.StartingConfigTag;
                 retval.Tag = this.Tag;
