@@ -196,10 +196,10 @@ namespace TestStepLib.Transforms
 																node,
 																"TrialSummaryTables",
 																"TestDescription");
-			XmlDocumentHelper.CreateChildElementWithValue(xmlDoc, newTestDescriptionNode, "ShortTestDescriptor", testDescriptor);
+			XmlDocumentHelper.CreateChildElementWithValue(xmlDoc, newTestDescriptionNode, "ShortTestDescriptor", shortDescriptor);
 			XmlDocumentHelper.CreateChildElementWithValue(xmlDoc, newTestDescriptionNode, "TestDescription", testDescription);
 			XmlDocumentHelper.CreateChildElementWithValue(xmlDoc, newTestDescriptionNode, "TestReference", testReference);
-			XmlDocumentHelper.CreateChildElementWithValue(xmlDoc, newTestDescriptionNode, "TestDescriptor", shortDescriptor);
+			XmlDocumentHelper.CreateChildElementWithValue(xmlDoc, newTestDescriptionNode, "TestDescriptor", testDescriptor);
 			XmlDocumentHelper.CreateChildElementWithValue(xmlDoc, newTestDescriptionNode, "TestName", testName);
 			XmlDocumentHelper.CreateChildElementWithValue(xmlDoc, newTestDescriptionNode, "TestID", id);
 			newTestDescriptionNode.AppendChild(xmlDoc.CreateElement("ExtraData"));
@@ -832,9 +832,14 @@ namespace TestStepLib.Transforms
                 avn.Value = STR_POS_INFINITY;
                 avn.Units = "";
             }
+            else if (textToModify.ToLower() == STR_NEG_INFINITY)
+            {
+                avn.Value = STR_NEG_INFINITY;
+                avn.Units = "";
+            }
 	        else
 	        {
-		        avn.Value = Regex.Replace(textToModify, @"[a-zA-Zµ]", ""); 
+		        avn.Value = Regex.Match(textToModify, @"^\s*[-+]?[0-9.,]*([eE][-+]?[0-9]+)?\s*").Value; 
 		        avn.Units = textToModify.Substring(avn.Value.Length);
 	        }
 			return avn;
