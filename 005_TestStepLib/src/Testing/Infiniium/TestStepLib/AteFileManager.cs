@@ -480,7 +480,14 @@ public class AteFileManager
         xdoc.PreserveWhitespace = true;
         if (File.Exists(pathFileName))
         {
-            xdoc.Load(pathFileName);
+            try
+            {
+                xdoc.Load(pathFileName);
+            }
+            catch (XmlException)
+            {
+                return CURRENT_PERSISTENCE_VERSION.ToString();
+            }
             XmlNodeList xPersistenceVersionNode = xdoc.GetElementsByTagName(FORMAT1A_VERSION_ELEMENT);
             if (xPersistenceVersionNode.Count > 0)
             {
@@ -488,7 +495,8 @@ public class AteFileManager
             }
             else
             {
-                versionString = xdoc.GetElementsByTagName(VERSION_ELEMENT).Item(0).InnerText;
+                XmlNode xVersionNode = xdoc.GetElementsByTagName(VERSION_ELEMENT).Item(0);
+                versionString = (xVersionNode != null) ? xVersionNode.InnerText : CURRENT_PERSISTENCE_VERSION.ToString();
             }
         }
         return versionString;
