@@ -289,7 +289,7 @@ namespace TestStepLib.Steps
 
 
 
-            if (UseAutoscale)
+            if (this.Timeout != -1)
                 IO.Timeout = timeout;
         }
 
