@@ -95,16 +95,18 @@ namespace TestStepLib
 			else
 			{
 				int stepSize = (int)Math.Ceiling(newWidth * 1.2 / origWidth);
+				double oldStart = mFirstBinStart;
+				double oldBinWidth = mBinWidth;
 				mBinWidth *= stepSize;
 				double histWidth = mBinWidth * mNumBins;
-				mFirstBinStart = (histWidth - origWidth) / 2 - mFirstBinStart;
-				for (int i = 0; i < mNumBins - stepSize; i++)
+				mFirstBinStart = mGlobalMin - (histWidth - newWidth) / 2;
+				int[] oldCounts = (int[])mBinCounts.Clone();
+				Array.Clear(mBinCounts, 0, mBinCounts.Length);
+				for (int i = 0; i < mNumBins; i++)
 				{
-					for (int j = 1; j < stepSize; j++)
-					{
-						mBinCounts[i] += mBinCounts[i * stepSize + j];
-						mBinCounts[i * stepSize + j] = 0;
-					}
+					int newBin = (int)((oldStart + (i + 0.5) * oldBinWidth - mFirstBinStart) / mBinWidth);
+					newBin = Math.Max(0, Math.Min(mNumBins - 1, newBin));
+					mBinCounts[newBin] += oldCounts[i];
 				}
 			}
 		}
