@@ -116,9 +116,13 @@ namespace TestStepLib.Transforms
 		public static void CopyNodeTo(XmlDocument xmlDoc, XmlNode nodeToCopy,
 			XmlNode nodeNewParent, string newNodeName)
 		{
-			XmlNode copiedNode = nodeToCopy.Clone();
+			XmlNode copiedNode = xmlDoc.CreateNode(nodeToCopy.NodeType, newNodeName, null);
+			if (nodeToCopy.Attributes != null)
+				foreach (XmlAttribute attr in nodeToCopy.Attributes)
+					copiedNode.Attributes.Append((XmlAttribute)attr.Clone());
+			foreach (XmlNode child in nodeToCopy.ChildNodes)
+				CopyNodeTo(child, copiedNode);
 			nodeNewParent.AppendChild(copiedNode);
-			RenameChildNode(xmlDoc, nodeNewParent, copiedNode.Name, newNodeName);
 		}
 
 		public static void CopyChildNode(XmlDocument xmlDoc, XmlNode nodeParent,
@@ -126,12 +130,7 @@ namespace TestStepLib.Transforms
 		{
 			XmlNode nodeToCopy = nodeParent.SelectSingleNode(oldChildName);
 			if (nodeToCopy != null)
-			{
-				XmlNode nodeNew = xmlDoc.CreateNode(nodeToCopy.NodeType, newChildName, null);
-				foreach (XmlNode child in nodeToCopy.ChildNodes)
-					CopyNodeTo(child, nodeNew);
-				nodeParent.AppendChild(nodeNew);
-			}
+				CopyNodeTo(xmlDoc, nodeToCopy, nodeParent, newChildName);
 		}
 
 		public static double GetDoubleChildElementValueFromDoubleWithUnits(XmlNode node,
@@ -139,7 +138,7 @@ namespace TestStepLib.Transforms
 		{
 			XmlNode keptChild = node.SelectSingleNode(childName);
 			XmlTransformToEngineering.ValueAndUnits vU =
-				XmlTransformToEngineering.ValueAndUnits.Parse(node, false);
+				XmlTransformToEngineering.ValueAndUnits.Parse(keptChild, false);
 			return vU.DoubleValue;
 		}
 
