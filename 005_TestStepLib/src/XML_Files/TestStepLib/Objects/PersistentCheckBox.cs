@@ -70,7 +70,7 @@ namespace TestStepLib.Objects
 		{
 			try
 			{
-				int i = System.Int32.Parse(value);
+				double i = System.Double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 				if (i == 0 || i == 1)
 					return true;
 			}
