@@ -105,7 +105,7 @@ namespace TestStepLib.Steps
                     count++;
                     sum += cur;
 
-                    ScopeIO.Query(":TIMEBASE:WINDOW:DELAY " + (DelayStart + (DelayIncrement * i)) + ";*OPC?");
+                    ScopeIO.Query(":TIMEBASE:WINDOW:DELAY " + (DelayStart + (DelayIncrement * (i + 1))) + ";*OPC?");
                 }
 
                 Eval.SetVar(BaseVariable + "_max", max);
