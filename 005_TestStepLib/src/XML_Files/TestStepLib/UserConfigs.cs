@@ -143,7 +143,9 @@ namespace TestStepLib
 		{
 
 			OneOfNCombo config = GetConfig(configVariableName);
-			string val =  Config.GetInstance().GetVariable(configVariableName);
+			if (config == null)
+				return string.Empty;
+			string val =  Config.GetInstance().GetVariable(config.VariableName + "_Current");
 			foreach(Choice c in config.Choices)
 			{
 				if ( c.Value == val )
