@@ -104,6 +104,13 @@ namespace Tests
                 Assert.Equal("110   131=39.37 ns", lines.Last());
                 Assert.False(result.Passed);
             }
+
+            // The refresh window (tREFW) counts the time that self refresh lasts all through it.
+            SelfRefreshIntervalInfo selfRefresh = new SelfRefreshIntervalInfo();
+            selfRefresh.AddSelfRefreshStart(1, 1e-3);
+            Assert.Equal(2e-3, selfRefresh.GetSelfRefreshTimeWithinTimeInterval(2e-3, 4e-3), 12);
+            selfRefresh.NoteSelfRefreshEnd(2, 5e-3);
+            Assert.Equal(2e-3, selfRefresh.GetSelfRefreshTimeWithinTimeInterval(2e-3, 4e-3), 12);
         }
 
         [Fact]

@@ -121,6 +121,15 @@ namespace Tests
                 Assert.Equal("2", ate.GetConfig("Lane"));
                 Assert.Equal(3, ate.NumRuns);
                 Assert.Equal(project, ate.ProjectPath);
+
+                // The project's files can be fetched, no file outside the program's folders.
+                using (FileStream file = ate.GetRemoteFile(project))
+                {
+                    Assert.True(file.Length > 0);
+                }
+                string outside = Path.Combine(TestScope.NewFolder(), "other.txt");
+                File.WriteAllText(outside, "other");
+                Assert.Contains("Only the files of the program's data folder", Assert.Throws<RemoteException>(() => ate.GetRemoteFile(outside)).Message);
             });
         }
 

@@ -4,12 +4,14 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Agilent.Infiniium.AppFW.Basics;
 using RalroTra;
 using ScopeSim;
 using TestStepLib;
 using TestStepLib.Objects;
+using TestStepLib.Steps;
 using Xunit;
 
 namespace Tests
@@ -215,13 +217,23 @@ namespace Tests
         }
 
         [Fact]
-        public void AMaskRunUntilStopsAtTheFirstFailingWaveformAndFailsTheStep()
+        public void AMaskRunUntilStopsAtTheFirstFailingWaveformAndFailsTheStepOrAtTheUsersStop()
         {
             using (ScopeRun run = new ScopeRun(":MTES:SCAL:BIND 0;:MTES:SCAL:Y2 0.2"))
             {
                 Assert.Null(run.Trial(9));
                 Assert.Equal("The step 'MaskRunUntilStep' did not complete.", run.Aborts.Last());
                 Assert.Equal(1, run.Ask(":MTES:COUN:WAV?"));
+
+                // Aligned, no waveform fails: a run until forever ends when the run is stopped.
+                run.Scope.Output(":MTES:ALIG");
+                TestStep failed = TestStep.CurrentStep;
+                Thread thread = run.Session.Engine.StartRun(new List<int> { 10 });
+                Assert.True(SpinWait.SpinUntil(() => TestStep.CurrentStep is MaskRunUntilStep && TestStep.CurrentStep != failed, 20000));
+                Thread.Sleep(500);
+                run.Session.Engine.Stop();
+                Assert.True(thread.Join(20000));
+                Assert.Equal(0, run.Ask(":MTES:COUN:FWAV?"));
             }
         }
 

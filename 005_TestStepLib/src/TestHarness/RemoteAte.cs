@@ -156,9 +156,25 @@ namespace ZenriVio
             });
         }
 
+        /// <summary>Opens a file of the program's data folder (the unsaved project, its results) or of the current project's folder.</summary>
         public FileStream GetRemoteFile(string remoteFileFullPath)
         {
-            return mRemote(delegate { return File.OpenRead(remoteFileFullPath); });
+            return mRemote(delegate
+            {
+                string fullPath = Path.GetFullPath(remoteFileFullPath);
+                Settings settings = Settings.GetInstance();
+                if (!mIsInFolder(fullPath, settings.ApplicationDataDir) && !mIsInFolder(fullPath, settings.UserProjectDir))
+                {
+                    throw new UnauthorizedAccessException("Only the files of the program's data folder and of the project's folder can be fetched: " + remoteFileFullPath);
+                }
+                return File.OpenRead(fullPath);
+            });
+        }
+
+        private static bool mIsInFolder(string fullPath, string folder)
+        {
+            return !string.IsNullOrEmpty(folder) && fullPath.StartsWith(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar,
+                Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
         }
 
         #endregion

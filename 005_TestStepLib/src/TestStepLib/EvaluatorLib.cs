@@ -108,7 +108,7 @@ namespace TestStepLib
 			if (shiftdigits > 0)
 			{
 				intpart = (int)Math.Round(intpart / Math.Pow(10,shiftdigits),0);
-				return intpart.ToString();
+				return intpart.ToString().PadLeft(Places,'0');
 			}
 
 			// otherwise we need to pad zeros out on the left of PlacesString, then print.

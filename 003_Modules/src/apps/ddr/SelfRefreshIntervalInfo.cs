@@ -97,12 +97,20 @@ namespace Agilent.Logic.Apps.DDR
 					{
 						retTime += (curPacket.m_tEndTime - tStartTime);      // end is within the interval
 					}
+					else if(curPacket.m_tStartTime < tStartTime && curPacket.m_tEndTime > tEndTime) // { [ ... ] }
+					{
+						retTime += (tEndTime - tStartTime);      // the whole interval is within
+					}
 				}
 				else
 				{
 					if(curPacket.m_tStartTime >= tStartTime && curPacket.m_tStartTime < tEndTime)
 					{
 						retTime += (tEndTime - curPacket.m_tStartTime);
+					}
+					else if(curPacket.m_tStartTime < tStartTime)
+					{
+						retTime += (tEndTime - tStartTime);
 					}
 				}
 			}

@@ -60,6 +60,7 @@ namespace TestStepLib.Steps
 				float lastWaveforms = 0.0f;
 				for (;;)
 				{
+					CheckForCancel();
 					bool stop = false;
 					switch (RunUntil)
 					{

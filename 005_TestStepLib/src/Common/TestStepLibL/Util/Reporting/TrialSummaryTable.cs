@@ -319,7 +319,7 @@ namespace TestStepLib
       Evaluator.Instance.SubstituteVars(cstep.GetTestDescriptor(Evaluator.Instance, cstep));
       string tmp = Evaluator.Instance.SubstituteVars(cstep.ActualDescriptor);
       ActualDescriptor = Utils.CopyString(tmp);
-      
+      AccumulateStatistics = cstep.AccumulateStatistics;
       mSetActualValue(Evaluator.Instance, cstep);
 
       Units = cstep.Units;
@@ -329,7 +329,6 @@ namespace TestStepLib
       DoubleActualValue = cstep.DoubleActualValue;
 
       ImageCaption = Utils.CopyString(cstep.ImageCaption);
-      AccumulateStatistics = cstep.AccumulateStatistics;
       ReportImageDescription = Utils.CopyString(cstep.ReportImageDescription);
       if (cstep.LinkFile != null)
       {
